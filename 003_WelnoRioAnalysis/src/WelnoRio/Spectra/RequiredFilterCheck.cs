@@ -1,0 +1,76 @@
+using WelnoRio.Analysis.FilterSet;
+using WelnoRio.Base;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace WelnoRio.Spectra
+{
+    /// <summary>
+    /// Base for the filter set checks. Subclasses hide GetRequiredFiltersList and the message with
+    /// static members marked new, so the type named at the call decides which one is used.
+    /// </summary>
+    public abstract class RequiredFilterCheck
+    {
+        protected static string m_strAggregateExceptionMessage = "RequiredFilterCheck.CheckFormat";
+
+        public static List<SpectralFilter> GetRequiredFiltersList()
+        {
+            return new List<SpectralFilter>();
+        }
+
+
+        /// <summary>
+        /// Every problem is collected first and all are thrown together in one AggregateException.
+        /// A null set throws nothing.
+        /// </summary>
+        public static void CheckFormat(SpectralFilterSet sfs)
+        {
+            List<Exception> exceptions = new List<Exception>();
+            List<SpectralFilter> requiredFiltersList = GetRequiredFiltersList();
+
+            if (sfs != null)
+            {
+                foreach (SpectralFilter sf in requiredFiltersList)
+                {
+                    // Filters match by exact runtime type, so a subclass of a required filter does
+                    // not count.
+                    if (!(from p in sfs.SpectralFilterSetList
+                          where p.GetType() == sf.GetType()
+                          select p).Any())
+                    {
+                        exceptions.Add(new CheckFormatException("No " + sf.ToString() + " in FilterSet"));
+                    }
+                    SpectralFilter[] src = (from p in sfs.SpectralFilterSetList
+                                            where p.GetType() == typeof(NormalizeWavenumbersSpectralFilter)
+                                            select p).ToArray();
+                    SpectralFilter[] array = (from p in sfs.SpectralFilterSetList
+                                              where p.GetType() == typeof(SavitskyGolayFilter) || p.GetType() == typeof(DerivativeFilter)
+                                              select p).ToArray();
+                    if (array.Count<SpectralFilter>() > 0)
+                    {
+                        if (src.Count<SpectralFilter>() > 0)
+                        {
+                            // Only the first normalization filter and the first smoothing or
+                            // derivative filter are compared; later ones may sit anywhere.
+                            int num = sfs.SpectralFilterSetList.IndexOf(src[0]);
+                            if (sfs.SpectralFilterSetList.IndexOf(array[0]) < num)
+                            {
+                                exceptions.Add(new CheckFormatException("Savitsky-Golay filter before wavenumber normalization / rescaling"));
+                            }
+                        }
+                        else
+                        {
+                            exceptions.Add(new CheckFormatException("Savitsky-Golay filter without wavenumber normalization / rescaling"));
+                        }
+                    }
+                }
+            }
+            if (exceptions.Any())
+            {
+                throw new AggregateException(m_strAggregateExceptionMessage, exceptions);
+            }
+        }
+
+    }
+}

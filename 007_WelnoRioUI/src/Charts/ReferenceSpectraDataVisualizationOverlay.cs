@@ -1,0 +1,123 @@
+using WelnoRio.Analysis.Analytes;
+using WelnoRio.Analysis.FilterSet;
+using WelnoRio.Analysis.LibraryAnalysis;
+using WelnoRio.Base;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace WelnoRio.UI.Charts
+{
+    /// <summary>
+    /// Draws the closest-concentration reference spectrum scaled to the user spectrum's area and
+    /// tinted by the overall hit quality index.
+    /// </summary>
+    public class ReferenceSpectraDataVisualizationOverlay: SpectralDataVisualizationOverlay
+    {
+        public ReferenceSpectraDataVisualizationOverlay(RamanSpectrumChart chart, 
+                                                        Analyte analyte, 
+                                                        int selected, 
+                                                        int displayed, 
+                                                        double concentration)
+        {
+            this.SpectrumChart = chart;
+            this.CurrentAnalyte = analyte;
+            this.SelectedAnalyte = selected;
+            this.DisplaySpectrum = displayed;
+            this.Concentration = concentration;
+
+        }
+
+
+        /// <summary>
+        /// Hides the reference spectrum and reports failure, so that no earlier reference stays
+        /// visible.
+        /// </summary>
+        protected bool Fail()
+        {
+            SpectrumChart.ShowReferenceSpectrum(false);
+            return false;;
+        }
+        public override bool Execute(Sequence seq)
+        {
+
+            if (!Enabled)
+            { return false; }
+
+            List<CompressedSpectrum> spectra;
+
+            if(CurrentAnalyte is MultiAnalyte)
+            {
+                var ma = CurrentAnalyte as MultiAnalyte;
+                spectra = ma.AnalyteList[SelectedAnalyte].Spectra;
+            }
+            else
+            {
+                spectra = CurrentAnalyte?.Spectra;
+            }
+
+
+            if (spectra == null || spectra.Count == 0 || seq.Count == 0)
+            {
+                return Fail();
+            }
+            // The user data is background-subtracted and normalized first, so the scale factor is
+            // taken from processed intensities.
+            var refboi = new SpectralFilterSet(seq);
+            refboi.Add(new BackgroundSubtractionFilter());
+
+            refboi.Add(new NormalizeWavenumbersSpectralFilter(seq));
+
+            refboi.Process();
+
+
+            var CompSpectrum = spectra.ClosestSpectrumByConcentration(Concentration);
+
+            // References with fewer than 5 data points are rejected before any scaling.
+            if (CompSpectrum == null || CompSpectrum.Data.Count < 5)
+            {
+                return Fail();
+            }
+
+ 
+            var Sequence = CompSpectrum.GetSequence();
+            // Scaling by sum1 / sum2 matches the reference's total intensity to the displayed user
+            // spectrum. For example, 2000 / 500 multiplies the reference by 4.
+            var sum1 = refboi.output.m_spectraData[DisplaySpectrum-1].m_sData.Sum();
+            var sum2 = Sequence.m_spectraData[0].m_sData.Sum();
+            var scalingboi = new SpectralFilterSet(Sequence);
+            scalingboi.Add(new ScalingFilter(sum1 / sum2));
+            scalingboi.Process();
+
+
+            var RangeIndecies = CompSpectrum.GetRange();
+            var HqiLevels = CompSpectrum.GetQualityLevels();
+            var UserSeq = seq.Take(DisplaySpectrum - 1);
+
+            try
+            {
+                var HQI = HitQualityIndex.HQI(UserSeq, Sequence, (int)RangeIndecies[0], (int)RangeIndecies[1], CurrentAnalyte.FilterSet, false);
+
+                // The chart is updated only after the HQI has been computed, so a throw leaves the
+                // earlier chart state untouched while Execute still returns true.
+                this.SpectrumChart.InitializeReferenceSpectrum();
+
+                this.SpectrumChart.SetReferenceSequence(scalingboi.output);
+
+                this.SpectrumChart.SetReferenceLevels(HqiLevels[0], HqiLevels[1]);
+                this.SpectrumChart.SetReferenceColor(HQI, RangeIndecies[0], RangeIndecies[1]);
+
+                this.SpectrumChart.ShowReferenceSpectrum(true);
+            }
+            catch (Exception e)
+            {
+                var stringtorefute = e.Message;
+            }
+
+            
+            return true;
+        }
+    }
+
+
+}
