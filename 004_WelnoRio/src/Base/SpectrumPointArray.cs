@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Text;
 using WelnoRio.DataStructures;
 
 namespace WelnoRio.Base
@@ -28,6 +29,30 @@ namespace WelnoRio.Base
         {
             m_sData = s;
             m_nWavenumbers = wn;
+        }
+
+        /// <summary>
+        /// Reads the text form that ToString writes (one "wn,d" point per line), as stored in a
+        /// database blob.
+        /// </summary>
+        public SpectrumPointArray(byte[] buffer) : this()
+        {
+            foreach (var strLine in Encoding.UTF8.GetString(buffer ?? new byte[0]).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var sp = SpectrumPoint.Parse(strLine);
+                if (sp != null)
+                {
+                    m_nWavenumbers.Add(sp.wn);
+                    m_sData.Add(sp.d);
+                }
+            }
+        }
+
+        public int SpectrumId { get; set; }
+
+        public override string ToString()
+        {
+            return string.Join("\n", m_sData.Select((d, i) => new SpectrumPoint(m_nWavenumbers[i], d).ToString()));
         }
 
         public List<double> Wavenumbers

@@ -29,6 +29,11 @@ namespace WelnoRio.Helpers
             return array.ToArray().ToCsvArray(format);
         }
 
+        public static string ToStringWithSignificantFigures(this double value, int figures)
+        {
+            return Formatters.ToStringWithSignificantFigures(value, figures);
+        }
+
         public static string ToSqlString(this DateTime dt)
         {
             // The time of day is dropped, and only the date part is kept.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace WelnoRio.Helpers
 {
@@ -16,6 +17,24 @@ namespace WelnoRio.Helpers
 
         public static double Stdev(this double[] array) { 
             return DataAnalysis.StandardDeviation(new List<double>(array));
+        }
+
+        public static List<double> Clone(this List<double> list)
+        {
+            return new List<double>(list);
+        }
+
+        /// <summary>
+        /// Absolute wavenumbers (cm-1) to wavelengths (nm), and back: x -> 1e7 / x.
+        /// </summary>
+        public static IEnumerable<double> WavenumbersToWavelengths(this IEnumerable<double> wavenumbers)
+        {
+            return wavenumbers.Select(wn => 1e7 / wn);
+        }
+
+        public static IEnumerable<double> WavelengthsToWavenumbers(this IEnumerable<double> wavelengths)
+        {
+            return wavelengths.Select(nm => 1e7 / nm);
         }
 
         public static double Square(this double d)

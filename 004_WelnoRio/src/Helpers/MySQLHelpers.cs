@@ -3,9 +3,9 @@ using System.Collections.Generic;
 
 namespace WelnoRio.Helpers
 {
-    public class MySQLHelpers
+    public static class MySQLHelpers
     {
-        public static string DictionaryToSQL(Dictionary<string, string> dict)
+        public static string DictionaryToSQL(this Dictionary<string, string> dict)
         {
             // Builds "(k1,k2) VALUES ('v1','v2')". Keys are inserted unescaped, while values are
             // escaped. Null or empty values become ''.

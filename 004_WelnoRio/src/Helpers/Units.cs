@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace WelnoRio.Helpers
 {
-    public class Units
+    public static class Units
     {
         /// <summary>
         /// Each scale converts a fraction to the named unit. For example, 0.002 times ppm's 1e6
@@ -45,7 +46,7 @@ namespace WelnoRio.Helpers
             {"uL", 0.000001}
         };
 
-        public static double Scale(string strUnits)
+        public static double Scale(this string strUnits)
         {
             // Unknown units, and keys that differ in case, scale by 1.
             if (!AvailableUnits.ContainsKey(strUnits))
@@ -54,6 +55,15 @@ namespace WelnoRio.Helpers
             }
 
             return AvailableUnits[strUnits];
+        }
+
+        /// <summary>
+        /// The unit names of a kind: "Mass", "Volume", otherwise concentration units.
+        /// </summary>
+        public static List<string> GetAvailableUnits(string strType)
+        {
+            var units = strType == "Mass" ? Mass : strType == "Volume" ? Volume : AvailableUnits;
+            return units.Keys.ToList();
         }
     }
 }
