@@ -57,7 +57,7 @@ namespace WelnoRio.Analysis {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Invalid Analyte File Format.
+        ///   Looks up a localized string similar to Invalid Analyte File Format: {0}.
         /// </summary>
         internal static string InvalidAnalyteFileFormat {
             get {

@@ -5,7 +5,6 @@ using System.Linq;
 using WelnoRio.Analysis.FilterSet;
 using WelnoRio.Analysis.Filters;
 using WelnoRio.Analysis.Decomposition;
-using WelnoRio.Analysis.ClassicLeastSquares;
 
 namespace WelnoRio.Analysis
 {

@@ -20,7 +20,7 @@ namespace WelnoRio.Analysis.Analytes
     [XmlInclude(typeof(MultiAnalyte))]
     [XmlInclude(typeof(UvVisPeakAnalyte))]
     [Serializable]
-	public class Analyte : AnalyteBase, IAnalyteArithmetic, IDatabaseSerialization<Analyte>, ICheckFormat
+	public class Analyte : AnalyteBase, IAnalyteArithmetic, IDatabaseSerialization<Analyte>, WelnoRio.Base.ICheckFormat
     {
         private const String FileKeyword = "FILE_KEYWORD_PLACEHOLDER";
 
@@ -146,7 +146,7 @@ namespace WelnoRio.Analysis.Analytes
 		{
             // New analytes start valid with an empty filter set and spectra list, so CheckFormat
             // reports the missing content rather than throwing on null.
-            SpectrometerSettings = new SpectrometerParameters(1000, 1, true, false, SpectrometerParameters.PowerLevelEnum.Full, false);
+            SpectrometerSettings = new SpectrometerParameters(1000, 1, true, false, SpectrometerParameters.PowerLevelEnum.HIGH, false);
 
 			m_bValid = true;
 

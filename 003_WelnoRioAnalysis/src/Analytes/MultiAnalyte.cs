@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using WelnoRio.Analysis.FilterSet;
-using WelnoRio.Analysis.Interfaces;
 using WelnoRio.Base;
 using WelnoRio.DataStructures;
 using WelnoRio.Helpers;

@@ -65,7 +65,7 @@ namespace WelnoRio.Analysis.Analytes
 
     private void AddSingleAnalyteResult(Sequence seq, Analyte an, string error)
     {
-      var result = new SingleAnalyteResult(an: an, seq: seq, userScaling: UserScalingFactor, error: error);
+      var result = new SingleAnalyteResult(an, seq, UserScalingFactor, error);
       Items.Add(result);
       LastItemsAdded.Add(result);
     }

@@ -37,6 +37,14 @@ namespace WelnoRio.Analysis.FilterSet
             input = seq.DeepCopy();
         }
 
+        /// <summary>
+        /// The spectrum of the cartridge material.
+        /// </summary>
+        protected virtual CompressedSpectrum CartridgeReference
+        {
+            get { return ReferenceSpectra.POLYCARB; }
+        }
+
         protected override bool Execute()
         {
             // The same 1270–1580 window and break points are applied to both the reference and the
@@ -47,7 +55,7 @@ namespace WelnoRio.Analysis.FilterSet
 
             // The polycarbonate reference goes through the same background and wavenumber steps as
             // the sample before it becomes the comparison spectrum.
-            SpectralFilterSet filterOil = new SpectralFilterSet(ReferenceSpectra.POLYCARB.GetSequence());
+            SpectralFilterSet filterOil = new SpectralFilterSet(CartridgeReference.GetSequence());
             filterOil.Add(new BackgroundSubtractionFilter());
             filterOil.Add(new NormalizeWavenumbersSpectralFilter(nMin, nMax));
             filterOil.Add(new PiecewiseLinearBackgroundSubtractionFilter(rfBreaks));

@@ -107,7 +107,7 @@ namespace WelnoRio.Analysis.FilterSet
             }
         }
 
-        public override void FixFormat()
+        public override SpectralFilter FixFormat()
         {
             throw new NotImplementedException("ReferencePeaksDetectionFilter");
         }

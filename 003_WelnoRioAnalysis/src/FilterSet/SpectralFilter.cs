@@ -145,8 +145,9 @@ namespace WelnoRio.Analysis.FilterSet
         }
 
         //! Does nothing, should be overridden if needed
-        public virtual void FixFormat()
+        public virtual SpectralFilter FixFormat()
         {
+            return null;
         }
 
         #endregion

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using WelnoRio.Base;
+using WelnoRio.Helpers;
 
 namespace WelnoRio.Analysis.FilterSet
 {

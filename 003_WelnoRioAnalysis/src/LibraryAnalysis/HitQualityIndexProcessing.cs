@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WelnoRio.Base;
+using WelnoRio.Helpers;
 using WelnoRio.Analysis.FilterSet;
 
 namespace WelnoRio.Analysis.LibraryAnalysis
