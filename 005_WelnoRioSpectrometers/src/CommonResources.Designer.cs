@@ -66,6 +66,15 @@ namespace WelnoRio.Spectrometers {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to This spectrometer cannot focus.
+        /// </summary>
+        public static string CannotFocusSpectrometer {
+            get {
+                return ResourceManager.GetString("CannotFocusSpectrometer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///    Looks up a localized string similar to Error reading spectrometer response.
         /// </summary>
         public static string GeneralReadError {
@@ -94,7 +103,7 @@ namespace WelnoRio.Spectrometers {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Integration time must be a number between 0 and 1000.
+        ///   Looks up a localized string similar to Integration time must be a number between {0} and {1}.
         /// </summary>
         public static string ValidationIntegrationTime {
             get {

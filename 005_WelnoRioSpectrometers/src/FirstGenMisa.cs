@@ -66,7 +66,7 @@ namespace WelnoRio.Spectrometers
 
             m_bCalibrated = false;
 
-            ParseSerialNumber();
+            m_strSerialNumber = ParseSerialNumber();
             ReadCalibration();
 
             if (!m_bCalibrated)

@@ -12,7 +12,7 @@ namespace WelnoRio.Spectrometers
     /// frame.
     /// </summary>
     [Serializable]
-    public class Hamamatsu_C13560 : Spectrometer
+    public class Hamamatsu_C13560 : Spectrometer, IFocusableSpectrometer
     {
         [XmlIgnore]
         public override int WavenumberStart { get { return 300; } }

@@ -19,7 +19,7 @@ namespace WelnoRio.Spectrometers
     /// Driver for the Misa model; talks to the device over the serial port with text commands and
     /// reads binary spectra plus a trailing SHA-1 hex hash.
     /// </summary>
-    public class Misa : SnRI
+    public class Misa : SnRI, IFocusableSpectrometer
     {
         #region Constructors
 
@@ -223,8 +223,7 @@ namespace WelnoRio.Spectrometers
 
             // Get spectrometer serial number.
             m_bCalibrated = false;
-            // The return value is not kept here.
-            ParseSerialNumber();
+            m_strSerialNumber = ParseSerialNumber();
 
             // On this class ReadCalibration does nothing, so m_bCalibrated stays false and
             // Calibrate always runs.

@@ -9,7 +9,7 @@ namespace WelnoRio.Spectrometers
     /// <summary>
     /// DeltaNu variant with a 2048-pixel detector; shutter commands depend on the firmware version.
     /// </summary>
-    public class ReporteR : DeltaNu
+    public class ReporteR : DeltaNu, IFocusableSpectrometer
     {
         #region Properties
 

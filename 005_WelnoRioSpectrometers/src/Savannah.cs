@@ -150,7 +150,7 @@ namespace WelnoRio.Spectrometers
       // Cleared first so that only a successful ReadCalibration can prevent the fallback Calibrate
       // below.
       m_bCalibrated = false;
-      ParseSerialNumber();
+      m_strSerialNumber = ParseSerialNumber();
       // Read whatever calibration data is stored with the Misa.
       ReadCalibration();
 

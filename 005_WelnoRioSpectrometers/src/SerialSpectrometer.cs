@@ -131,7 +131,7 @@ namespace WelnoRio.Spectrometers
                             
                             if (idDictionary != null && idDictionary.ContainsKey("type") && idDictionary["type"] == "ReporteR")
                             {
-                                obj = Activator.CreateInstance(typeof(ReporteR)); // now know it's a ReporteR
+                                spec = (SerialSpectrometer)(obj = Activator.CreateInstance(typeof(ReporteR))); // now know it's a ReporteR
                             }
 
                             log.Info($"... {obj.GetType()} " +

@@ -37,7 +37,7 @@ namespace WelnoRio.Communications
         public List<string> DataFiles { get; set; }
         public List<string> Except { get; set; }
 
-        public List<SpectralFilterParameterVariation> Variations { get; set; }
+        public List<SpectralFilterParameterVariation> Variations { get; set; } = new List<SpectralFilterParameterVariation>();
         private List<SpectralFilterParameterVariation> ActiveVariations => Variations?.Where(v => v.Active).ToList();
 
         public int MaximumEntries { get; set; } =100;
@@ -53,7 +53,7 @@ namespace WelnoRio.Communications
         /// <summary>
         /// Metadata keys to write to the output file
         /// </summary>
-        public List<string> AdditionalMetadataOutput { get; set; }
+        public List<string> AdditionalMetadataOutput { get; set; } = new List<string>();
 
         public delegate VariationDataSet DataAnalysisTask(int s1, int s2);
 
@@ -104,7 +104,7 @@ namespace WelnoRio.Communications
                 for (int i = 0; i < dataAnalysisThreads.Length; i++)
                 {
                     var results = dataAnalysisThreads[i]?.Result?[VariationDataSet.DefaultVariationName];
-                    if (results != null)
+                    if (results?.Count > 0)
                     {
                         arrays.Add(results);
                         if (!HeaderWritten)
@@ -131,7 +131,7 @@ namespace WelnoRio.Communications
                     for (int i = 0; i < dataAnalysisThreads.Length; i++)
                     {
                         var results = dataAnalysisThreads[i]?.Result?[variation.DictionaryName];
-                        if (results != null)
+                        if (results?.Count > 0)
                         {
                             arrays.Add(results);
                             if (!HeaderWritten)

@@ -46,9 +46,21 @@ namespace WelnoRio.UI {
             }
         }
         
+        public static string AnalyteVersion {
+            get {
+                return ResourceManager.GetString("AnalyteVersion", resourceCulture);
+            }
+        }
+        
         public static string ApplicationSettingsNotFound {
             get {
                 return ResourceManager.GetString("ApplicationSettingsNotFound", resourceCulture);
+            }
+        }
+        
+        public static string Average {
+            get {
+                return ResourceManager.GetString("Average", resourceCulture);
             }
         }
         
@@ -88,9 +100,21 @@ namespace WelnoRio.UI {
             }
         }
         
+        public static string Cartridge {
+            get {
+                return ResourceManager.GetString("Cartridge", resourceCulture);
+            }
+        }
+        
         public static string CartridgeSerialNumber {
             get {
                 return ResourceManager.GetString("CartridgeSerialNumber", resourceCulture);
+            }
+        }
+        
+        public static string CollectedWith {
+            get {
+                return ResourceManager.GetString("CollectedWith", resourceCulture);
             }
         }
         
@@ -112,6 +136,12 @@ namespace WelnoRio.UI {
             }
         }
         
+        public static string ExposureTime {
+            get {
+                return ResourceManager.GetString("ExposureTime", resourceCulture);
+            }
+        }
+        
         public static string HQIMatch {
             get {
                 return ResourceManager.GetString("HQIMatch", resourceCulture);
@@ -127,6 +157,12 @@ namespace WelnoRio.UI {
         public static string IntegrationTimeFormat {
             get {
                 return ResourceManager.GetString("IntegrationTimeFormat", resourceCulture);
+            }
+        }
+        
+        public static string InvalidCalibration {
+            get {
+                return ResourceManager.GetString("InvalidCalibration", resourceCulture);
             }
         }
         
@@ -155,6 +191,18 @@ namespace WelnoRio.UI {
             }
         }
         
+        public static string Notes {
+            get {
+                return ResourceManager.GetString("Notes", resourceCulture);
+            }
+        }
+        
+        public static string On {
+            get {
+                return ResourceManager.GetString("On", resourceCulture);
+            }
+        }
+        
         public static string PeakLocations {
             get {
                 return ResourceManager.GetString("PeakLocations", resourceCulture);
@@ -165,6 +213,12 @@ namespace WelnoRio.UI {
             get {
                 object obj = ResourceManager.GetObject("polystyrene", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        public static string Reports {
+            get {
+                return ResourceManager.GetString("Reports", resourceCulture);
             }
         }
         
@@ -252,6 +306,12 @@ namespace WelnoRio.UI {
             }
         }
         
+        public static string Summary {
+            get {
+                return ResourceManager.GetString("Summary", resourceCulture);
+            }
+        }
+        
         public static string TimeFormat {
             get {
                 return ResourceManager.GetString("TimeFormat", resourceCulture);
@@ -285,6 +345,12 @@ namespace WelnoRio.UI {
         public static string ValidationSpectralCount {
             get {
                 return ResourceManager.GetString("ValidationSpectralCount", resourceCulture);
+            }
+        }
+        
+        public static string Version {
+            get {
+                return ResourceManager.GetString("Version", resourceCulture);
             }
         }
     }

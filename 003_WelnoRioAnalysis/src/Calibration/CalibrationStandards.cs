@@ -32,7 +32,7 @@ namespace WelnoRio.Analysis.Calibration
     {
         public PolystyreneFourPoint()
         {
-            CalibrationStandardData.Set(this, "Polystyrene (4 points)", new[] { 620.9, 1001.4, 1031.8, 1602.3 },
+            CalibrationStandardData.Set(this, "Polystyrene (4 points)", new[] { 620.9, 1001.4, 1450.5, 1602.3 },
                 CalibrationStandardData.PolystyreneBands, CalibrationStandardData.PolystyreneHeights);
         }
     }
@@ -67,9 +67,9 @@ namespace WelnoRio.Analysis.Calibration
     {
         public PhenylboronicAcid()
         {
-            CalibrationStandardData.Set(this, "Phenylboronic acid", new[] { 618.5, 1000.9, 1027.4, 1599.5 },
-                new[] { 618.5, 1000.9, 1027.4, 1185.0, 1599.5, 3060.0 },
-                new[] { 0.2, 1.0, 0.4, 0.2, 0.5, 0.6 });
+            CalibrationStandardData.Set(this, "Phenylboronic acid", new[] { 618.5, 707.0, 1000.9, 1599.5 },
+                new[] { 618.5, 707.0, 1000.9, 1027.4, 1185.0, 1599.5, 3060.0 },
+                new[] { 0.2, 0.15, 1.0, 0.4, 0.2, 0.5, 0.6 });
             SuggestedIntegrationTime = 2000;
         }
     }

@@ -10,12 +10,15 @@ namespace WelnoRio.Analysis.Fitting
         /// <summary>
         /// Least-squares polynomial of the given order through (x, y); coefficients lowest order
         /// first, so y = c[0] + c[1] x + c[2] x^2 + ... The fit is done on x centred and scaled to
-        /// [-1, 1] for conditioning and expanded back. A fit whose normal matrix is singular to
-        /// dblDigits decimal digits throws ArgumentException.
+        /// [-1, 1] for conditioning and expanded back. Too few distinct points for the order (a
+        /// normal matrix singular to dblDigits decimal digits) give NaN coefficients.
         /// </summary>
         public static void PolynomialFit(List<double> x, List<double> y, int nOrder, out double[] coeff, double dblDigits = 15)
         {
             int nTerms = nOrder + 1;
+            coeff = Enumerable.Repeat(double.NaN, nTerms).ToArray();
+            if (x.Count < nTerms)
+                return;
             double dblMean = x.Average();
             double dblScale = x.Max(d => Math.Abs(d - dblMean));
             if (dblScale == 0.0)
@@ -36,7 +39,7 @@ namespace WelnoRio.Analysis.Fitting
 
             double dblMaxDiagonal = Enumerable.Range(0, nTerms).Max(i => a[i, i]);
             if (Enumerable.Range(0, nTerms).Any(i => a[i, i] < dblMaxDiagonal * Math.Pow(10, -dblDigits)))
-                throw new ArgumentException("Too few distinct points for the polynomial order");
+                return;
 
             double[] c = null;
             new LUdcmp(a).solve(b, ref c);

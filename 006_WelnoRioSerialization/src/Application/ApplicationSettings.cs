@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using WelnoRio.Spectrometers;
-using WelnoRio.Analysis.Reagents;
 using WelnoRio.Analysis.Analytes;
 using WelnoRio.DataStructures;
 

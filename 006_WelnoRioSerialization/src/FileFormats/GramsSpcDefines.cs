@@ -159,6 +159,14 @@ namespace WelnoRio.Serialization.FileFormats
         /// </summary>
         public struct SPCHeader
         {
+            /// <summary>
+            /// The fxtype codes of the X axis units.
+            /// </summary>
+            public enum XUnitByteCode : byte
+            {
+                Wavenumbers = XWAVEN
+            }
+
             public byte ftflgs, Version, fexper;
             /// <summary>
             /// This field is marshalled as a one-byte ANSI char, so together with the three bytes

@@ -54,6 +54,7 @@ namespace WelnoRio.Serialization.Reports
         public Report(string strFilename)
         {
             OutputFilename = strFilename;
+            ReportFontResolver.Install();
 
             // Probe font: if constructing it throws, the fallback family is used for every font
             // built below.

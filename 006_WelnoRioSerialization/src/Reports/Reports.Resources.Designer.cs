@@ -69,7 +69,7 @@ namespace WelnoRio.Serialization.Reports {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data Aquisition Settings.
+        ///   Looks up a localized string similar to Data Acquisition Settings.
         /// </summary>
         internal static string DataAquisitionSettings {
             get {
@@ -151,7 +151,7 @@ namespace WelnoRio.Serialization.Reports {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to oVIA Report.
+        ///   Looks up a localized string similar to WelnoRio Report.
         /// </summary>
         internal static string ReportTitle {
             get {

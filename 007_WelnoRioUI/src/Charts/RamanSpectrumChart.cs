@@ -22,7 +22,7 @@ namespace WelnoRio.UI.Charts
     /// </summary>
     [Serializable]
     [DesignerCategory(category: "Code")]
-    public class RamanSpectrumChart : Chart
+    public class RamanSpectrumChart : PopoutableChart
     {
         public string m_strDataPath;
         public SpectrumChartColors ColorData;
@@ -78,6 +78,10 @@ namespace WelnoRio.UI.Charts
             m_cbAnalyteAnnotationDropdown.SelectedIndexChanged += new EventHandler(this.AnalyteAnnotationComboBox_SelectedIndexChanged);
             Controls.Add(m_cbAnalyteAnnotationDropdown);
         }
+        public string DefaultSeriesName => m_strDefaultSeriesName;
+        public string RawDataSeriesName => m_strSplineSeries;
+        public string DefaultBackgroundSeriesName => "bkg";
+
         public List<double> Wavenumbers
         {
             get => m_dblXValues;
@@ -497,6 +501,12 @@ namespace WelnoRio.UI.Charts
             InterferenceOverlaySeries.DisplayNameAnnotation.AnchorDataPoint = InterferenceOverlaySeries.Points.First();
         }
         public void HideInterferenceSpectrum() => InterferenceOverlaySeries.Enabled = false;
+
+        /// <summary>
+        /// Shows or hides the default (processed) series.
+        /// </summary>
+        public void ShowBaseSpectrum() => Series[m_strDefaultSeriesName].Enabled = true;
+        public void HideBaseSpectrum() => Series[m_strDefaultSeriesName].Enabled = false;
 
         #endregion
 
@@ -957,7 +967,7 @@ namespace WelnoRio.UI.Charts
         /// Adds every spectrum in the sequence as an overlay and returns the prefix used, or an
         /// empty string for a null sequence. White means "use the default colour".
         /// </summary>
-        public string AddOverlay(Sequence seq, System.Drawing.Color color, string strName = null)
+        public string AddSequence(Sequence seq, System.Drawing.Color color, string strName = null)
         {
             if (seq == null)
             {
@@ -1031,7 +1041,7 @@ namespace WelnoRio.UI.Charts
         /// Matching is by substring, so every series, overlay and display item whose name contains
         /// the prefix is removed.
         /// </summary>
-        public void RemoveOverlay(string strPrefix)
+        public void RemoveSeries(string strPrefix)
         {
             foreach (var series in Series.Where(series => series.Name.Contains(strPrefix)).ToArray())
             {

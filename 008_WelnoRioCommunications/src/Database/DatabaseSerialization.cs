@@ -8,7 +8,6 @@ using WelnoRio.Analysis;
 using WelnoRio.Helpers;
 using System.Runtime.Caching;
 using System.Threading.Tasks;
-using WelnoRio.Analysis.Dat;
 using WelnoRio.Analysis.Analytes;
 using WelnoRio.DataStructures;
 

@@ -12,6 +12,8 @@ namespace WelnoRio.Communications.Database
         private static readonly int ERROR_ID = -1;
 
         private DatabaseServer m_dbServer = null;
+        private int m_nLastInsertID = ERROR_ID;
+        private MySqlConnection m_connTransaction;
         private bool m_bSuppressErrorMessages;
         public bool SuppressErrorMessages
         {
@@ -106,24 +108,30 @@ namespace WelnoRio.Communications.Database
                 return false;
             }
 
-            using (MySqlConnection connection = new MySqlConnection(GetConnectionString()))
+            // Inside a transaction every statement runs on the transaction's connection.
+            MySqlConnection connection = m_connTransaction ?? new MySqlConnection(GetConnectionString());
+            try
             {
-                try
-                {
+                if (connection.State != ConnectionState.Open)
                     connection.Open();
-                    MySqlCommand command = new MySqlCommand(strQuery, connection);
-                    command.ExecuteNonQuery();
-                }
-                catch (MySqlException e)
-                {
-                    Console.WriteLine("SQL error: " + e.Message);
-                    return false;
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine("ERROR: " + e.Message);
-                    return false;
-                }
+                MySqlCommand command = new MySqlCommand(strQuery, connection);
+                command.ExecuteNonQuery();
+                m_nLastInsertID = (int)command.LastInsertedId;
+            }
+            catch (MySqlException e)
+            {
+                Console.WriteLine("SQL error: " + e.Message);
+                return false;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("ERROR: " + e.Message);
+                return false;
+            }
+            finally
+            {
+                if (connection != m_connTransaction)
+                    connection.Dispose();
             }
 
             return true;
@@ -221,64 +229,45 @@ namespace WelnoRio.Communications.Database
         }
 
         /// <summary>
-        /// LAST_INSERT_ID is per connection, and this opens a fresh one, so it reflects no insert
-        /// done through RunNonQuery or RunScalar.
+        /// The id that the last RunNonQuery insert generated, taken on that insert's own
+        /// connection (LAST_INSERT_ID is per connection).
         /// </summary>
         public override int GetLastInsertID()
         {
-            int lastID = ERROR_ID;
-            using (MySqlConnection connection = new MySqlConnection(GetConnectionString()))
-            {
-                try
-                {
-                    connection.Open();
-
-                    using (MySqlCommand cmd = new MySqlCommand("SELECT LAST_INSERT_ID();", connection))
-                    {
-                        MySqlDataReader rdr = cmd.ExecuteReader();
-                        while (rdr.Read())
-                        {
-                            lastID = rdr.GetInt32(0);
-                        }
-                        rdr.Close();
-                    }
-                }
-                catch (MySqlException e)
-                {
-                    Console.WriteLine("SQL error " + e.Message);
-                    return ERROR_ID;
-                }
-                catch (Exception)
-                {
-                    return ERROR_ID;
-                }
-            }
-            return lastID;
+            return m_nLastInsertID;
         }
 
 
         /// <summary>
-        /// Each statement runs on its own pooled connection, so this transaction does not span
-        /// later queries issued through this class.
+        /// Holds one connection until the commit or rollback, so the transaction spans the
+        /// statements run in between.
         /// </summary>
         public override void StartTransaction()
         {
+            m_connTransaction = new MySqlConnection(GetConnectionString());
             RunNonQuery("START TRANSACTION;");
         }
 
         public override void CommitTransaction()
         {
             RunNonQuery("COMMIT;");
+            EndTransaction();
+        }
+
+        private void EndTransaction()
+        {
+            m_connTransaction?.Dispose();
+            m_connTransaction = null;
         }
 
         /// <summary>
-        /// Returns 0 on success and 1 on failure, the reverse of the bool convention used
-        /// elsewhere.
+        /// Returns ERROR_ID, the result of the write that is rolled back.
         /// </summary>
         public override int RollbackTransaction()
         {
-            bool bSuccess = RunNonQuery("ROLLBACK;");
-            return (bSuccess ? 0 : 1);
+            RunNonQuery("ROLLBACK;");
+            EndTransaction();
+            return ERROR_ID;
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
-namespace WelnoRio.DataStructures
+namespace WelnoRio.Base
 {
     /// <summary>
     /// A dictionary that XmlSerializer can write and read (as item/key/value elements) and that
