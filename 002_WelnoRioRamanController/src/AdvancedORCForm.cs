@@ -18,7 +18,6 @@ using WelnoRio.Analysis.Analytes;
 using WelnoRio.Analysis.FilterSet;
 using WelnoRio.Analysis.LibraryAnalysis;
 using WelnoRio.Base;
-using WelnoRio.Base.Interface;
 using WelnoRio.Communications.Database;
 using WelnoRio.Communications.Updater;
 using WelnoRio.DataStructures;

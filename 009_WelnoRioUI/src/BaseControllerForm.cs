@@ -11,13 +11,12 @@ using Microsoft.Win32;
 using WelnoRio.Analysis.Analytes;
 using WelnoRio.Analysis.FilterSet;
 using WelnoRio.Base;
-using WelnoRio.Base.Extensions;
 using WelnoRio.Base.Manuals;
 using WelnoRio.Serialization.Application;
 using WelnoRio.Serialization.FileFormats;
+using WelnoRio.Serialization.Reports;
 using WelnoRio.Spectrometers;
 using WelnoRio.Spectrometers.Serialization;
-using WelnoRio.UI.Analysis;
 using WelnoRio.UI.Charts;
 using WelnoRio.UI.Manuals;
 using WelnoRio.DataStructures;
@@ -31,6 +30,7 @@ namespace WelnoRio.UI
 		protected static string S_strProgramDataPath = BaseApplicationSettings.ApplicationSettingsPath;
 
 		protected ApplicationSettings m_appSettings;
+		protected ApplicationSettings OrcApplicationSettings { get => m_appSettings; set => m_appSettings = value; }
 
 		protected string m_strCurrentDataPath;
 		protected SpectrometerList m_spectrometerList;
@@ -45,10 +45,14 @@ namespace WelnoRio.UI
 		protected int m_nEstimatedMilliseconds = 0;
 
 		protected virtual WelnoRio.Spectrometers.Spectrometer spectrometer { get; set; }
+		protected WelnoRio.Spectrometers.Spectrometer CurrentSpectrometer { get => spectrometer; set => spectrometer = value; }
 
-		protected int m_nSpectraToTake = 1;
+		// A field, since the main window reads the count into it with int.TryParse(..., out).
+		protected int NumberSpectraToTake = 1;
+		protected int m_nSpectraToTake { get => NumberSpectraToTake; set => NumberSpectraToTake = value; }
 		protected int m_nStartingSpectraToTake = 1;
 		protected bool m_bFocusing = false;
+		protected bool IsFocusing { get => m_bFocusing; set => m_bFocusing = value; }
 		protected bool m_dbTestFlag = false;
 
 		#region BackgroundWork Member Variables
@@ -382,7 +386,7 @@ namespace WelnoRio.UI
 			}
 			else if (strExtesion == BaseResources.ReportFileExtension)
 			{
-				sp = Sequence.FromXml(Reports.GetSequenceXml(strFileName));
+				sp = Sequence.FromXml(Report.GetSequenceXml(strFileName));
 			}
 
 			if (sp != null)

@@ -5,8 +5,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using WelnoRio.Hardware.Spectrometer;
-using WelnoRio.Analysis.LibraryAnalysis.SearchAlgorithm;
 using WelnoRio.Base;
 using WelnoRio.Serialization.Application;
 
@@ -63,7 +61,7 @@ namespace WelnoRio.UI
             {
                 // Only the library list is cleared; the available list keeps its names.
                 m_lbCurrentSpectra.Items.Clear();
-                m_lib = WelnoRio.Analysis.LibraryAnalysis.Library.Deserialize(fileDlg.FileName);
+                m_lib = WelnoRio.Analysis.LibraryAnalysis.Library.Load(fileDlg.FileName);
 
                 foreach (string name in m_lib.Items.Select(s => s.Name))
                 {

@@ -10,7 +10,7 @@ namespace WelnoRio.Helpers
     /// </summary>
     public static class XmlStringSerialization
     {
-        public static string Serialize<T>(T input, bool bIndent = false)
+        public static string Serialize<T>(this T input, bool bIndent = false)
         {
             var serializer = new XmlSerializer(typeof(T));
             using (var stringWriter = new StringWriter())

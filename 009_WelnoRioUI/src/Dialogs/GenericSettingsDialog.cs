@@ -10,7 +10,6 @@ using System.Timers;
 
 using WelnoRio.Analysis.Calibration;
 using WelnoRio.Base;
-using WelnoRio.Hardware.Spectrometer;
 using WelnoRio.Spectrometers;
 using WelnoRio.Helpers;
 using WelnoRio.UI.Dialogs.Calibration;
@@ -298,7 +297,7 @@ namespace WelnoRio.UI.Dialogs
                 {
                     if (m_appSettings.Spectrometer != null)
                     {                        
-                        m_cbSpectrometerPower.SelectedValue = m_appSettings.Spectrometer.PowerLevel;
+                        m_cbSpectrometerPower.SelectedIndex = m_appSettings.Spectrometer.PowerLevel;
                     }
                     else
                     {

@@ -6,7 +6,6 @@ using WelnoRio.Helpers;
 using WelnoRio.Serialization.Application;
 using WelnoRio.Spectrometers;
 using WelnoRio.UI.Charts;
-using WelnoRio.UI.Wizards.ValidationWizard;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
