@@ -40,7 +40,7 @@ namespace WelnoRio.Tests
             settings.PrepareFileSystem();
             string strAnalyte = Path.Combine(ApplicationSettings.AnalytesPath, "water.xml");
             File.WriteAllText(strAnalyte, AnalysisTests.AnalyteXml);
-            settings.LastAnalyte = "Water";
+            settings.LastAnalyte = "Water [1.0.0]";
             settings.Spectrometer = new Hamamatsu_C13560 { Calibration = UsbUnitCalibration, CalibrationTime = DateTime.Now };
             configure?.Invoke(settings);
             settings.Serialize();
@@ -183,6 +183,19 @@ namespace WelnoRio.Tests
                 return false;
             button.PerformClick();
             return true;
+        }
+
+        /// <summary>
+        /// Answers an open or save file dialog with the path: types it in the file name box and
+        /// presses Open or Save.
+        /// </summary>
+        internal static bool ChooseFile(Form form, string strPath)
+        {
+            var nameBox = AllControls(form).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+            if (nameBox == null)
+                return false;
+            nameBox.Text = strPath;
+            return Press(form, "Save") || Press(form, "Open");
         }
 
         internal static IEnumerable<Control> AllControls(Control parent)

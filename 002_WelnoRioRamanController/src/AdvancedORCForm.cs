@@ -1230,9 +1230,11 @@ namespace WelnoRio.RamanController {
             var files = (string[])e.Data.GetData(DataFormats.FileDrop);
 
             foreach (var file in files) {
-                // Each dropped file is tried as an analyte first and otherwise opened as data.
-                // When several analytes are dropped, the last one stays selected.
-                var an = Analyte.Load(file);
+                // Each dropped file is tried as an analyte first and otherwise opened as data
+                // (Load throws InvalidDataException for XML that is not an analyte). When several
+                // analytes are dropped, the last one stays selected.
+                Analyte an = null;
+                try { an = Analyte.Load(file); } catch (InvalidDataException) { }
                 if (an != null) {
                     ApplicationSettings.InstallAnalyteFile(file, false);
                     AnalyteMenu.BuildAnalyteMenuItems(OrcApplicationSettings.LastAnalyte, CurrentSpectrometer.GetType().ToString(), null);

@@ -264,8 +264,7 @@ namespace WelnoRio.UI
 
 				if (MessageBox.Show(Messages.Error(sb.ToString()), CommonResources.InstrumentErrorDialogTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
 				{
-					// A spectrometer found here replaces the fallback and is not initialized in
-					// this method.
+					// A spectrometer found here replaces the fallback; the search initializes it.
 					this.SearchForSpectrometer();
 				}
 			}
@@ -310,6 +309,7 @@ namespace WelnoRio.UI
 				if (MessageBox.Show(sb.ToString(), CommonResources.SpectrometerFound, MessageBoxButtons.YesNo) == DialogResult.Yes)
 				{
 					this.spectrometer = spectrometers.First();
+					this.spectrometer.Initialize();
 					this.ButtonTakeData.BackColor = Control.DefaultBackColor;
 					this.ButtonTakeData.Text = CommonResources.StartDataCollection;
 				}
