@@ -1231,8 +1231,10 @@ namespace WelnoRio.RamanController {
 
             foreach (var file in files) {
                 // Each dropped file is tried as an analyte first and otherwise opened as data.
-                // When several analytes are dropped, the last one stays selected.
-                var an = Analyte.Load(file);
+                // When several analytes are dropped, the last one stays selected. Load throws for
+                // XML that is not an analyte (a saved sequence), which is then opened as data.
+                Analyte an = null;
+                try { an = Analyte.Load(file); } catch (InvalidDataException) { }
                 if (an != null) {
                     ApplicationSettings.InstallAnalyteFile(file, false);
                     AnalyteMenu.BuildAnalyteMenuItems(OrcApplicationSettings.LastAnalyte, CurrentSpectrometer.GetType().ToString(), null);

@@ -349,7 +349,7 @@ namespace WelnoRio.UI
 		{
 			using (OpenFileDialog ofldFD = new OpenFileDialog())
 			{
-				ofldFD.Filter = String.Format("{0}|{1}", BaseResources.WelnoRioXMLFileFilter, BaseResources.SPCExtensionFilter);
+				ofldFD.Filter = String.Format("{0}|{1}|{2}|*{3}", BaseResources.WelnoRioXMLFileFilter, BaseResources.SPCExtensionFilter, CommonResources.Reports, BaseResources.ReportFileExtension);
 				ofldFD.InitialDirectory = m_strCurrentDataPath ?? m_strUserDataPath;
 
 				if (ofldFD.ShowDialog() == DialogResult.OK)

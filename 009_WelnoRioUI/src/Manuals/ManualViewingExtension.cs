@@ -36,7 +36,16 @@ namespace WelnoRio.UI.Manuals
             {
                 PdfDocument document = PdfReader.Open(ms);
                 document.Save(tempFileName);
-                Process.Start(tempFileName);
+                try
+                {
+                    Process.Start(tempFileName);
+                }
+                catch (System.ComponentModel.Win32Exception ex)
+                {
+                    // No viewer could be started (under Linux: no xdg-open); the user is told where
+                    // the manual is instead of the window ending on the exception.
+                    System.Windows.Forms.MessageBox.Show(WelnoRio.Helpers.Messages.Error(ex.Message + Environment.NewLine + tempFileName));
+                }
             };
         }
         
