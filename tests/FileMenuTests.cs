@@ -226,7 +226,6 @@ namespace WelnoRio.Tests
         [Fact]
         public void ManualsMenu_MakesTheManualPdfAndHandsItToTheViewer()
         {
-            ReportFontResolver.Install(); // as Program.Main does
             MainWindow.PrepareSettings();
             var template = new PdfSharp.Pdf.PdfDocument();
             for (int i = 0; i < 3; i++)

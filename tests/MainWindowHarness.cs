@@ -58,6 +58,7 @@ namespace WelnoRio.Tests
         /// </summary>
         internal MainWindow(ApplicationSettings settings = null)
         {
+            WelnoRio.Serialization.Reports.ReportFontResolver.Install();
             Form = new AdvancedORCForm(settings ?? ApplicationSettings.Deserialize());
             Form.Show();
             Pump(300);
