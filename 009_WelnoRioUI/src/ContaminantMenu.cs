@@ -255,9 +255,7 @@ namespace WelnoRio.UI
             }
 
             var tsmiItems = tsmi.DropDownItems;
-            // Only the direct children are looked at, unlike the recursive check and uncheck
-            // methods, so a checked analyte inside a group submenu is not found and an empty
-            // string comes back.
+            // Like the check and uncheck methods, the search goes into the group submenus.
             foreach (var obj in tsmiItems)
             {
                 var item = obj as ToolStripMenuItem;
@@ -268,6 +266,11 @@ namespace WelnoRio.UI
                         // Returns the first checked item in menu order; if several are checked,
                         // the later ones are ignored.
                         return item.Text;
+                    }
+                    var strInGroup = GetCurrentSelectedAnalyteDisplayName(item);
+                    if (strInGroup != string.Empty)
+                    {
+                        return strInGroup;
                     }
                 }
             }

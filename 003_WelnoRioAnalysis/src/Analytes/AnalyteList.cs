@@ -53,7 +53,8 @@ namespace WelnoRio.Analysis.Analytes
     /// </summary>
     public void AddItem(Analyte an, string f) { 
       if (an != null)
-        Items.Add(new AnalyteListItem(an, f));
+        lock (Items)
+          Items.Add(new AnalyteListItem(an, f));
     }
 
     public int LoadAnalyteList(string strPath, string spectrometerTypeName = null, IProgress<int> progress = null)
@@ -62,7 +63,7 @@ namespace WelnoRio.Analysis.Analytes
       {
         var files = Directory.EnumerateFiles(strPath, "*.*", SearchOption.TopDirectoryOnly).Where(s => AnalyteExtensions.Any(ext => ext == Path.GetExtension(s))).ToList();
         var total = files.Count();
-        // Runs LoadAnalyte and AddItem concurrently, so Items.Add is called from several threads.
+        // Runs LoadAnalyte and AddItem concurrently; AddItem adds to Items under a lock.
         // Progress is computed from Items.Count, which skips rejected files and may not reach 100.
         Parallel.ForEach(files, (f) =>
         {
