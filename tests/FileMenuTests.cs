@@ -222,39 +222,5 @@ namespace WelnoRio.Tests
                 Assert.Equal(seq.m_spectraData.Select(s => s.m_sData), printed.m_spectraData.Select(s => s.m_sData));
             }
         }
-
-        [Fact]
-        public void ManualsMenu_MakesTheManualPdfAndHandsItToTheViewer()
-        {
-            MainWindow.PrepareSettings();
-            var template = new PdfSharp.Pdf.PdfDocument();
-            for (int i = 0; i < 3; i++)
-                template.AddPage();
-            var ms = new MemoryStream();
-            template.Save(ms, false);
-            AnalysisTests.WriteAnalyteFile(Serialization.Application.ApplicationSettings.AnalytesPath, AnalysisTests.AnalyteXml.Replace("<Units>ppm</Units>",
-                "<Units>ppm</Units><Manuals><Manual><Title>Guide</Title><PdfTemplate>" + Convert.ToBase64String(ms.ToArray())
-                + "</PdfTemplate><Entries><ManualEntry Page=\"2\" X=\"1\" Y=\"2\">Fill to the line</ManualEntry></Entries></Manual></Manuals>"));
-
-            using (var window = new MainWindow())
-            {
-                var before = Directory.GetFiles(Path.GetTempPath(), "*.pdf");
-                var manuals = (ToolStripMenuItem)window.Form.MainMenuStrip.Items.Find(UI.CommonResources.MenuManuals, false).Single();
-
-                using (var answers = new DialogAnswers(form => DialogAnswers.Press(form, "OK")))
-                {
-                    manuals.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Guide").PerformClick();
-
-                    string strMade = Directory.GetFiles(Path.GetTempPath(), "*.pdf").Except(before).Single();
-                    var made = PdfSharp.Pdf.IO.PdfReader.Open(strMade, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import);
-                    Assert.Equal(3, made.PageCount);
-                    Assert.True(new FileInfo(strMade).Length > ms.Length);
-                    // Mono hands the file to xdg-open; where there is none, the user is told where the manual is.
-                    if (!Environment.GetEnvironmentVariable("PATH").Split(':').Any(d => File.Exists(Path.Combine(d, "xdg-open"))))
-                        Assert.Contains(strMade, Assert.Single(answers.Messages));
-                    File.Delete(strMade);
-                }
-            }
-        }
     }
 }

@@ -139,13 +139,15 @@ namespace WelnoRio.Tests
             var before = Directory.GetFiles(Path.GetTempPath(), "*.pdf");
 
             using (var window = new MainWindow())
-            using (new DialogAnswers(form => DialogAnswers.Press(form, "OK")))
+            using (var answers = new DialogAnswers(form => DialogAnswers.Press(form, "OK")))
             {
                 var item = window.Form.MainMenuStrip.Items.Find(CommonResources.MenuManuals, false).Cast<ToolStripMenuItem>().Single().DropDownItems[0];
                 Assert.Equal("Quick Guide", item.Text);
-                // The window saves the filled manual to a temporary PDF and hands it to the
-                // desktop, which Mono 6.8 cannot do for a document (Process.Start throws).
-                try { item.PerformClick(); } catch (Win32Exception) { }
+                item.PerformClick();
+                // The filled manual is handed to the desktop's viewer; where Mono cannot start one,
+                // the user is told where the manual is.
+                string strMade = Directory.GetFiles(Path.GetTempPath(), "*.pdf").Except(before).Single();
+                Assert.True(answers.Messages.Count == 0 || answers.Messages.Single().Contains(strMade));
             }
 
             string strPdf = Directory.GetFiles(Path.GetTempPath(), "*.pdf").Except(before).Single();

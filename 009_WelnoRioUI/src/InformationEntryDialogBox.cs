@@ -73,7 +73,7 @@ namespace WelnoRio.UI
                 m_errorProvider.SetError(m_ctrlEntryBox, CommonResources.EnterSerialNumber);
                 return;
             }
-            if (strEntry.Length > m_nMaxLength)
+            if (strEntry.Length >= m_nMaxLength)
             {
                 m_errorProvider.SetError(m_ctrlEntryBox, m_strTooLongMessage);
                 return;
