@@ -614,6 +614,7 @@ namespace WelnoRio.UI.Dialogs
             this.m_buttonReportsLoadLogo.TabIndex = 7;
             this.m_buttonReportsLoadLogo.Text = "Select";
             this.m_buttonReportsLoadLogo.UseVisualStyleBackColor = true;
+            this.m_buttonReportsLoadLogo.Click += new System.EventHandler(this.m_buttonReportsLoadLogo_Click);
             // 
             // label2
             // 

@@ -282,6 +282,8 @@ namespace WelnoRio.UI.Dialogs
                     m_appSettings.Spectrometer = spectrometer;
                 }
             }
+            // The calibration dialog connects the device; it is not left connected while this dialog is open.
+            spectrometer.Disconnect();
         }
 
         // When the Spectrometer serial number combo box selection changes,

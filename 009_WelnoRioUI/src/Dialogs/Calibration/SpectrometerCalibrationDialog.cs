@@ -93,6 +93,8 @@ namespace WelnoRio.UI.Dialogs.Calibration
                     }
                 }
             }
+            // Selecting the standard above cleared the spectrometer's points: they stay as they were until OK.
+            SavedCalibrationPoints.CopyTo(m_spectrometer.m_calibration.m_dblCalibrationPoints, 0);
         }
         
         private void SetLabels(Spectrometer spectro)
@@ -374,7 +376,7 @@ namespace WelnoRio.UI.Dialogs.Calibration
                 // attached.
                 if(string.IsNullOrEmpty(DataFolder) == false)
                 {
-                    StorageSequence.m_strCalPeaks = m_spectrometer.m_calibration.Calibration;
+                    StorageSequence.m_strCalPeaks = m_spectrometer.m_calibration.Calibration.Replace(',', ' ');
 
                     string filePath = Path.Combine(DataFolder, SpectrumFileName);
                     StorageSequence.SerializeXml(filePath);
