@@ -176,7 +176,7 @@ namespace WelnoRio.RamanController {
                 TakeBackgroundSpectrum = !m_anCurrentAnalyte.SpectrometerSettings.OneBackgroundScan;
                 ReportProgress(0);
                 try {
-                    await StartDataSpectrometerAsync();
+                    await StartAutomatedDataSpectrometerAsync();
                 }
                 catch {
                     NumberSpectraToTake = -1;
@@ -222,7 +222,7 @@ namespace WelnoRio.RamanController {
 
             // The worker serializes the DeepCopy result, not the live sequence, so a new run can
             // reset m_spectralDataSequence while the write is in progress.
-            await Task.Run(() => { return m_dbSerialization.Serialize(m_spectralDataSequence.DeepCopy()); });
+            await Task.Run(() => { return m_dbSerialization?.Serialize(m_spectralDataSequence.DeepCopy()); });
 
             return true;
         }
@@ -853,7 +853,11 @@ namespace WelnoRio.RamanController {
 
         protected override void UpdateResults() {
             base.UpdateResults();
-            m_resultsView.AddResultLineItem(ResultList);
+            // While focusing the base adds no results unless DisplayResultsDuringFocus is set, so
+            // no row is added either.
+            if (!IsFocusing || OrcApplicationSettings.DisplayResultsDuringFocus) {
+                m_resultsView.AddResultLineItem(ResultList);
+            }
         }
 
         protected override void ProcessResultsList() {
@@ -1200,7 +1204,7 @@ namespace WelnoRio.RamanController {
         protected override async void BaseControllerForm_KeyDown(object sender, KeyEventArgs e) {
             // Ctrl+D starts the automated run from automation.xml. KeyPreview lets it work
             // whichever control has focus.
-            if (e.KeyValue == (char)Keys.D && ModifierKeys.HasFlag(Keys.Control)) {
+            if (e.KeyCode == Keys.D && ModifierKeys.HasFlag(Keys.Control)) {
                 await AutomatedOperation();
             }
             else {

@@ -624,6 +624,12 @@ namespace WelnoRio.UI
 			ButtonTakeData.Enabled = bValue;
 			// The abort button is always the opposite of the others, usable only while running.
 			ButtonAbort.Enabled = !bValue;
+			// Keys (Esc) reach the form only through an enabled control with focus, so a run moves
+			// the focus off the disabled Take Data button.
+			if (!bValue)
+			{
+				ButtonAbort.Select();
+			}
 			// The focus button is touched only for focusable spectrometers. Otherwise its state is
 			// left as it is.
 			if (spectrometer is IFocusableSpectrometer)

@@ -47,7 +47,7 @@ namespace WelnoRio.Helpers
             try
             {
                 var deserializer = new XmlSerializer(typeof(T));
-                TextReader textReader = new StreamReader(filename);
+                using TextReader textReader = new StreamReader(filename);
                 // DTD processing is prohibited and no resolver is set, so external entities are
                 // never fetched.
                 var xmlReader = XmlReader.Create(textReader,
