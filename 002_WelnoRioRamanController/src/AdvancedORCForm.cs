@@ -453,7 +453,8 @@ namespace WelnoRio.RamanController {
         }
 
         private void buildCurveToolStripMenuItem_Click(object sender, EventArgs e) {
-            using (AnalyteCalibrationDialog curveDlg = new AnalyteCalibrationDialog(m_strCurrentDataPath)) {
+            // The folder of the last opened measurement, else the data folder the measurements are saved in.
+            using (AnalyteCalibrationDialog curveDlg = new AnalyteCalibrationDialog(m_strCurrentDataPath ?? m_strUserDataPath)) {
                 curveDlg.ShowDialog();
             }
         }
@@ -1292,8 +1293,9 @@ namespace WelnoRio.RamanController {
                     var library = Library.Load(dlg.FileName);
                     LibraryMatching spectrumMatching = new LibraryMatching(library);
 
-                    // The library is matched against the spectrum at the 1-based display position.
-                    var seq = m_spectralDataSequence.Take(m_nDisplaySpectrum - 1);
+                    // The library holds processed reference spectra, so the displayed processed
+                    // spectrum is matched, made as Save reference spectrum makes one.
+                    var seq = MakeReferenceSequenceFromList(GetProcessedDataForDisplay(m_spectralDataSequence, m_nDisplaySpectrum - 1));
 
                     spectrumMatching.Match(seq);
 
@@ -1304,15 +1306,16 @@ namespace WelnoRio.RamanController {
                         return;
                     }
 
-                    // The first match is kept and shown on the chart as the reference after the
-                    // results dialog closes.
+                    // The library entry of the first match is shown on the chart as the reference
+                    // after the results dialog closes (the match holds its smoothed derivative).
                     var cs = spectrumMatching.MatchingSpectra.First();
 
                     using (var libraryResultsDialog = new LibraryMatchingResultsDialog(spectrumMatching)) {
                         libraryResultsDialog.ShowDialog();
                     }
 
-                    chartSpectrum.SetReferenceSequence(cs.GetSequence());
+                    chartSpectrum.InitializeReferenceSpectrum();
+                    chartSpectrum.SetReferenceSequence(library.Take(library.Items.FindIndex(s => s.Name == cs.Name)));
                     chartSpectrum.ShowReferenceSpectrum(true);
                 }
             }

@@ -23,6 +23,7 @@ namespace WelnoRio.RamanController {
             m_strDataPath = strDataPath;
             InitializeComponent();
             m_chartCurve.Initialize();
+            m_chartCurve.ChartAreas[0].AxisX.Title = "Known concentration";
             m_chartCurve.ChartAreas[0].AxisY.Title = "Measured concentration";
         }
 

@@ -80,9 +80,18 @@ namespace WelnoRio.UI
             fileDlg.InitialDirectory = WelnoRio.Serialization.Application.BaseApplicationSettings.UserLibraryPath;
             fileDlg.AddExtension = true;
 
-            m_lib.Clear();
-
-            fileDlg.ShowDialog();
+            if (fileDlg.ShowDialog() == DialogResult.OK)
+            {
+                // Entries of a loaded library are kept; the others are read from the loaded folder.
+                var lib = new WelnoRio.Analysis.LibraryAnalysis.Library();
+                foreach (string name in m_lbCurrentSpectra.Items)
+                {
+                    int n = m_lib.Items.FindIndex(s => s.Name == name);
+                    lib.Add(n >= 0 ? m_lib.Take(n) : Sequence.Deserialize(Path.Combine(m_strUserDataPath, name + ".xml")), name);
+                }
+                m_lib = lib;
+                m_lib.Save(fileDlg.FileName);
+            }
         }
 
         private void buttonLoadFolder_Click(object sender, EventArgs e)
@@ -95,6 +104,7 @@ namespace WelnoRio.UI
 
             if (fileDlg.ShowDialog() == DialogResult.OK)
             {
+                m_strUserDataPath = fileDlg.SelectedPath;
                 m_lbAvailableSpectra.Items.Clear();
 
                 // Only the top folder is searched. A three-letter extension pattern also matches
