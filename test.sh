@@ -11,4 +11,4 @@ export WELNORIO_DATABASE_XML="${WELNORIO_DATABASE_XML:-$PWD/tests/bin/database.x
 SUDO=""
 [ "$(id -u)" -ne 0 ] && SUDO="sudo"
 $SUDO env WELNORIO_DATABASE_XML="$WELNORIO_DATABASE_XML" bash 008_WelnoRioCommunications/sql/start-mariadb.sh
-xvfb-run -a env HOME="$(mktemp -d)" LD_PRELOAD="$PWD/stubs/serial/ptyshim.so" mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Debug/net48/WelnoRio.Tests.dll "$@"
+xvfb-run -a env HOME="$(mktemp -d)" LD_PRELOAD="$PWD/stubs/serial/ptyshim.so" mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Debug/net48/WelnoRio.Tests.dll -noappdomain "$@"

@@ -104,7 +104,7 @@ namespace WelnoRio.Tests
 
             // The program puts the opened file's notes (with the results) on the clipboard.
             Clipboard.SetText("-");
-            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WelnoRio.RamanController.exe")}\" \"{strFile}\"")
+            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Path.GetDirectoryName(typeof(FileMenuTests).Assembly.Location), "WelnoRio.RamanController.exe")}\" \"{strFile}\"")
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             };
