@@ -31,12 +31,7 @@ namespace WelnoRio.Tests
         {
             if (form.GetType().Name == "InformationEntryDialogBox")
                 ((TextBox)form.GetType().GetField("m_ctrlEntryBox", Private).GetValue(form)).Text = "C1";
-            // Mono shows a file dialog as a form whose owner is the FileDialog.
-            if (!(form.GetType().GetField("owner", Private)?.GetValue(form) is FileDialog dialog))
-                return DialogAnswers.Press(form, "OK");
-            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Private).GetValue(dialog)).Text = strPath;
-            ((Button)typeof(FileDialog).GetField("openSaveButton", Private).GetValue(dialog)).PerformClick();
-            return true;
+            return (strPath != null && DialogAnswers.ChooseFile(form, strPath)) || DialogAnswers.Press(form, "OK");
         }
 
         /// <summary>

@@ -59,19 +59,6 @@ namespace WelnoRio.Tests
         }
 
         /// <summary>
-        /// Answers a file dialog (Mono's own form): types the path as the file name and presses
-        /// Save or Open.
-        /// </summary>
-        private static bool AnswerFileDialog(Form form, string strPath)
-        {
-            var box = DialogAnswers.AllControls(form).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-            if (box == null)
-                return false;
-            box.Text = strPath;
-            return DialogAnswers.Press(form, "Save") || DialogAnswers.Press(form, "Open");
-        }
-
-        /// <summary>
         /// Takes data on a sample and saves it by Library > Save reference spectrum into the
         /// library folder; returns the chart's processed series and the file.
         /// </summary>
@@ -82,7 +69,7 @@ namespace WelnoRio.Tests
                 TakeData(window);
                 string strFile = Path.Combine(BaseApplicationSettings.UserLibraryPath, strName);
                 File.Delete(strFile + ".xml");
-                using (new DialogAnswers(form => AnswerFileDialog(form, strFile)))
+                using (new DialogAnswers(form => DialogAnswers.ChooseFile(form, strFile)))
                 {
                     window.Click("saveReferenceSpectrumToolStripMenuItem");
                 }
@@ -156,7 +143,7 @@ namespace WelnoRio.Tests
                     }));
                     return true;
                 }
-                return AnswerFileDialog(form, strFileAnswer);
+                return DialogAnswers.ChooseFile(form, strFileAnswer);
             }))
             {
                 window.Click("createToolStripMenuItem");
@@ -192,7 +179,7 @@ namespace WelnoRio.Tests
                     if (!(form is LibraryMatchingResultsDialog))
                     {
                         strFilter = string.Join("|", DialogAnswers.AllControls(form).OfType<ComboBox>().Select(c => c.Text));
-                        return AnswerFileDialog(form, strLibrary);
+                        return DialogAnswers.ChooseFile(form, strLibrary);
                     }
                     var list = DialogAnswers.AllControls(form).OfType<ListView>().Single();
                     rows.AddRange(list.Items.Cast<ListViewItem>().Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()));

@@ -187,16 +187,18 @@ namespace WelnoRio.Tests
         }
 
         /// <summary>
-        /// Answers an open or save file dialog with the path: types it in the file name box and
-        /// presses Open or Save.
+        /// Answers an open or save file dialog with the path: Mono shows it as a form whose owner
+        /// is the FileDialog; the path is typed as the file name and Open or Save pressed. False
+        /// for any other window.
         /// </summary>
         internal static bool ChooseFile(Form form, string strPath)
         {
-            var nameBox = AllControls(form).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-            if (nameBox == null)
+            const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+            if (!(form.GetType().GetField("owner", Private)?.GetValue(form) is FileDialog dialog))
                 return false;
-            nameBox.Text = strPath;
-            return Press(form, "Save") || Press(form, "Open");
+            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Private).GetValue(dialog)).Text = strPath;
+            ((Button)typeof(FileDialog).GetField("openSaveButton", Private).GetValue(dialog)).PerformClick();
+            return true;
         }
 
         internal static IEnumerable<Control> AllControls(Control parent)

@@ -50,17 +50,9 @@ namespace WelnoRio.Tests
         private static bool Dismiss(Form form) => DialogAnswers.IsMessageBox(form) && (DialogAnswers.Press(form, "OK") || DialogAnswers.Press(form, "No"));
 
         /// <summary>
-        /// Mono shows a file dialog as a form whose owner is the FileDialog: the name is typed and
-        /// Open pressed.
+        /// Answers the file dialog with the path, and the message boxes after it.
         /// </summary>
-        private static bool ChooseFile(Form form, string strPath)
-        {
-            if (!(form.GetType().GetField("owner", Members)?.GetValue(form) is FileDialog dialog))
-                return Dismiss(form);
-            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Members).GetValue(dialog)).Text = strPath;
-            ((Button)typeof(FileDialog).GetField("openSaveButton", Members).GetValue(dialog)).PerformClick();
-            return true;
-        }
+        private static bool ChooseFile(Form form, string strPath) => DialogAnswers.ChooseFile(form, strPath) || Dismiss(form);
 
         /// <summary>
         /// Clicks a button of an open dialog (on its tab), answering the windows it opens; returns the texts of
