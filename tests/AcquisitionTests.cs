@@ -106,6 +106,8 @@ namespace WelnoRio.Tests
                 var seq = reopened.Get<Sequence>("m_spectralDataSequence");
                 Assert.Equal(taken.m_spectraData.Select(s => s.m_sData), seq.m_spectraData.Select(s => s.m_sData));
                 Assert.Equal(rows, ResultRows(reopened));
+                // The stored result is the number alone, with no line break after it.
+                Assert.Matches(@"\A\S+\z", seq.m_strFitConc);
             }
         }
 

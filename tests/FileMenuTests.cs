@@ -131,12 +131,15 @@ namespace WelnoRio.Tests
 
                 Assert.Contains(Path.GetFileNameWithoutExtension(strFile), label.Text);
                 Assert.Equal(3, Results(window).Items.Count);
+                // The rows of the measurement taken before are gone: three spectra and the average.
+                var grid = (DataGridView)window.Get<WelnoRio.UI.ResultsView>("m_resultsView").Controls[0];
+                Assert.Equal(new object[] { "1", "2", "3", "average" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
                 Assert.Equal("Water", window.Get<Analyte>("m_anCurrentAnalyte").Name);
             }
         }
 
         [Fact]
-        public void Overlay_AddsAButtonWhoseMenuDeletesIt()
+        public void Overlay_AddsAButtonWhoseMenuDeletesIt_AndANewOneGetsAFreeName()
         {
             MainWindow.PrepareSettings();
             using (var window = new MainWindow())
@@ -145,12 +148,18 @@ namespace WelnoRio.Tests
                 var strip = window.Get<ToolStrip>("toolSpectraStrip");
                 var chart = window.Get<RamanSpectrumChart>("chartSpectrum");
                 int nItems = strip.Items.Count;
-
-                using (new DialogAnswers(form => Answer(form, strFile)))
+                void Overlay()
                 {
-                    window.Click("overlayToolStripMenuItem");
-                    Assert.True(MainWindow.WaitFor(() => strip.Items.Count > nItems));
+                    int nBefore = strip.Items.Count;
+                    using (new DialogAnswers(form => Answer(form, strFile)))
+                    {
+                        window.Click("overlayToolStripMenuItem");
+                        Assert.True(MainWindow.WaitFor(() => strip.Items.Count > nBefore));
+                    }
                 }
+
+                Overlay();
+                Overlay();
                 var button = strip.Items[nItems];
                 Assert.Equal(3, chart.Series.Count(s => s.Name.StartsWith(button.Text + "_")));
                 Assert.Equal("C1", button.ToolTipText);
@@ -163,8 +172,14 @@ namespace WelnoRio.Tests
                 menu.Items[0].PerformClick();
                 MainWindow.Pump(100);
 
-                Assert.Equal(nItems, strip.Items.Count);
+                Assert.Equal(nItems + 1, strip.Items.Count);
                 Assert.DoesNotContain(chart.Series, s => s.Name.StartsWith(button.Text + "_"));
+
+                // Added after the delete, the overlay takes a name the one left does not hold.
+                Overlay();
+                var names = strip.Items.Cast<ToolStripItem>().Skip(nItems).Select(i => i.Text).ToList();
+                Assert.Equal(names.Distinct(), names);
+                Assert.All(names, name => Assert.Equal(3, chart.Series.Count(s => s.Name.StartsWith(name + "_"))));
             }
         }
 

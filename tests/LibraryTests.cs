@@ -104,7 +104,7 @@ namespace WelnoRio.Tests
             SaveReference(1450, "other");
             SaveReference(700, "unused");
             string strLibrary = Path.Combine(BaseTests.NewScratchFolder(), "mine.xmllib");
-            string strResaved = Path.ChangeExtension(strLibrary, ".2.xmllib"), strFileAnswer = strLibrary;
+            string strResaved = Path.ChangeExtension(strLibrary, ".2.xmllib"), strPutBack = Path.ChangeExtension(strLibrary, ".3.xmllib"), strFileAnswer = strLibrary;
             var available = new List<string>();
             var loaded = new List<string>();
 
@@ -139,6 +139,11 @@ namespace WelnoRio.Tests
                         DialogAnswers.Press(form, "<<");
                         strFileAnswer = strResaved;
                         DialogAnswers.Press(form, "Save Library");
+                        // Put back and saved once more: it is still found among the loaded entries.
+                        lbAvailable.SelectedIndex = lbAvailable.Items.IndexOf("water");
+                        DialogAnswers.Press(form, ">>");
+                        strFileAnswer = strPutBack;
+                        DialogAnswers.Press(form, "Save Library");
                         DialogAnswers.Press(form, "Close");
                     }));
                     return true;
@@ -158,6 +163,7 @@ namespace WelnoRio.Tests
             var resaved = Library.Load(strResaved);
             Assert.Equal("other", Assert.Single(resaved.Items).Name);
             Assert.Equal(library.Items.Single(cs => cs.Name == "other").ToString(), resaved.Items[0].ToString());
+            Assert.Equal(library.Items.Select(cs => cs.ToString()).OrderBy(s => s), Library.Load(strPutBack).Items.Select(cs => cs.ToString()).OrderBy(s => s));
         }
 
         [Fact]

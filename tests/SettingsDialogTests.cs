@@ -307,8 +307,32 @@ namespace WelnoRio.Tests
             }
         }
 
+        /// <summary>
+        /// Answers the hardware calibration dialog: a spectrum taken, the bands' pixels typed (the third one
+        /// given), OK pressed. It runs after the timer's tick, so that the questions OK asks are answered: Yes
+        /// to a poor reference match (the simulated unit's smoothed spectrum matches the standard's reference
+        /// poorly), No otherwise.
+        /// </summary>
+        private static bool PickPeaks(Form form, double dblThirdPeak, Action<SpectrometerCalibrationDialog> beforeOk, Action<SpectrometerCalibrationDialog> afterOk)
+        {
+            if (!(form is SpectrometerCalibrationDialog calibration))
+                return (DialogAnswers.MessageText(form).StartsWith("The index quality") && DialogAnswers.Press(form, "Yes")) || Dismiss(form);
+            calibration.BeginInvoke((Action)(() =>
+            {
+                Field<CheckBox>(calibration, "m_cbAutocalibrate").Checked = false;
+                Field<Button>(calibration, "buttonTakeSpectrum").PerformClick();
+                var boxes = new[] { "ctrlCal1", "ctrlCal2", "ctrlCal3", "ctrlCal4" }.Select(s => Field<TextBox>(calibration, s)).ToList();
+                for (int i = 0; i < boxes.Count; i++)
+                    boxes[i].Text = (i == 2 ? dblThirdPeak : Math.Round(s_arydblUsbPeakPixels[i])).ToString(CultureInfo.InvariantCulture);
+                beforeOk?.Invoke(calibration);
+                DialogAnswers.Press(calibration, "OK");
+                afterOk?.Invoke(calibration);
+            }));
+            return true;
+        }
+
         [Fact]
-        public void HardwareCalibration_PeaksPickedOnTheTakenSpectrum_OkStoresTheCalibrationAndMovesTheAxis()
+        public void HardwareCalibration_PeaksPickedOnTheTakenSpectrum_OkStoresTheCalibrationAndMovesTheAxis_APoorFitDeclinedKeepsTheOld()
         {
             // The unit's stored calibration is 4 pixels off; it measures polystyrene.
             MainWindow.PrepareSettings(s => s.Spectrometer.Calibration = string.Join(",", s_arydblUsbPeakPixels.Select(p => (p + 4).ToString(CultureInfo.InvariantCulture))));
@@ -320,29 +344,33 @@ namespace WelnoRio.Tests
             {
                 var spectrometer = window.Get<Spectrometer>("CurrentSpectrometer");
                 double dblBefore = spectrometer.m_calibration.PixelToWavenumber(240);
+                double[] arydblOld = null, arydblAfterDecline = null;
+                File.Delete(spectrometer.SpectrometerCalibrationFile());
                 string strStandard = null, strPopupButton = null;
-                bool bPopupShown = false;
+                bool bPopupShown = false, bSavedAfterDecline = true;
                 int[] arynFitPoints = null;
-                Options(window, dialog => Click(dialog, "m_buttonCalibrate", form =>
+                List<string> declined = null;
+                Options(window, dialog =>
                 {
-                    if (!(form is SpectrometerCalibrationDialog calibration))
-                        return Dismiss(form);
-                    strStandard = Field<ComboBox>(calibration, "m_cbCalibrationMaterials").Text;
-                    Field<CheckBox>(calibration, "m_cbAutocalibrate").Checked = false;
-                    Field<Button>(calibration, "buttonTakeSpectrum").PerformClick();
-                    // The peaks picked: the bands' pixels typed into the boxes.
-                    var boxes = new[] { "ctrlCal1", "ctrlCal2", "ctrlCal3", "ctrlCal4" }.Select(s => Field<TextBox>(calibration, s)).ToList();
-                    for (int i = 0; i < boxes.Count; i++)
-                        boxes[i].Text = Math.Round(s_arydblUsbPeakPixels[i]).ToString(CultureInfo.InvariantCulture);
-                    var chart = Field<RamanSpectrumChart>(calibration, "chartSpectrum");
-                    arynFitPoints = Enumerable.Range(0, 4).Select(i => chart.Series["fit" + i].Points.Count).ToArray();
-                    Field<Button>(calibration, "m_buttonShowPolystyreneSpectrum").PerformClick();
-                    bPopupShown = Field<ReferenceSpectrumPopupDialog>(calibration, "ppd").Visible;
-                    strPopupButton = Field<Button>(calibration, "m_buttonShowPolystyreneSpectrum").Text;
-                    return DialogAnswers.Press(calibration, "OK");
-                }));
+                    // The third peak typed on the 1155.3 band (pixel 283): the poor fit is declined.
+                    declined = Click(dialog, "m_buttonCalibrate", form => PickPeaks(form, 283, null, calibration =>
+                        (arydblOld, arydblAfterDecline, bSavedAfterDecline) = (calibration.SavedCalibrationPoints,
+                            calibration.m_spectrometer.m_calibration.m_dblCalibrationPoints.ToArray(), File.Exists(spectrometer.SpectrometerCalibrationFile()))));
+                    Click(dialog, "m_buttonCalibrate", form => PickPeaks(form, Math.Round(s_arydblUsbPeakPixels[2]), calibration =>
+                    {
+                        strStandard = Field<ComboBox>(calibration, "m_cbCalibrationMaterials").Text;
+                        var chart = Field<RamanSpectrumChart>(calibration, "chartSpectrum");
+                        arynFitPoints = Enumerable.Range(0, 4).Select(i => chart.Series["fit" + i].Points.Count).ToArray();
+                        Field<Button>(calibration, "m_buttonShowPolystyreneSpectrum").PerformClick();
+                        bPopupShown = Field<ReferenceSpectrumPopupDialog>(calibration, "ppd").Visible;
+                        strPopupButton = Field<Button>(calibration, "m_buttonShowPolystyreneSpectrum").Text;
+                    }, null));
+                });
 
                 Assert.Equal("Polystyrene (4 points)", strStandard);
+                Assert.Contains("does not match the expected value", Assert.Single(declined));
+                Assert.Equal(arydblOld, arydblAfterDecline);
+                Assert.False(bSavedAfterDecline);
                 Assert.All(arynFitPoints, n => Assert.True(n > 0));
                 Assert.True(bPopupShown);
                 Assert.Equal("<", strPopupButton);

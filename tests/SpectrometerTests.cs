@@ -244,6 +244,7 @@ namespace WelnoRio.Tests
                 CalibrationTime = calibrated, CalibrationStandard = new PhenylboronicAcid(), PowerLevel = 3
             });
             list.Add(new Misa { SerialNumber = "M00001", Port = "COM42" });
+            list.Add(new Savannah { SerialNumber = "V00001", Port = "COM43" });
             list["SIM00417"] = new Hamamatsu_C13560 { SerialNumber = "SIM00417", Calibration = "136.4,245.6,254.9,460.8," };
             list.Serialize(strFile);
 
@@ -255,6 +256,7 @@ namespace WelnoRio.Tests
             Assert.IsType<PhenylboronicAcid>(sierra.CalibrationStandard);
             Assert.Equal("136.4,245.6,254.9,460.8,", Assert.IsType<Hamamatsu_C13560>(read["SIM00417"]).Calibration);
             Assert.True(read.Exists(new Misa { SerialNumber = "M00001" }));
+            Assert.IsType<Savannah>(read["V00001"]);
             Assert.False(read.Exists("X99"));
         }
     }

@@ -1245,6 +1245,7 @@ namespace WelnoRio.RamanController {
                     AnalyteMenu.BuildAnalyteMenuItems(OrcApplicationSettings.LastAnalyte, CurrentSpectrometer.GetType().ToString(), null);
                     SetCurrentAnalyte(an);
                 } else {
+                    m_resultsView.ClearRows();
                     OpenFile(file, "");
                 }
             }

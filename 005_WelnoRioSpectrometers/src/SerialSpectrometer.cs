@@ -22,6 +22,7 @@ namespace WelnoRio.Spectrometers
     [XmlInclude(typeof(SierraV2))]
     [XmlInclude(typeof(Misa))]
     [XmlInclude(typeof (FirstGenMisa))]
+    [XmlInclude(typeof(Savannah))]
     public class SerialSpectrometer : Spectrometer
     {
         private static readonly ILog log =

@@ -903,7 +903,7 @@ namespace WelnoRio.UI
 
 			CtrlNotes.AppendText(averageSummary);
 
-			var fitSummary = ResultList.ToString(false, m_appSettings.SignificantDigits);
+			var fitSummary = ResultList.ToString(false, m_appSettings.SignificantDigits).Trim();
 			// The fit summary is stored on the sequence only when it is a number, so a "NaN" never
 			// replaces a value set earlier.
 			if (fitSummary != "NaN")

@@ -89,8 +89,7 @@ namespace WelnoRio.UI
                     int n = m_lib.Items.FindIndex(s => s.Name == name);
                     lib.Add(n >= 0 ? m_lib.Take(n) : Sequence.Deserialize(Path.Combine(m_strUserDataPath, name + ".xml")), name);
                 }
-                m_lib = lib;
-                m_lib.Save(fileDlg.FileName);
+                lib.Save(fileDlg.FileName);
             }
         }
 

@@ -980,7 +980,7 @@ namespace WelnoRio.UI.Charts
             // Transparent, a palette colour picked by the current overlay count is used instead.
             if (string.IsNullOrEmpty(strName))
             {
-                while (OverlaySeries.ContainsKey(string.Format("OV{0}_", i)))
+                while (OverlaySeries.ContainsKey(string.Format("{0} -- OV{1}_", seq.m_strCartridgeNum, i)))
                 {
                     i++;
                 }

@@ -370,6 +370,12 @@ namespace WelnoRio.UI.Dialogs.Calibration
                 m_spectrometer.m_bCalibrationUpdated = true;
 
                 m_spectrometer.Calibrate();
+                // A declined calibration keeps the old points and saves no spectrum.
+                CheckCalibrationQuality(oldCalPoints);
+                if (m_spectrometer.m_bCalibrationUpdated == false)
+                {
+                    return;
+                }
                 m_spectrometer.CalibrationTime = DateTime.Now;
 
                 // The saved file is the unclipped spectrum, with the new calibration string
