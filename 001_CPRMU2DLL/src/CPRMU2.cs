@@ -2221,6 +2221,10 @@ namespace CPRMU2_DLL
             try
             {
                 //予約領域文オフセット
+                if (usAddress >= 256)
+                {
+                    return (ushort)ConstNUM.ERROR_EEPROM_ADDRESS_OVER;
+                }
                 usAddress += 128;
 
                 // User addresses are offset by 128, so the user region is absolute 128–383, or 256
@@ -2296,6 +2300,10 @@ namespace CPRMU2_DLL
             try
             {
                 //予約領域文オフセット
+                if (usAddress >= 256)
+                {
+                    return (ushort)ConstNUM.ERROR_EEPROM_ADDRESS_OVER;
+                }
                 usAddress = (ushort)(usAddress + 128);
                 // Same limits as UserReadEEPROM: user address below 256, at most 64 bytes per
                 // call, and the end at or below absolute 384.
@@ -2354,7 +2362,7 @@ namespace CPRMU2_DLL
 
                 //EEPROMに64byte書き込み
                 lRet = USB_ControlOutRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_WRITE_BYTE_EEPROM, (ushort)usBase,
-                                            (ushort)0, (ushort)ConstNUM.PAGE_SIZE, ref arybyTemp);
+                                            (ushort)0, (ushort)Math.Max((int)ConstNUM.PAGE_SIZE, usOffset + usDataLength), ref arybyTemp);
                 // The whole page read above is written back from usBase. Bytes the caller did not
                 // supply are rewritten with the values just read, so this read-modify-write keeps
                 // the rest of the page unchanged.
