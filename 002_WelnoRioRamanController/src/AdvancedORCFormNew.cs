@@ -279,7 +279,7 @@ namespace WelnoRio.RamanController
             {
                 await CurrentSpectrometer.RunSpectrometerTask(ReportProgress, SpectrometerCancellationTokenSource, TakeBackgroundSpectrum);
             }
-            catch (Exception ex) { log.Error("StartAutomatedDataSpectrometerAsync " + ex.Message); NumberSpectraToTake = -2; }
+            catch (Exception ex) { log.Error("StartAutomatedDataSpectrometerAsync " + ex.Message); NumberSpectraToTake = -2; ResetSpectrometerUI(); return false; }
 
             CurrentSpectrometer.AddDataToSequence(m_spectralDataSequence);
             NumberSpectraToTake--;
@@ -344,7 +344,18 @@ namespace WelnoRio.RamanController
 
             // The database write runs off the UI thread but is awaited, so the automated run ends
             // only after it completes.
-            await Task.Run(() => m_dbSerialization.Serialize(seq));
+            if (m_dbSerialization == null)
+            {
+                log.Error("AutomatedSaveData: database is not configured");
+                return false;
+            }
+
+            var nRowId = await Task.Run(() => m_dbSerialization.Serialize(seq));
+            if (nRowId < 0)
+            {
+                log.Error("AutomatedSaveData: database write did not succeed");
+                return false;
+            }
 
             return true;
         }
@@ -557,6 +568,7 @@ namespace WelnoRio.RamanController
             statusStrip.Items.Add(m_tsmiClickOnceStatus);
             // 600000 ms is 10 minutes between updater status refreshes.
             m_timerUpdaterStatus.Interval = 600000;
+            m_timerUpdaterStatus.SynchronizingObject = this;
             m_timerUpdaterStatus.Elapsed += M_timerUpdaterStatus_Elapsed;
             m_timerUpdaterStatus.Start();
 
@@ -636,7 +648,7 @@ namespace WelnoRio.RamanController
             if (m_update.UpdateAvailable)
             {
                 if (!aboutToolStripMenuItem.DropDownItems.ContainsKey(strText))
-                    aboutToolStripMenuItem.DropDownItems.Add(new ToolStripMenuItem(strText));
+                    aboutToolStripMenuItem.DropDownItems.Add(new ToolStripMenuItem(strText) { Name = strText });
                 return;
             }
 
@@ -790,7 +802,7 @@ namespace WelnoRio.RamanController
 
             // File-based spectrometers only replay data, so the acquisition buttons are not
             // re-enabled for them.
-            if (!(CurrentSpectrometer is IFileSpectrometer) && CurrentSpectrometer.IsInitialized)
+            if (CurrentSpectrometer != null && !(CurrentSpectrometer is IFileSpectrometer) && CurrentSpectrometer.IsInitialized)
             {
                 EnableSpectrometerButtons();
 
