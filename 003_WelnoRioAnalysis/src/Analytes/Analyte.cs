@@ -277,7 +277,8 @@ namespace WelnoRio.Analysis.Analytes
 		{
             // A filename whose directory does not exist is ignored silently, and serialization
             // errors are only written to the console, so callers get no signal that saving failed.
-            if (Directory.Exists(Path.GetDirectoryName(strFilename)) == false)
+            string strDirectory = Path.GetDirectoryName(strFilename);
+            if (!string.IsNullOrEmpty(strDirectory) && Directory.Exists(strDirectory) == false)
             {
                 return;
             }
