@@ -307,7 +307,8 @@ namespace WelnoRio.Analysis.Analytes
         public virtual void Save(string strFilename, bool encrypt = false)
         {
             var serializer = new XmlSerializer(this.GetType());
-            if (Directory.Exists(Path.GetDirectoryName(strFilename)))
+            var strDirectory = Path.GetDirectoryName(strFilename);
+            if (strDirectory == string.Empty || Directory.Exists(strDirectory))
             {
                 if (!encrypt)
                 {
