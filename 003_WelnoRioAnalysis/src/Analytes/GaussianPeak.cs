@@ -193,8 +193,7 @@ namespace WelnoRio.Analysis.Analytes
 
             // Shorter spectra shrink the search to their own length.
             int nLength = nBkgSubSpectrum.Count() < 5 ? nBkgSubSpectrum.Count() : 5;
-            // The start is clamped at zero, but the offset in the index update below still
-            // subtracts the full two.
+            // The start is clamped at zero, and the index update below adds the clamped start.
             int nStart = m_nCenterIndex - m_nLowerIndex - start < 0 ? 0 : m_nCenterIndex - m_nLowerIndex - start;
 
             List<double> peakVCandidateRegion = nBkgSubSpectrum.GetRange(nStart, nLength);            
@@ -205,7 +204,7 @@ namespace WelnoRio.Analysis.Analytes
                 // The center index moves to the local maximum so later fits and ToString use it.
                 // Example: lower 100, center 110, max at position 3 of the region, new center 100
                 // + (10 - 2 + 3) = 111.
-                m_nCenterIndex = peakVCandidateRegion.IndexOf(m_nFinalCrudePeakHeight) + m_nCenterIndex - m_nLowerIndex - start + m_nLowerIndex;
+                m_nCenterIndex = peakVCandidateRegion.IndexOf(m_nFinalCrudePeakHeight) + nStart + m_nLowerIndex;
                 m_nCrudePeakHeight = m_nFinalCrudePeakHeight;
             }
             else
@@ -239,9 +238,9 @@ namespace WelnoRio.Analysis.Analytes
             double[] parabolaPara;
 
             // Second-order fit of intensity against wavenumber.
-            Fitting.PolynomialFits.PolynomialFit(m_nIntensities, m_dWavenumbers, 2, out parabolaPara, 15);
+            Fitting.PolynomialFits.PolynomialFit(m_dWavenumbers, m_nIntensities, 2, out parabolaPara, 15);
 
-            double peakCenter = (-parabolaPara[1] * parabolaPara[1] + System.Math.Sqrt(parabolaPara[1] * parabolaPara[1] - 4.0 * parabolaPara[0] * parabolaPara[2])) / (2.0 * parabolaPara[0]);
+            double peakCenter = -parabolaPara[1] / (2.0 * parabolaPara[2]);
 
             return peakCenter;
         }
@@ -400,9 +399,9 @@ namespace WelnoRio.Analysis.Analytes
             // positive sigma.
             double sigma = -nPeakHeight / (nMin * m_dblGaussianFactor);
 
-            // Example: sigma 8 gives 3.1 * 2 = 6.2. A negative sigma gives NaN from Math.Pow,
-            // which is not caught by the negative-width check in the callers.
-            return 3.1 * Math.Pow(sigma, 1.0 / 3.0);
+            // Example: sigma 8 gives 3.1 * 2 = 6.2. A negative sigma gives a negative width,
+            // which the negative-width check in the callers replaces.
+            return 3.1 * (sigma < 0 ? -Math.Pow(-sigma, 1.0 / 3.0) : Math.Pow(sigma, 1.0 / 3.0));
         }
 
         //1st pass background subtraction using simple line that connects the max intensity at the wavenumber range end points
