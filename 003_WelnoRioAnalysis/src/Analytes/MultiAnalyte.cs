@@ -154,9 +154,9 @@ namespace WelnoRio.Analysis.Analytes
 
         public override string GetErrorString(string Name = "")
         {
-           // Messages come from the shared filters whose quality check failed; m_sfSet must be set
-           // before this is called.
-           string[] errString = m_sfSet.SpectralFilterSetList
+           // Messages come from the shared filters whose quality check failed; without a shared
+           // filter set there are none.
+           string[] errString = m_sfSet?.SpectralFilterSetList
                 .Where( sf =>  sf is SpectralQualityFilter)
                 .Where( sqf => !(sqf as SpectralQualityFilter).m_bValid)
                 .Select( sqf => (sqf as SpectralQualityFilter).ErrorMessage ).ToArray() ?? Array.Empty<string>();
