@@ -55,6 +55,7 @@ namespace WelnoRio.Analysis.Analytes
       }
       else
       {
+        analyte = analyte.DeepCopy();
         AddSingleAnalyteResult(seq, analyte, null);
       }
 
@@ -189,9 +190,8 @@ return filteredList.Count > 0 ? filteredList.Average() : double.NaN;
       if (this.Count(strAnalyteName) == 0)
         return 0;
 
-      // The cut is taken from the first item overall, which may be a different analyte than the
-      // one requested.
-      float StdevCut = Items[0].analyte.AllowedDeviation;
+      // The cut is taken from the first item of the requested analyte.
+      float StdevCut = Items.Find(sar => sar.analyte.Name == strAnalyteName).analyte.AllowedDeviation;
       double Scale = this.Scale(strAnalyteName);
 
       List<double> list = RemoveInvalidValues(GetConcentrationList(strAnalyteName), StdevCut).Select(d => d * Scale).ToList();
@@ -219,7 +219,7 @@ return filteredList.Count > 0 ? filteredList.Average() : double.NaN;
         {
           // LastItemsAdded values are single results, not averages.
           double UnscaledConcentration = (s.concentration * s.analyte.Scale());
-          string strValue = nSigFigs <= 0 || nSigFigs >= 15 ? UnscaledConcentration.ToString(format) : Formatters.ToStringWithSignificantFigures(UnscaledConcentration, nSigFigs);
+          string strValue = nSigFigs <= 0 || nSigFigs >= 15 ? UnscaledConcentration.ToString() : Formatters.ToStringWithSignificantFigures(UnscaledConcentration, nSigFigs);
           if (bWithName)
           {
             strBuilder.AppendLine(s.analyte.Name + ": " + strValue);
@@ -246,7 +246,7 @@ return filteredList.Count > 0 ? filteredList.Average() : double.NaN;
           else
           {
             dAvg *= this.Scale(analyte); // this is here only to scale the NAN threshold 'cause this code overrides Average calculations and needs the scaling.
-            strValue = nSigFigs <= 0 || nSigFigs >= 15 ? dAvg.ToString(format) : Formatters.ToStringWithSignificantFigures(dAvg, nSigFigs);
+            strValue = nSigFigs <= 0 || nSigFigs >= 15 ? dAvg.ToString() : Formatters.ToStringWithSignificantFigures(dAvg, nSigFigs);
           }
 
           if (bWithName)
