@@ -72,7 +72,7 @@ namespace WelnoRio.Analysis.BLAS
             double nrmxl, r, t;
 
 
-            double[] work = new double[p * n];
+            double[] work = new double[2 * p];
 
             /* compute the norms of the columns of x. */
             for (j = 0; j < p; ++j)
@@ -99,7 +99,7 @@ namespace WelnoRio.Analysis.BLAS
                 // A column failing the tolerance test is moved to the last position. Its jpvt,
                 // qraux and work entries move with it, so jpvt keeps the original column order.
                 // lp1 < k stops once every remaining column has been moved.
-                while ((lp1 < k) && (!(qraux[l] >= work[l + 2 * p] * tol)))
+                while ((lp1 < k) && (!(qraux[l] >= work[l + p] * tol)))
                 {
                     /* rotate all these columns . take each row of x and
                      * shift that by a column and stuff that last thin on top of the
@@ -126,8 +126,8 @@ namespace WelnoRio.Analysis.BLAS
                     }
                     jpvt[p - 1] = i;
                     qraux[p - 1] = test;
-                    work[2 * p - 1] = r;
-                    work[3 * p - 1] = t;
+                    work[p - 1] = r;
+                    work[2 * p - 1] = t;
                     k--;
                 }
                 // The last row needs no reflection.
@@ -390,7 +390,7 @@ namespace WelnoRio.Analysis.BLAS
                         }
                     }
                     else
-                        info = hh;
+                        info = hh + 1;
                 }
             }
             if ((cr | cxb))
@@ -450,11 +450,11 @@ namespace WelnoRio.Analysis.BLAS
             int ff;
             /*     CHECK THAT DIAGIONAL ELEMENT ARE SET FOR T[I][I] != 0     */
             nCount = n;
-            // On a zero diagonal entry the method returns with info set to that entry's 0-based
+            // On a zero diagonal entry the method returns with info set to that entry's 1-based
             // index and b unchanged.
-            for (info = 0; info < nCount; info++)
+            for (info = 1; info <= nCount; info++)
             {
-                if (t[info * (1 + ldt)] == 0)
+                if (t[(info - 1) * (1 + ldt)] == 0)
                     return(0);
             }
             info = 0;
@@ -530,7 +530,7 @@ namespace WelnoRio.Analysis.BLAS
                             // row k-1 are dotted with column k-1 below its diagonal.
                             b[k - 1] = b[k - 1] - ddot(jj - 1,
                                     t, ((k + 1) + k * ldt) - (ldt + 1),
-                                    b, (k - 1),
+                                    b, k,
                                     rewritten: true);
                             b[k - 1] = b[k - 1] / t[k + k * ldt - (ldt + 1)];
                         }
