@@ -246,7 +246,7 @@ namespace WelnoRio.Analysis.Calibration
       int margin = 50;
       double max = fqed.m_sData.GetRange(margin, fqed.m_sData.Count - margin * 2).Max();
       int vMax = fqed.m_sData.FindIndex(margin, fqed.m_sData.Count - margin * 2, d => d == max);
-      double estimatedValue = seq.m_nWavenumbers[vMax]; // the wavenumber of the max peak.
+      double estimatedValue = vMax; // the pixel index of the max peak.
 
       var seqData = fqed.m_sData.ToArray();
       for (int i = 0; i < m_calStandard.NumberOfPoints; i++)
@@ -256,10 +256,9 @@ namespace WelnoRio.Analysis.Calibration
         pixel_guess = pixel_guess < 5 ? 5 : pixel_guess;
         pixel_guess = pixel_guess > (seq.m_nWavenumbers.Count - 5) ? (seq.m_nWavenumbers.Count - 5) : pixel_guess;
         int pixel_observed_distorted = fqed.m_sData.FindIndex(pixel_guess - 5, 10, d => d == fqed.m_sData.GetRange(pixel_guess - 5, 10).Max());
-        double wn_final = seq.m_nWavenumbers[pixel_observed_distorted];
 
         // Half-width 5 fits 11 samples centred on the snapped position.
-        outMath[i] = m_peakFunction.Invoke(ref seqData, wn_final, 5, out _);
+        outMath[i] = m_peakFunction.Invoke(ref seqData, pixel_observed_distorted, 5, out _);
       }
       return outMath;
     }
