@@ -131,9 +131,9 @@ namespace WelnoRio.Analysis.CalibrationCurves
             if (string.IsNullOrEmpty(value)) return double.NaN;
 
             double dValue = 0;
-            // Parsed with the current culture's number format. Missing or unparsable input gives
+            // Parsed with the invariant culture's number format. Missing or unparsable input gives
             // NaN, and values are not clamped.
-            if (!double.TryParse(value, out dValue)) return double.NaN;
+            if (!double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dValue)) return double.NaN;
             return dValue;
         }    
     }
