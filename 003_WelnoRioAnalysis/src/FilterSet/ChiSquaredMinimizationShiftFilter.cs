@@ -157,7 +157,7 @@ namespace WelnoRio.Analysis.FilterSet
             double c2p = DataAnalysis.ChiSquared(nRef, nShifted);
 
             y = c2;
-            dyda[0] = (c2 - c2p) / dx;
+            dyda[0] = (c2p - c2) / dx;
         }
         #endregion
     }
