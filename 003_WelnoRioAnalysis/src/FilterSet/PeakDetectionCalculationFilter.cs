@@ -51,7 +51,7 @@ namespace WelnoRio.Analysis.FilterSet
                 if (filters.output.m_spectraData[0].m_sData[i] <= threshold)
                 {
                     m_peakIndices.Add(i);
-                    output.m_spectraData.Last().m_sData.Add(input.m_spectraData.Last().m_sData[i]); //Store threshold values
+                    output.m_spectraData.Last().m_sData.Add(input.m_spectraData[0].m_sData[i]); //Store threshold values
                 }
                 else
                     output.m_spectraData.Last().m_sData.Add(0.0);
@@ -75,8 +75,8 @@ namespace WelnoRio.Analysis.FilterSet
                     groupedIndices.Add(new List<int>());
                 }
 
-            // Fewer than two crossings make this index invalid and throw.
-            if (m_peakIndices[peakIndicesSize - 1] == m_peakIndices[peakIndicesSize] - 1)
+            // Fewer than two crossings leave nothing to append here.
+            if (peakIndicesSize >= 1 && m_peakIndices[peakIndicesSize - 1] == m_peakIndices[peakIndicesSize] - 1)
             {
                 groupedIndices.Last().Add(m_peakIndices[peakIndicesSize]);
             }
