@@ -68,8 +68,9 @@ namespace WelnoRio.Analysis.FilterSet
 
             for (int j = 0; j < input.Count; j++)
             {
-                // ScaleValue is divided in place, so the factor compounds across spectra: with
-                // ScaleValue 1 and maxima 2 then 4, the second spectrum is scaled by 1/8, not 1/4.
+                // Each spectrum gets its own factor derived from ScaleValue: with ScaleValue 1 and
+                // maxima 2 then 4, the spectra are scaled by 1/2 and 1/4.
+                double factor = ScaleValue;
                 if (ScaleType != "CONST")
                 {
                     double area = 1;
@@ -99,10 +100,10 @@ namespace WelnoRio.Analysis.FilterSet
 
                     // A zero statistic leaves the factor unchanged to avoid dividing by zero; an
                     // unknown ScaleType leaves area at 1.
-                    ScaleValue = area != 0 ? ScaleValue / area : ScaleValue;
+                    factor = area != 0 ? ScaleValue / area : ScaleValue;
                 }
 
-                output.m_spectraData.Add(input.m_spectraData[j] * ScaleValue);
+                output.m_spectraData.Add(input.m_spectraData[j] * factor);
             }
 
             return true;
