@@ -109,14 +109,17 @@ namespace WelnoRio.Analysis.FilterSet
             m_sfSet[0].Parameters = Parameters;
             for (int i = 0; i < nNumFilters - 1; i++)  //! Connect all the remainder of sets to each other
             {
-                // Unlike Execute, this loop does not copy Cancel forward.
+                // As in Execute, Cancel is copied forward to the next filter.
                 await m_sfSet[i].ProcessAsync();
+                m_sfSet[i + 1].Cancel = m_sfSet[i].Cancel;
                 m_sfSet[i + 1].input = m_sfSet[i].output;
                 m_sfSet[i + 1].Parameters.Add(m_sfSet[i].Parameters);
             }
             int nLastFilter = nNumFilters - 1; //! process the last filter and put to the output
             // The last filter runs synchronously here.
             m_sfSet[nLastFilter].Process();
+            if (m_sfSet[nLastFilter].Cancel)
+                Cancel = true;
             output = m_sfSet[nLastFilter].output;
             if (nLastFilter > 0 && m_sfSet[nLastFilter - 1].Parameters != null)
                 m_sfSet[nLastFilter].Parameters.Add(m_sfSet[nLastFilter - 1].Parameters);   //! should this be HERE? are the filters not doing so?
