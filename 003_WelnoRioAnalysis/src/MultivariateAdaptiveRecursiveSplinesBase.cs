@@ -324,7 +324,7 @@ namespace WelnoRio.Analysis
             // Two-section format: positive values get an explicit plus sign, and both signs show
             // 13 decimals.
             string digitNumberFormat = "+" + numberformat + ";-" + numberformat;
-            sBuilder.Append(Betas[iResp].ToString(digitNumberFormat));
+            sBuilder.Append(Betas[iResp * nTerms].ToString(digitNumberFormat));
 
             sBuilder.AppendLine();
             for (iTerm = 1; iTerm < nTerms; iTerm++)
