@@ -30,7 +30,7 @@ namespace WelnoRio.Base.Manuals
         /// </summary>
         public Manual(string strFilename, string title)
         {
-            using (FileStream fs = File.Open(strFilename, FileMode.Open))
+            using (FileStream fs = File.Open(strFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 PdfTemplate = StreamToByteArray(fs);
             }
@@ -50,7 +50,7 @@ namespace WelnoRio.Base.Manuals
         /// </summary>
         public Manual(string strFilename, string title, DateTime dt)
         {
-            using (FileStream fs = File.Open(strFilename, FileMode.Open))
+            using (FileStream fs = File.Open(strFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 PdfTemplate = StreamToByteArray(fs);
             }
