@@ -210,7 +210,7 @@ namespace WelnoRio.Base
                 }
                 else if (nPrior < 0)
                 {
-                    return spEuclid.m_sData[nLocation];
+                    return bkg ? spEuclid.m_sBkg[nLocation] : spEuclid.m_sData[nLocation];
                 }
 
                 double priorY = 0.0, currY = 0.0;
@@ -317,8 +317,8 @@ namespace WelnoRio.Base
                 sbLine.Append(m_nWavenumbers[i].ToString("0.0", CultureInfo.InvariantCulture) + ",");
                 for (int j = 0; j < spectra.Count; j++)
                 {
-                    sbLine.Append(spectra[j].m_sBkg.Count == nWnLength ? string.Format("{0}," , spectra[j].m_sBkg[i]) : "0,");
-                    sbLine.Append(spectra[j].m_sData.Count == nWnLength ? string.Format("{0}," , spectra[j].m_sData[i]) : "0,");
+                    sbLine.Append(spectra[j].m_sBkg.Count == nWnLength ? string.Format(CultureInfo.InvariantCulture, "{0}," , spectra[j].m_sBkg[i]) : "0,");
+                    sbLine.Append(spectra[j].m_sData.Count == nWnLength ? string.Format(CultureInfo.InvariantCulture, "{0}," , spectra[j].m_sData[i]) : "0,");
                 }
                 textWriter.WriteLine(sbLine);
             }
@@ -344,6 +344,7 @@ namespace WelnoRio.Base
             }
             catch
             {
+                throw;
             }
         }
 
@@ -426,6 +427,10 @@ namespace WelnoRio.Base
             m_strTarget = data.m_strTarget;
             m_strSampleNum = data.m_strSampleNum;
             m_strCartridgeNum = data.m_strCartridgeNum;
+            m_spectraData = data.m_spectraData;
+            m_spectraBackground = data.m_spectraBackground;
+            m_strDbNotes = data.m_strDbNotes;
+            m_seqMetadata = data.m_seqMetadata;
         }
 
         public static Sequence Deserialize(string strFilename)
