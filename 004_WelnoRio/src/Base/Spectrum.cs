@@ -340,7 +340,7 @@ namespace WelnoRio.Base
 
         public override string ToString()
         {
-            return string.Format("{0},{1}", wn, d);
+            return string.Format(CultureInfo.InvariantCulture, "{0},{1}", wn, d);
         }
 
         public static SpectrumPoint Parse(string s)
