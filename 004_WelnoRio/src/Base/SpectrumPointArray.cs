@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using WelnoRio.DataStructures;
@@ -78,7 +79,7 @@ namespace WelnoRio.Base
             string q = String.Format($"INSERT INTO {TableName} ({IDColumnName}, wn, pointval) VALUES ");
             for (int i = 0; i < m_sData.Count; i++)
             {
-                q += String.Format($"('{nSpectrumID}', '{m_nWavenumbers[i]}', '{m_sData[i]}'),");
+                q += String.Format($"('{nSpectrumID}', '{m_nWavenumbers[i].ToString(CultureInfo.InvariantCulture)}', '{m_sData[i].ToString(CultureInfo.InvariantCulture)}'),");
             }
             // Drops the comma left after the last row tuple.
             q = q.TrimEnd(',');
