@@ -21,7 +21,7 @@ namespace WelnoRio.Helpers
             if (figures <= 0)
                 throw new ArgumentOutOfRangeException("figures");
 
-            if (double.IsNaN(value))
+            if (double.IsNaN(value) || double.IsInfinity(value))
                 return value.ToString();
 
             // The string to return
