@@ -56,7 +56,7 @@ namespace WelnoRio.Spectrometers
                 this.IntegrationTime = nIntTime;
 
                 // On a cancelled dialog an empty sequence is set and false is returned; TakeData
-                // will then index into an empty list.
+                // will then return false.
                 if (dlg.ShowDialog() == DialogResult.OK)
                     bRet = SetupDataCollection(dlg.FileName);
                 else
@@ -82,7 +82,7 @@ namespace WelnoRio.Spectrometers
 
         public override bool TakeData(bool bShutterOpen = true)
         {
-            if (m_seq == null)
+            if (m_seq == null || (bShutterOpen && m_seq.m_spectraData.Count == 0) || !m_seq.m_nWavenumbers.Any())
                 return false;
 
             // Wraps to the first spectrum once the end is passed, so replay cycles through the
