@@ -60,12 +60,12 @@ namespace WelnoRio.Spectrometers
             if(m_calibration.CalibrationPolynomial != null)
             {
                 // Coefficients are written with G8, which keeps eight significant digits.
-                // ReadCalibration parses them with the invariant culture, so a culture that uses a
-                // decimal comma would not read them back.
+                // They are written with the invariant culture, which ReadCalibration also uses to
+                // parse them.
                 var strWrite = @"PARAMS SET ";
-                strWrite += m_calibration.CalibrationPolynomial[0].ToString(@"G8") + @" ";
-                strWrite += m_calibration.CalibrationPolynomial[1].ToString(@"G8") + @" ";
-                strWrite += m_calibration.CalibrationPolynomial[2].ToString(@"G8");
+                strWrite += m_calibration.CalibrationPolynomial[0].ToString(@"G8", CultureInfo.InvariantCulture) + @" ";
+                strWrite += m_calibration.CalibrationPolynomial[1].ToString(@"G8", CultureInfo.InvariantCulture) + @" ";
+                strWrite += m_calibration.CalibrationPolynomial[2].ToString(@"G8", CultureInfo.InvariantCulture);
                 m_spPort.SendCommand(strWrite);
             }
         }
