@@ -730,15 +730,15 @@ namespace WelnoRio.Spectrometers
             int nIntTime = 1000;
 
 
-            // Five spectra at 1000 ms, all taken at the current PowerLevel. m_nPower is set to the
-            // loop index 0 to 4.
+            // Five spectra at 1000 ms, all taken at the current PowerLevel. m_nPower is set to that
+            // PowerLevel.
             for (int i = 0; i < 5; i++)
             {
                 var sequence = TakeCalibrationSpectrum(nIntTime, PowerLevel);
                 seqSeq.m_spectraData.Add(sequence.m_spectraData[0].DeepCopy());
                 seqSeq.m_spectraData.Last().m_fLaserT = GetLaserTemperature();
                 seqSeq.m_spectraData.Last().m_fLaserTSet = GetLaserTemperature("SET");
-                seqSeq.m_spectraData.Last().m_nPower = i;
+                seqSeq.m_spectraData.Last().m_nPower = PowerLevel;
             }
 
             // Indicate that we are no longer taking a spectra.
