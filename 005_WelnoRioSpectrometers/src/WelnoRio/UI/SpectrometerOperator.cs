@@ -80,14 +80,15 @@ namespace WelnoRio.UI
             }
             catch
             {
-                // A failed round forces the count negative (-2, then -3 after the decrement),
-                // which skips processing and saving and goes straight to resetting the UI, unless
-                // Continuous is set.
+                // A failed round forces the count negative and ends the series, even when
+                // Continuous is set: nothing is added to Data, the UI is reset and false is
+                // returned.
                 SpectraToTake = -2;
+                ResetSpectrometerUI();
+                return false;
             }
 
-            // Runs even when the round failed, so whatever the spectrometer holds is still added
-            // to Data.
+            // Runs only when the round succeeded, so the spectrometer's data is added to Data.
             Spectrometer.AddDataToSequence(Data);
             --SpectraToTake;
 
@@ -105,7 +106,7 @@ namespace WelnoRio.UI
 
                 try
                 {
-                    await StartDataSpectrometerAsync();
+                    return await StartDataSpectrometerAsync();
                 }
                 catch
                 {
