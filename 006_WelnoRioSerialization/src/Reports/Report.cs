@@ -152,13 +152,14 @@ namespace WelnoRio.Serialization.Reports
             }
             try
             {
-                // A failed save is only written to the console. The returned task still completes
-                // successfully.
+                // A failed save is written to the console and rethrown, so the returned task
+                // faults.
                 doc.Save(OutputFilename);
             }
             catch
             {
                 Console.WriteLine("There was an error saving the report");
+                throw;
             }
         }
         private void CreatePdfReportPage(PdfPage page, Sequence seq, Results re, XImage imgSpectrum = null, XImage logo = null)
@@ -367,13 +368,15 @@ namespace WelnoRio.Serialization.Reports
                 for (int i = 0; i < NumTableRows; i++)
                 {
                     var anl = re.Items[i].analyte;
-                    // This multiplies the analyte object's own ScalingFactor, so drawing the same
-                    // Results twice compounds the user factor.
+                    // The user factor is applied to the analyte object's own ScalingFactor for its
+                    // row and taken off again after the row is drawn.
+                    var OriginalScalingFactor = anl.ScalingFactor;
                     anl.ScalingFactor *= re.UserScalingFactor;
 
                     var error = re.Items[i].error;
 
                     DrawTableRow(gfx, StartX, StartYPoints, ColumnTwoX, ColumnThreeX, TableEndX, TableRowTextOffset, TablRowTextOffsetF, anl, error);
+                    anl.ScalingFactor = OriginalScalingFactor;
                     gfx.DrawLine(GrayPen, StartX.Point, StartYPoints.Point, TableEndX.Point, StartYPoints.Point);
                     // Rows step 0.25 in. Text rectangles start 0.21875 in above each row line.
                     StartYPoints += TableRowTextOffset;
