@@ -46,7 +46,7 @@ namespace WelnoRio.UI.Charts
         {
             PopoutButton = new PopoutButton();
             Controls.Add(PopoutButton);
-            PopoutButton.Click += PopoutButtonClick;
+            PopoutButton.Click += (s, e) => PopoutButtonClick?.Invoke(s, e);
             PopoutButton.Reposition();
             PopoutButton.Visible = EnablePopout;
             PopoutButton.Enabled = EnablePopout;
