@@ -98,8 +98,8 @@ namespace WelnoRio.UI.Charts
             {
                 var HQI = HitQualityIndex.HQI(UserSeq, Sequence, (int)RangeIndecies[0], (int)RangeIndecies[1], CurrentAnalyte.FilterSet, false);
 
-                // The chart is updated only after the HQI has been computed, so a throw leaves the
-                // earlier chart state untouched while Execute still returns true.
+                // The chart is updated only after the HQI has been computed; a throw hides the
+                // reference spectrum and Execute returns false.
                 this.SpectrumChart.InitializeReferenceSpectrum();
 
                 this.SpectrumChart.SetReferenceSequence(scalingboi.output);
@@ -112,6 +112,7 @@ namespace WelnoRio.UI.Charts
             catch (Exception e)
             {
                 var stringtorefute = e.Message;
+                return Fail();
             }
 
             
