@@ -93,11 +93,10 @@ namespace WelnoRio.UI.Charts
                 return;
 
             int nCount = names.Count();
-            // Only three colours are defined, so more than three names runs past the end of this
-            // array.
+            // Only three colours are defined, so more than three names reuse them in turn.
             Color[] aColors = new Color[3] { Color.DarkBlue, Color.Green, Color.DarkRed };
             for (int i = 0; i < nCount; i++)
-                AddErrorBarChartSeries(names[i], aColors[i]);
+                AddErrorBarChartSeries(names[i], aColors[i % aColors.Length]);
 
             // The designer's default series is removed here, so only the named error-bar series
             // stay on the chart.
@@ -453,6 +452,7 @@ namespace WelnoRio.UI.Charts
                 // The stream stays open because Image.FromStream needs its stream for as long as
                 // the image is in use.
                 this.SaveImage(memStream, ChartImageFormat.Png);
+                memStream.Position = 0;
                 return Image.FromStream(memStream);
             }
         }
