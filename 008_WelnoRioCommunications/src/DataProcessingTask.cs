@@ -38,7 +38,7 @@ namespace WelnoRio.Communications
         public List<string> Except { get; set; }
 
         public List<SpectralFilterParameterVariation> Variations { get; set; } = new List<SpectralFilterParameterVariation>();
-        private List<SpectralFilterParameterVariation> ActiveVariations => Variations?.Where(v => v.Active).ToList();
+        private List<SpectralFilterParameterVariation> ActiveVariations => Variations?.Where(v => v.Active).ToList() ?? new List<SpectralFilterParameterVariation>();
 
         public int MaximumEntries { get; set; } =100;
 
@@ -162,7 +162,7 @@ namespace WelnoRio.Communications
                     var a = new double[2];
                     string[] lines = line.Split(',');
                     double.TryParse(lines[4], out a[0]);
-                    double.TryParse(lines[6], out a[1]);
+                    double.TryParse(lines.Length > 6 ? lines[6] : string.Empty, out a[1]);
                     dt.Rows.Add("[" + lines[1] + "] " + lines[2], a[0], a[1]);
                     expectedVsCalculated.Add(a);
                 }
@@ -188,6 +188,11 @@ namespace WelnoRio.Communications
             var path = Path.GetTempPath();
             var fileName = string.Format("{0}{1}", Guid.NewGuid(), extension);
             return Path.Combine(path, fileName);
+        }
+
+        private static SpectralFilterParameterVariation CloneVariation(SpectralFilterParameterVariation v)
+        {
+            return new SpectralFilterParameterVariation { SpectralFilterName = v.SpectralFilterName, Parameter = v.Parameter, Min = v.Min, Max = v.Max, Step = v.Step, Active = v.Active };
         }
 
         /// <summary>
@@ -231,16 +236,17 @@ namespace WelnoRio.Communications
                     }
                     else
                     {
-                        foreach (var variation in ActiveVariations)
+                        foreach (var variation in ActiveVariations.Select(CloneVariation))
                         {
                             int varcount = 1;
                             variation.Reset();
                             while (!variation.IsComplete)
                             {
+                                var label = variation.ToString();
                                 var an2 = variation.Modify(an);
                                 if (an2 != null)
                                 {
-                                    var s = string.Format("Variation_{0}_{1},{2}", variation.SpectralFilterName, variation, CalculateVariation(an2, id, seq, variation.DictionaryName));
+                                    var s = string.Format("Variation_{0}_{1},{2}", variation.SpectralFilterName, label, CalculateVariation(an2, id, seq, variation.DictionaryName));
 
                                     arrays[variation.DictionaryName].Add(s);
                                     Console.WriteLine(string.Format("   > Variation {0} {1} ({2}/{3})", variation.SpectralFilterName, variation, varcount++, variation.Count));
@@ -296,16 +302,17 @@ namespace WelnoRio.Communications
                     }
                     else
                     {
-                        foreach (var variation in ActiveVariations)
+                        foreach (var variation in ActiveVariations.Select(CloneVariation))
                         {
                             var varcount = 1;
                             variation.Reset();
                             while (!variation.IsComplete)
                             {
+                                var label = variation.ToString();
                                 var an2 = variation.Modify(an);
                                 if (an2 != null)
                                 {
-                                    var s = string.Format("Variation_{0}_{1},{2}", variation.SpectralFilterName, variation, CalculateVariation(an2, i, seq, variation.DictionaryName));
+                                    var s = string.Format("Variation_{0}_{1},{2}", variation.SpectralFilterName, label, CalculateVariation(an2, i, seq, variation.DictionaryName));
 
                                     arrays[variation.DictionaryName].Add(s);
                                     Console.WriteLine(string.Format("   > Variation {0} {1} ({2}/{3})", variation.SpectralFilterName, variation, varcount++, variation.Count));
@@ -375,7 +382,7 @@ namespace WelnoRio.Communications
                 // match this metadata with the additional metadata output structure
                 foreach(var pvm in a.analyte.GetMetadata().Items)
                 {
-                    foreach(var amo in AdditionalMetadataOutput)
+                    foreach(var amo in AdditionalMetadataOutput ?? new List<string>())
                     {
                         if(pvm.Key.Contains(amo))
                         {
@@ -429,6 +436,11 @@ namespace WelnoRio.Communications
             if (pv.IsComplete)
                 return null;
 
+            return ModifyWithValue(pv, an, pv.GetNextValue());
+        }
+
+        private static Analyte ModifyWithValue(SpectralFilterParameterVariation pv, Analyte an, double param_new)
+        {
             var an_new = an.DeepCopy();
             an.FilterSet.CleanCopy();
             var targetFilter = an_new.FilterSet.SpectralFilterSetList.Where(filter => filter.Name == pv.SpectralFilterName).FirstOrDefault();
@@ -446,7 +458,6 @@ namespace WelnoRio.Communications
             if (targetFilter != null)
             {
                 PropertyInfo propertyInfo = targetFilter.GetType().GetProperty(pv.Parameter);
-                double param_new = pv.GetNextValue();
                 if (propertyInfo.PropertyType == typeof(int))
                     propertyInfo.SetValue(targetFilter, (int)param_new);
                 if (propertyInfo.PropertyType == typeof(double))
@@ -460,7 +471,7 @@ namespace WelnoRio.Communications
             {
                 for (int i = 0; i < ma.AnalyteList.Count; i++)
                 {
-                    var new_analyte = pv.Modify(ma.AnalyteList[i]);
+                    var new_analyte = ModifyWithValue(pv, ma.AnalyteList[i], param_new);
                     if (new_analyte != null)
                     {
                         ma.AnalyteList[i] = new_analyte;
