@@ -40,31 +40,40 @@ namespace WelnoRio.Communications.Database
 
         /// <summary>
         /// The timer is off for the whole pass so a slow upload cannot overlap the next tick; it
-        /// comes back on only if no exception escapes.
+        /// comes back on when the pass ends, even if an exception escapes.
         /// </summary>
         public static void WriteAll(ref System.Timers.Timer t, DatabaseServer dbServer)
         {
             t.Enabled = false;
 
-            MySqlSerialization mysql = new MySqlSerialization(dbServer) { SuppressErrorMessages = true };
-            var files = Directory.GetFiles(DataSyncDirectory, "*.xml", SearchOption.TopDirectoryOnly);
-            foreach (var f in files)
+            MySqlSerialization mysql = null;
+            try
             {
-                // A null result leaves the file in place and it is read again on every pass.
-                var sequenceFile = Sequence.Deserialize(f);
-                if (sequenceFile != null)
+                mysql = new MySqlSerialization(dbServer) { SuppressErrorMessages = true };
+                var files = Directory.GetFiles(DataSyncDirectory, "*.xml", SearchOption.TopDirectoryOnly);
+                foreach (var f in files)
                 {
-                    // A file is deleted only when the insert returns a positive count, so failed
-                    // or unreadable files stay and are retried next tick.
-                    if (mysql.Serialize(sequenceFile) > 0)
+                    // A null result leaves the file in place and it is read again on every pass.
+                    var sequenceFile = Sequence.Deserialize(f);
+                    if (sequenceFile != null)
                     {
-                        File.Delete(f);
+                        // A file is deleted only when the insert returns a positive count, so
+                        // failed or unreadable files stay and are retried next tick.
+                        if (mysql.Serialize(sequenceFile) > 0)
+                        {
+                            File.Delete(f);
+                        }
                     }
                 }
             }
-
-            mysql.Disconnect();
-            t.Enabled = true;
+            finally
+            {
+                if (mysql != null)
+                {
+                    mysql.Disconnect();
+                }
+                t.Enabled = true;
+            }
         }
     }
 
@@ -83,11 +92,22 @@ namespace WelnoRio.Communications.Database
         {
             string fileName = DataSync.FileNameHash(seq.m_strCartridgeNum, dateFormat, timeFormat);
             // The local file is written before the database attempt so the result survives an
-            // unreachable server; the timer uploads it later.
-            seq.SerializeXml(Path.Combine(DataSync.DataSyncDirectory, fileName + ".xml"));
+            // unreachable server; the timer uploads it later if the direct insert does not succeed.
+            string filePath = Path.Combine(DataSync.DataSyncDirectory, fileName + ".xml");
+            seq.SerializeXml(filePath);
 
             MySqlSerialization mysqlSer = new MySqlSerialization(m_dbServer);
-            mysqlSer.Serialize<Sequence>(seq);
+            try
+            {
+                if (mysqlSer.Serialize<Sequence>(seq) > 0)
+                {
+                    File.Delete(filePath);
+                }
+            }
+            finally
+            {
+                mysqlSer.Disconnect();
+            }
 
             return true;
         }
