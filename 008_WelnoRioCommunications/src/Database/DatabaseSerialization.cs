@@ -253,7 +253,16 @@ namespace WelnoRio.Communications.Database
 
             foreach (int id in SeqID)
             {
-                sequences.Add(Deserialize<Sequence>(id));
+                Sequence seq = Deserialize<Sequence>(id);
+                if (metadata && seq != null)
+                {
+                    seq.Metadata = Deserialize<SequenceMetadata>(id);
+                    if (seq.Metadata == null)
+                    {
+                        seq.Metadata = new SequenceMetadata();
+                    }
+                }
+                sequences.Add(seq);
                 builder.Append(id);
                 if (id != SeqID.Last())
                     builder.Append(",");
@@ -276,6 +285,11 @@ namespace WelnoRio.Communications.Database
             int seqId = 0;
             foreach (int id in SeqID)
             {
+                if (sequences[seqId] == null)
+                {
+                    seqId++;
+                    continue;
+                }
                 bool bFirst = true;
                 List<DataTable> specs = new List<DataTable>();
                 foreach (DataTable dt in dts)
