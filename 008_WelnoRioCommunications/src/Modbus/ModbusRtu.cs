@@ -151,6 +151,7 @@ namespace WelnoRio.Communications.Modbus
 					return false;
 				}
 
+				m_bConnected = false;
 				return true;
 			}
 		}
