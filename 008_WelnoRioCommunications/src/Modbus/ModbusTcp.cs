@@ -24,7 +24,7 @@ namespace WelnoRio.Communications.Modbus
 			// This is the XML form of IpAddress.
 			get
 			{
-				return IpAddress.ToString();
+				return IpAddress?.ToString();
 			}
 			set
 			{
@@ -137,10 +137,11 @@ namespace WelnoRio.Communications.Modbus
 			}
 
 			// Start
-			m_bConnected = await Start(msn, stl);
+			bool bListened = await Start(msn, stl);
+			m_bConnected = false;
 			
 			// Return
-			return true;
+			return bListened;
 		}
 
 		// Listen with cancellation token
