@@ -196,9 +196,9 @@ namespace WelnoRio.UI
 			if (m_appSettings == null)
 			{
 				MessageBox.Show(Messages.Error(CommonResources.ApplicationSettingsNotFound));
-				// Close does not stop this method. Loading continues and relies on m_appSettings,
-				// so it can still fail with a null settings object.
+				// Close does not stop this method, so loading ends here without settings.
 				this.Close();
+				return;
 			}
 
 			this.LoadAndConfigureSpectrometer();
@@ -725,9 +725,12 @@ namespace WelnoRio.UI
 			}
 			catch (Exception ex)
 			{
-				// A failed acquisition still falls through to AddDataToSequence and the display
-				// update below, with the count forced negative so no further spectra are started.
+				// A failed acquisition is reported and ends the run, with the count forced
+				// negative so no further spectra are started.
 				m_nSpectraToTake = -2;
+				MessageBox.Show(Messages.Error(ex.Message));
+				ResetSpectrometerUI();
+				return false;
 			}
 
 
