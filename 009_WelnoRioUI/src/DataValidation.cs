@@ -21,8 +21,8 @@ namespace WelnoRio.UI
                 string strError = string.Format(errorMsg, min, max);
                 try
                 {
-                    // Only FormatException is caught, so null text or a number outside the int
-                    // range would throw OverflowException and escape the handler.
+                    // Only FormatException and OverflowException are caught, so null text would
+                    // throw ArgumentNullException and escape the handler.
                     var num = int.Parse(objControl.Text);
                     if ((num < min) || (num > max))
                     {
@@ -36,7 +36,7 @@ namespace WelnoRio.UI
                         errorProvider?.Clear();
                     }
                 }
-                catch (System.FormatException)
+                catch (System.Exception ex) when (ex is System.FormatException || ex is System.OverflowException)
                 {
                     e.Cancel = true;
                     errorProvider?.SetError(objControl, strError);
