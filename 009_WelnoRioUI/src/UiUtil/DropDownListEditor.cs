@@ -36,8 +36,8 @@ namespace WelnoRio.UI.UiUtil
             }
             if (editorService != null)
             {
-                // A null value throws here.
-                picker.Text = value.ToString();
+                // A null value leaves no entry selected.
+                picker.Text = value == null ? string.Empty : value.ToString();
                 editorService.DropDownControl(picker);
                 // A pick outside the allowed list leaves the original value unchanged.
                 if (m_strAllowedValues.Contains(picker.Text))
