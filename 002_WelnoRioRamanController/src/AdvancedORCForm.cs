@@ -155,13 +155,14 @@ namespace WelnoRio.RamanController {
             catch (Exception ex) {
                 log.Error("StartAutomatedDataSpectrometerAsync " + ex.Message);
                 NumberSpectraToTake = -2;
+                ResetSpectrometerUI();
+                return false;
             }
-            // This runs even after a failed acquisition, so whatever the spectrometer holds is
+            // This runs only after a successful acquisition, so the spectrometer's data is
             // appended before the count is checked.
             CurrentSpectrometer.AddDataToSequence(m_spectralDataSequence);
             // NumberSpectraToTake doubles as a status flag: positive means more to take, zero
-            // means done, negative means failed. A -2 set by the catch above becomes -3 here and
-            // ends in the final reset branch.
+            // means done, negative means failed.
             NumberSpectraToTake--;
 
             UpdateDisplayWithData(m_spectralDataSequence.m_spectraData.Count());
@@ -313,6 +314,7 @@ namespace WelnoRio.RamanController {
             statusStrip.Items.Add(m_tsmiClickOnceStatus);
 
             m_timerUpdaterStatus.Interval = 600000d; // Ten minutes
+            m_timerUpdaterStatus.SynchronizingObject = this;
             m_timerUpdaterStatus.Elapsed += M_timerUpdaterStatus_Elapsed;
 
             m_timerUpdaterStatus.Start();
@@ -381,7 +383,7 @@ namespace WelnoRio.RamanController {
 
             if (m_update.UpdateAvailable) {
                 if (!aboutToolStripMenuItem.DropDownItems.ContainsKey(key)) {
-                    aboutToolStripMenuItem.DropDownItems.Add(new ToolStripMenuItem(key));
+                    aboutToolStripMenuItem.DropDownItems.Add(new ToolStripMenuItem(key) { Name = key });
                 }
             }
             else {
@@ -553,7 +555,7 @@ namespace WelnoRio.RamanController {
                 return;
             }
 
-            if (CurrentSpectrometer.IsInitialized) {
+            if (CurrentSpectrometer != null && CurrentSpectrometer.IsInitialized) {
                 EnableSpectrometerButtons();
                 ButtonTakeData.BackColor = SystemColors.Control;
                 ButtonTakeData.Text = CommonResources.StartDataCollection;
