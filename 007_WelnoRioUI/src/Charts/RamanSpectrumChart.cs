@@ -392,6 +392,7 @@ namespace WelnoRio.UI.Charts
                 using (MemoryStream imageStream = new())
                 {
                     print.SaveImage(imageStream, ChartImageFormat.Png);
+                    imageStream.Position = 0;
                     return Image.FromStream(imageStream) as Bitmap;
                 }
             }
