@@ -171,6 +171,15 @@ namespace WelnoRio.Tests
             Assert.Equal(3, matching.Count);
             Assert.Equal("one thousand", matching.MatchingSpectra[0].Name);
             Assert.True(Convert.ToDouble(matching.MatchingSpectra[0].Attributes["HQI"]) > 0.99);
+
+            // A dark entry (all zero) has no HQI: it ranks last instead of stopping the match.
+            var dark = PeakSequence();
+            dark.m_spectraData[0].m_sData = dark.m_spectraData[0].m_sData.Select(d => 0.0).ToList();
+            library.Add(dark, "dark");
+            var withDark = new LibraryMatching(library);
+            withDark.Match(measured);
+            Assert.Equal("one thousand", withDark.MatchingSpectra.First().Name);
+            Assert.Equal("dark", withDark.MatchingSpectra.Last().Name);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using WelnoRio.Base;
 using WelnoRio.DataStructures;
 using WelnoRio.Helpers;
@@ -73,6 +75,33 @@ namespace WelnoRio.Tests
             Assert.Equal(4, lines.Length);
             Assert.Equal(5, lines[0].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Length);
             Assert.StartsWith("400.0,10,", lines[1]);
+        }
+
+        [Fact]
+        public void SerializeCsv_OnAMachineWritingDecimalCommas_KeepsOneColumnPerValue()
+        {
+            string strCsv = Path.Combine(NewScratchFolder(), "data.csv");
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                MakeSequence().SerializeCsv(strCsv);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.All(File.ReadAllLines(strCsv).Skip(1), l => Assert.Equal(5, l.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Length));
+        }
+
+        [Fact]
+        public void SignificantFigures_OfAnInfiniteResult_ComesBackInsteadOfLooping()
+        {
+            var formatting = Task.Run(() => Formatters.ToStringWithSignificantFigures(double.PositiveInfinity, 3));
+
+            Assert.True(formatting.Wait(10000));
+            Assert.Equal(double.PositiveInfinity.ToString(), formatting.Result);
         }
 
         [Fact]

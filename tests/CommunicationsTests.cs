@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Caching;
@@ -131,6 +132,20 @@ namespace WelnoRio.Tests
             Assert.Equal(seq.m_spectraBackground.m_sData, read.m_spectraBackground.m_sData);
             Assert.Equal(new[] { "operator=O'Neil \\ lab", "site=bench" }, read.Metadata.Items.Select(m => m.Key + "=" + m.Value));
             Assert.Equal(new[] { "laser=" + strMarker }, SpectrumMetadataOf(nId));
+
+            // Written on a machine whose culture writes decimal commas, the points are the same.
+            seq.m_nWavenumbers = seq.m_nWavenumbers.Select(wn => wn + 0.5).ToList();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                nId = mysql.Serialize(seq);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(seq.m_nWavenumbers, mysql.SequenceSqlDeserialize(nId).m_nWavenumbers);
         }
 
         [Fact]
@@ -189,6 +204,12 @@ namespace WelnoRio.Tests
 
             Assert.False(File.Exists(strFile));
             Assert.True(new MySqlSerialization(Db()).GetFieldValueId<Sequence>("cartridge_num", strCartridge) > 0);
+
+            // Written while the server is there: stored at once, with no file left to upload again.
+            string strDirect = NewCartridge();
+            service.WriteDataSyncService(MakeWholeCountSequence(strDirect), "yyyy-MM-dd", "HH.mm.ss");
+            Assert.Empty(Directory.GetFiles(DataSync.DataSyncDirectory));
+            Assert.True(new MySqlSerialization(Db()).GetFieldValueId<Sequence>("cartridge_num", strDirect) > 0);
         }
 
         [Fact]
@@ -249,6 +270,29 @@ namespace WelnoRio.Tests
             var lines = File.ReadAllLines(Directory.GetFiles(strFolder, "* out.csv").Single());
             Assert.Equal(new[] { "variation,id,cartridge_num,date,known,fit,Water", "Variation_0,0,C100,", "Variation_0,1,C300," },
                 lines.Select(l => l.StartsWith("Variation_0") ? string.Join(",", l.Split(',').Take(3)) + "," : l));
+
+            // A varied parameter: each row is named by the value it was analysed with, and each
+            // spectrum's metadata is its own.
+            var scaled = MakeAnalyte();
+            scaled.FilterSet.SpectralFilterSetList.Insert(1, new ScalingFilter(1.0) { Name = "Scale" });
+            scaled.Save(strAnalyte);
+            var twoSpectra = AnalysisTests.PeakSequence((1000, 100));
+            twoSpectra.m_spectraData.Add(AnalysisTests.PeakSequence((1000, 300)).m_spectraData[0]);
+            twoSpectra.m_strCartridgeNum = "C2";
+            files = new List<string> { Path.Combine(strFolder, "two.xml") };
+            twoSpectra.SerializeXml(files[0]);
+            task = new DataProcessingTask
+            {
+                AnalyteFilename = strAnalyte, DataFiles = files, OutputFilename = Path.Combine(strFolder, "varied.csv"),
+                AdditionalMetadataOutput = { "fit_conc" },
+                Variations = { new SpectralFilterParameterVariation { SpectralFilterName = "Scale", Parameter = "ScaleValue", Min = 1, Max = 2, Step = 1 } }
+            };
+
+            task.ExecuteDataAnalysis(files.Count);
+
+            var varied = File.ReadAllLines(Directory.GetFiles(strFolder, "* Scale_ScaleValue varied.csv").Single()).Skip(1).Select(l => l.Split(',')).ToList();
+            Assert.Equal(new[] { "Variation_Scale_ScaleValue=1", "Variation_Scale_ScaleValue=2" }, varied.Select(l => l[0]));
+            Assert.All(varied, l => Assert.NotEqual(l[l.Length - 2], l[l.Length - 1]));
         }
 
         [Fact]

@@ -227,6 +227,10 @@ namespace WelnoRio.Tests
             Assert.Equal(saved.m_nWavenumbers, seq.m_nWavenumbers);
             Assert.Equal(new[] { 500, 900, 500 }, seq.m_spectraData.Select(s => s.m_sData.IndexOf(5000.0)));
             Assert.Equal(saved.m_spectraBackground.m_sData, seq.m_spectraBackground.m_sData);
+
+            // A file that does not load leaves nothing to replay.
+            Assert.False(spec.SetupDataCollection(Path.Combine(m_strFolder, "missing.xml")));
+            Assert.False(spec.TakeData());
         }
 
         [Fact]

@@ -203,6 +203,21 @@ namespace WelnoRio.Tests
         }
 
         [Fact]
+        public void IntegerValidation_RefusesANumberTooLargeForAnInt()
+        {
+            using (var box = new TextBox { Text = "99999999999" })
+            using (var errorProvider = new ErrorProvider())
+            {
+                var e = new CancelEventArgs();
+
+                DataValidation.Integer(box, e, 1, 1000, "{0} to {1}", errorProvider);
+
+                Assert.True(e.Cancel);
+                Assert.Equal("1 to 1000", errorProvider.GetError(box));
+            }
+        }
+
+        [Fact]
         public void EntryDialog_RefusesEmptyAndTooLongEntries_AndAcceptsAGoodOneWithItsMetadata()
         {
             Prepare();
