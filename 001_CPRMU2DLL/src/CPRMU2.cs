@@ -56,7 +56,6 @@ namespace CPRMU2_DLL
             int nClosedHandle = -1;
             int i;
             int j;
-            int nNum = 0;
             int nIndex;
             UNIT_INFORMATION stUnitInfo;
             string strUnitID_tmp = "";
@@ -157,10 +156,7 @@ namespace CPRMU2_DLL
                     }
                     else
                     {
-                        nNum = 0;
-                        nNum = hDeviceHandle;
-
-                        arrDevHandle.Add(nNum);
+                        arrDevHandle.Add(hDeviceHandle);
                     }
                 }
 
@@ -1581,7 +1577,7 @@ namespace CPRMU2_DLL
                 }
 
                 lRet = USB_ControlInRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_READ_BYTE_EEPROM, 
-                                            (ushort)usAddress, (ushort)0, usDataLength, ref arybyBuffer);
+                                            usAddress, (ushort)0, usDataLength, ref arybyBuffer);
 
                 // On failure the first usDataLength bytes are zeroed, so the buffer must be at
                 // least that long. If it is shorter, the resulting exception is reported as
@@ -1628,7 +1624,7 @@ namespace CPRMU2_DLL
                 }
 
                 lRet = USB_ControlOutRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_WRITE_BYTE_EEPROM,
-                                            (ushort)usAddress, (ushort)0, usDataLength, ref arybyBuffer);
+                                            usAddress, (ushort)0, usDataLength, ref arybyBuffer);
                 // This pause comes on top of the 20 ms inside the control transfer, so each EEPROM
                 // write takes at least 120 ms. WriteUnitInformation makes five of them, taking at
                 // least 600 ms.
@@ -2040,7 +2036,7 @@ namespace CPRMU2_DLL
                 //最初のパラメータ: 1つ以上のUSBインターフェイスのあるUSBインターフェイスを指定する Winusb.dllインターフェイス ハンドルへのハンドル
                 //2番目のパラメータ: デバイスのUSB構成を使用した代替設定番号を指定する
                 //4番目のパラメータ[in] : デバイスのエンドポイントのパイプに関する情報へのポインターを渡されるWINUSB_PIPE_INFORMATION構造体へのポインターを指定する
-                ret = WinUSBDevice.WinUsb_QueryPipe(m_aryWinUSB[nIndex].m_WinUSBDevice.myDevInfo.winUsbHandle, (byte)byInterface, System.Convert.ToByte(i), ref Pipe);
+                ret = WinUSBDevice.WinUsb_QueryPipe(m_aryWinUSB[nIndex].m_WinUSBDevice.myDevInfo.winUsbHandle, byInterface, System.Convert.ToByte(i), ref Pipe);
                 if (ret == false)
                 {
                     break;
@@ -2163,7 +2159,7 @@ namespace CPRMU2_DLL
                 // give -16, then -1, then -0.0625.
                 sCurrent = BitConverter.ToInt16(aryData, 0);
                 sCurrent = (short)(sCurrent >> 4);
-                dblTemperature = (double)((double)sCurrent * 0.0625);
+                dblTemperature = (double)sCurrent * 0.0625;
             }
             catch (System.Exception)
             {
@@ -2189,7 +2185,7 @@ namespace CPRMU2_DLL
             try
             {
                 // bySet travels in the setup packet's value field. No data stage is sent.
-                lRet = USB_ControlOutRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_SET_EEPpARAM_DEFAULT, (byte)bySet, (byte)0, (byte)0, ref aryData);
+                lRet = USB_ControlOutRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_SET_EEPpARAM_DEFAULT, bySet, (byte)0, (byte)0, ref aryData);
                 if (lRet != (ushort)ConstNUM.ERROR_NONE)
                 {
                     return lRet;
@@ -2258,7 +2254,7 @@ namespace CPRMU2_DLL
                 }
 
                 //EEPROMから読み込む
-                lRet = USB_ControlInRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_READ_BYTE_EEPROM, (ushort)usAddress,
+                lRet = USB_ControlInRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_READ_BYTE_EEPROM, usAddress,
                                         (ushort)0, usDataLength, ref arybyBuffer);
 
                 if (lRet != (ushort)ConstNUM.ERROR_NONE)
@@ -2346,7 +2342,7 @@ namespace CPRMU2_DLL
                 usBase = (ushort)(usAddress - usOffset);
 
                 //ユーザー領域から64バイト読み込み
-                lRet = USB_ControlInRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_READ_BYTE_EEPROM, (ushort)usBase,
+                lRet = USB_ControlInRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_READ_BYTE_EEPROM, usBase,
                                             (ushort)0, (ushort)ConstNUM.PAGE_SIZE, ref arybyTemp);
 
                 if (lRet != (ushort)ConstNUM.ERROR_NONE)
@@ -2361,7 +2357,7 @@ namespace CPRMU2_DLL
                 }
 
                 //EEPROMに64byte書き込み
-                lRet = USB_ControlOutRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_WRITE_BYTE_EEPROM, (ushort)usBase,
+                lRet = USB_ControlOutRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_WRITE_BYTE_EEPROM, usBase,
                                             (ushort)0, (ushort)Math.Max((int)ConstNUM.PAGE_SIZE, usOffset + usDataLength), ref arybyTemp);
                 // The whole page read above is written back from usBase. Bytes the caller did not
                 // supply are rewritten with the values just read, so this read-modify-write keeps
@@ -2401,7 +2397,7 @@ namespace CPRMU2_DLL
 
                 //EEPROM読み出し
                 lRet = USB_ControlInRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_READ_BYTE_EEPROM, 
-                                            (ushort)usAddress,(ushort)0, usDataLength, ref arybyBuffer);
+                                            usAddress,(ushort)0, usDataLength, ref arybyBuffer);
 
                 // On failure the first usDataLength bytes are cleared before returning
                 // ERROR_EEPROM_ACCESS.
@@ -2444,7 +2440,7 @@ namespace CPRMU2_DLL
                 // The transfer length is always PAGE_SIZE, whatever usDataLength says, so
                 // arybyBuffer must hold at least PAGE_SIZE bytes.
                 lRet = USB_ControlOutRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_WRITE_BYTE_EEPROM,
-                                            (ushort)usAddress, (ushort)0, (ushort)ConstNUM.PAGE_SIZE, ref arybyBuffer);
+                                            usAddress, (ushort)0, (ushort)ConstNUM.PAGE_SIZE, ref arybyBuffer);
 
                 Thread.Sleep(100);
 
@@ -2711,7 +2707,7 @@ namespace CPRMU2_DLL
             }
 
             lRet = USB_ControlOutRequest(hDeviceHandle, (byte)ConstNUM.USB_REQUEST_SHUTDOWN,
-                                            (ushort)usData1, (ushort)0, (ushort)0, ref aryData);
+                                            usData1, (ushort)0, (ushort)0, ref aryData);
             if (lRet != (ushort)ConstNUM.ERROR_NONE)
             {
                 return lRet;
