@@ -49,15 +49,15 @@ namespace WelnoRio.RamanController {
 
         protected async Task<bool> AutomatedOperation() {
 
-            string usersPath = Path.Combine(BaseApplicationSettings.ApplicationSettingsPath, "automation.xml");
+            string strAutomationFilename = Path.Combine(BaseApplicationSettings.ApplicationSettingsPath, "automation.xml");
 
             // With no automation.xml the shortcut does nothing.
-            if (!File.Exists(usersPath)) {
+            if (!File.Exists(strAutomationFilename)) {
                 return false;
             }
 
             try {
-                var aop = XmlFileSerialization.Deserialize<AutomatedOrcOperation>(usersPath);
+                var aop = XmlFileSerialization.Deserialize<AutomatedOrcOperation>(strAutomationFilename);
 
                 // When the settings file exists but does not deserialize, a template is written
                 // over it and the run stops. The next Ctrl+D uses the template.
@@ -65,7 +65,7 @@ namespace WelnoRio.RamanController {
                     aop = new AutomatedOrcOperation() {
                         AnalyteFilename = Path.Combine(BaseApplicationSettings.AnalytesPath, "Amine-MEA (LPM) 1.1.0.xml")
                     };
-                    XmlFileSerialization.Serialize<AutomatedOrcOperation>(aop, usersPath);
+                    XmlFileSerialization.Serialize<AutomatedOrcOperation>(aop, strAutomationFilename);
 
                     return false;
                 }
@@ -148,9 +148,8 @@ namespace WelnoRio.RamanController {
         }
 
         protected virtual async Task<bool> StartAutomatedDataSpectrometerAsync() {
-            var BackgroundModeMethod = new Action<int>(ReportProgress);
             try {
-                await CurrentSpectrometer.RunSpectrometerTask(BackgroundModeMethod, SpectrometerCancellationTokenSource, TakeBackgroundSpectrum);
+                await CurrentSpectrometer.RunSpectrometerTask(ReportProgress, SpectrometerCancellationTokenSource, TakeBackgroundSpectrum);
             }
             catch (Exception ex) {
                 log.Error("StartAutomatedDataSpectrometerAsync " + ex.Message);
@@ -341,9 +340,9 @@ namespace WelnoRio.RamanController {
             // When the data panel is hidden, the advanced box moves to its spot and widens so its
             // right edge stays put. Example: X 400, width 200, data box at X 250 gives width 350.
             if (m_gbAdvancedSpectrometerControls.Visible && !m_gbData.Visible) {
-                int nNewRealestateWidth = m_gbAdvancedSpectrometerControls.Location.X + m_gbAdvancedSpectrometerControls.Width;
+                int nRightEdge = m_gbAdvancedSpectrometerControls.Location.X + m_gbAdvancedSpectrometerControls.Width;
                 m_gbAdvancedSpectrometerControls.Location = m_gbData.Location;
-                m_gbAdvancedSpectrometerControls.Width = nNewRealestateWidth - m_gbAdvancedSpectrometerControls.Location.X;
+                m_gbAdvancedSpectrometerControls.Width = nRightEdge - m_gbAdvancedSpectrometerControls.Location.X;
             }
 
             // With both boxes hidden, the spectrometer group takes over their height, and the
@@ -375,8 +374,7 @@ namespace WelnoRio.RamanController {
 
         private void M_timerUpdaterStatus_Elapsed(object sender, ElapsedEventArgs e) {
             if (statusStrip.Items.Contains(m_tsmiClickOnceStatus)) {
-                int nStatusBar = statusStrip.Items.IndexOf(m_tsmiClickOnceStatus);
-                statusStrip.Items[nStatusBar].Text = m_update.Status;
+                statusStrip.Items[statusStrip.Items.IndexOf(m_tsmiClickOnceStatus)].Text = m_update.Status;
             }
 
             var key = AdvancedOrc_CommonResources.Update;
@@ -412,8 +410,7 @@ namespace WelnoRio.RamanController {
 
                 m_dbSerialization = new MySqlSerialization(m_dbServer);
                 // The data panel is shown only when a connection check succeeds.
-                bool isDBWorking = m_gbData.Visible = m_dbSerialization?.ConnectionAvailable() ?? false;
-                m_dbTestFlag = isDBWorking;
+                m_dbTestFlag = m_gbData.Visible = m_dbSerialization?.ConnectionAvailable() ?? false;
             }
         }
 
@@ -424,8 +421,7 @@ namespace WelnoRio.RamanController {
         private void saveRawDatatoolStripMenuItem_Click(object sender, EventArgs e) {
             var strRawFilename = AdvancedOrc_CommonResources.RawDataCsvFileName;
 
-            string strMachinepath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-            string outputFilePath = Path.Combine(strMachinepath, strRawFilename);
+            string outputFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), strRawFilename);
 
             // Writes a fixed file name on the desktop, replacing any earlier file. Nothing is
             // written for an empty sequence.
@@ -437,8 +433,7 @@ namespace WelnoRio.RamanController {
 
         private void gRAMSSPCToolStripMenuItem_Click(object sender, EventArgs e) {
             var strSpcFilename = "data" + BaseResources.SpcFileExtension;
-            string strMachinepath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-            string outputFilePath = Path.Combine(strMachinepath, strSpcFilename);
+            string outputFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), strSpcFilename);
 
             GramsSpc.Save(outputFilePath, ref m_spectralDataSequence);
 
@@ -728,7 +723,7 @@ namespace WelnoRio.RamanController {
             // The tag is matched case-insensitively and parsed with the invariant culture: "2.5"
             // gives 2.5, while "2,5" or a missing tag gives 1.0.
             var userscale = m_userMetadata.Items.Find(um => um.Key.ToUpper() == AdvancedOrc_CommonResources.UserScalingFactorTag.ToUpper());
-            ResultList.UserScalingFactor = userscale != null && double.TryParse(userscale.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double ud) ? ud : 1.0;
+            ResultList.UserScalingFactor = userscale != null && double.TryParse(userscale.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double dblScalingFactor) ? dblScalingFactor : 1.0;
             SpectrumChart.SetScaleAnnotation(ResultList.UserScalingFactor);
 
             if (m_anCurrentAnalyte != null) {
@@ -817,11 +812,11 @@ namespace WelnoRio.RamanController {
             if (OrcApplicationSettings != null && OrcApplicationSettings.AutoscaleIntegrationTime) {
                 CtrlNotes.Text += AdvancedOrc_CommonResources.RunningAutoscaling + Environment.NewLine;
 
-                // We want to aim for about 50% intensity at the max of the first spectrum,
-                // but to avoid bright spikes and noise we will go with a slightly lower value.
-                int target = 500;
+                // Starting integration time for the autoscale; AutoscaleIntegrationTime rescales
+                // it from the measured spectra.
+                int nStartIntTime = 500;
 
-                nIntTime = await CurrentSpectrometer.AutoscaleIntegrationTime(target);
+                nIntTime = await CurrentSpectrometer.AutoscaleIntegrationTime(nStartIntTime);
                 m_ctrlIntTime.Text = nIntTime.ToString();
 
                 CtrlNotes.Text += string.Format(AdvancedOrc_CommonResources.AutoscalingComplete + Environment.NewLine, m_ctrlIntTime.Text);
@@ -887,10 +882,10 @@ namespace WelnoRio.RamanController {
             HandleNotesDialog(out Notes, out strExtraUserNotes, out writeDatabase);
 
             if (writeDatabase) {
-                StringBuilder strDbNotes = new StringBuilder();
-                strDbNotes.AppendLine(strExtraUserNotes);
-                strDbNotes.Append(CtrlNotes.Text);
-                m_spectralDataSequence.m_strDbNotes = strDbNotes.ToString();
+                StringBuilder sbDbNotes = new StringBuilder();
+                sbDbNotes.AppendLine(strExtraUserNotes);
+                sbDbNotes.Append(CtrlNotes.Text);
+                m_spectralDataSequence.m_strDbNotes = sbDbNotes.ToString();
                 Sequence SequenceToWriteToDb = m_spectralDataSequence.DeepCopy();
 
                 // The copy is taken before the disk save below, so the database gets the sequence
@@ -992,12 +987,11 @@ namespace WelnoRio.RamanController {
             // Each analyte is selected in the annotation dropdown before capture, so each image
             // shows that analyte's annotation. The user's selection is restored afterwards.
             if (multiAnalyte is MultiAnalyte) {
-                var ito = SpectrumChart.m_cbAnalyteAnnotationDropdown.SelectedIndex;
+                var nOldCbIndex = SpectrumChart.m_cbAnalyteAnnotationDropdown.SelectedIndex;
                 foreach (Analyte an in multiAnalyte.AnalyteList) {
                     // A name missing from the dropdown gives -1, which clears the selection for
                     // that capture.
-                    int idx = SpectrumChart.m_cbAnalyteAnnotationDropdown.Items.IndexOf(an.Name);
-                    SpectrumChart.m_cbAnalyteAnnotationDropdown.SelectedIndex = idx;
+                    SpectrumChart.m_cbAnalyteAnnotationDropdown.SelectedIndex = SpectrumChart.m_cbAnalyteAnnotationDropdown.Items.IndexOf(an.Name);
 
                     image = GetReportImage(nReportPlotWidth, nReportPlotHeight);
 
@@ -1006,7 +1000,7 @@ namespace WelnoRio.RamanController {
                     images.Add(an.Name, image);
                 }
 
-                SpectrumChart.m_cbAnalyteAnnotationDropdown.SelectedIndex = ito;
+                SpectrumChart.m_cbAnalyteAnnotationDropdown.SelectedIndex = nOldCbIndex;
             }
             else {
                 image = GetReportImage(nReportPlotWidth, nReportPlotHeight);
@@ -1043,8 +1037,7 @@ namespace WelnoRio.RamanController {
                 if (MessageBox.Show(CommonResources.DatabaseNotWritten, AdvancedOrc_CommonResources.Retry, MessageBoxButtons.RetryCancel) == DialogResult.Retry)
                 WriteDataToDatabase(seq);
 
-            string strLogString = nResult < 0 ? "Database error" : string.Format("Written to database {0}", nResult);
-            log.Info(strLogString);
+            log.Info(nResult < 0 ? "Database error" : string.Format("Written to database {0}", nResult));
         }
 
 
@@ -1087,9 +1080,9 @@ namespace WelnoRio.RamanController {
                 // filter both find them by that tag.
                 chartSpectrum.AddSequence(seq, color, "DisplayAll");
 
-                foreach (Series row in chartSpectrum.Series) {
-                    if (row.Name.Contains("DisplayAll")) {
-                        row.IsVisibleInLegend = false;
+                foreach (Series series in chartSpectrum.Series) {
+                    if (series.Name.Contains("DisplayAll")) {
+                        series.IsVisibleInLegend = false;
                     }
                 }
             }
@@ -1394,12 +1387,12 @@ namespace WelnoRio.RamanController {
         }
 
         private void printSpectrumToolStripMenuItem_Click(object sender, EventArgs e) {
-            PrintDocument stage = new PrintDocument();
-            stage.PrintPage += printDocument_PrintSpectrum;
+            PrintDocument printDocumentSpectrum = new PrintDocument();
+            printDocumentSpectrum.PrintPage += printDocument_PrintSpectrum;
             using (PrintDialog dlg = new PrintDialog()) {
-                dlg.Document = stage;
+                dlg.Document = printDocumentSpectrum;
                 if (dlg.ShowDialog() == DialogResult.OK) {
-                    stage.Print();
+                    printDocumentSpectrum.Print();
                 }
             }
         }
