@@ -18,7 +18,7 @@ namespace WelnoRio.Analysis
             double c2, h1r, h1i, h2r, h2i;
             double wr, wi, wpr, wpi, wtemp, theta;
 
-            theta = Math.PI / (int)(n >> 1);
+            theta = Math.PI / (n >> 1);
             if (isign == 1)
             {
                 c2 = -0.5;
@@ -36,7 +36,7 @@ namespace WelnoRio.Analysis
             wpi = Math.Sin(theta);
             wr = 1.0 + wpr;
             wi = wpi;
-            for (i = 1; i < (int)(n >> 2); i++)
+            for (i = 1; i < (n >> 2); i++)
             {
                 i2 = 1 + (i1 = i + i);
                 i4 = 1 + (i3 = n - i1);

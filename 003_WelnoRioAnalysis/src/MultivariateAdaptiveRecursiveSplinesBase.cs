@@ -109,26 +109,26 @@ namespace WelnoRio.Analysis
         //------------------ other helper functions ---------------------------------
         protected void InitBetaCache(bool UseBetaCache, int nPreds)
         {
-            // nBytes counts doubles, not bytes. With 100 terms and 100 predictors it is 1,000,000
+            // nCacheEntries counts doubles; with 100 terms and 100 predictors it is 1,000,000
             // doubles, or 8,000,000 bytes. That is under the 500,000,000-byte limit, so the cache
             // is built.
-            int nBytes = MaximumTerms * MaximumTerms * nPreds;
+            int nCacheEntries = MaximumTerms * MaximumTerms * nPreds;
             if (!UseBetaCache)
             {
                 BetaCacheGlobal = null;
             }
-            else if (nBytes * sizeof(double) > 500000000)
+            else if (nCacheEntries * sizeof(double) > 500000000)
             {
                 printf("\nNote: earth's beta cache would require " +
-                                sFormatMemSize(nBytes * sizeof(double), false) + ", so forcing Use.beta.cache=FALSE.\n");
+                                sFormatMemSize(nCacheEntries * sizeof(double), false) + ", so forcing Use.beta.cache=FALSE.\n");
                 BetaCacheGlobal = null;
             }
             else
             {
-                tprintf(5, "BetaCache " + sFormatMemSize(nBytes * sizeof(double), false) + "\n");
+                tprintf(5, "BetaCache " + sFormatMemSize(nCacheEntries * sizeof(double), false) + "\n");
                 // Every entry starts at positive infinity.
                 BetaCacheGlobal = Enumerable.Repeat(
-                    Double.PositiveInfinity, nBytes).ToArray();
+                    Double.PositiveInfinity, nCacheEntries).ToArray();
             }
         }
 
@@ -452,17 +452,17 @@ namespace WelnoRio.Analysis
                         switch (Dirs[iTerm + ipred * MaximumTerms])
                         {
                             case -1:
-                                xData = (double)x[ipred];
+                                xData = x[ipred];
                                 tmp1 = Math.Max(0.0, Cuts[iTerm + ipred * MaximumTerms] - xData);
                                 tmp *= tmp1;
                                 break;
                             case 1:
-                                xData = (double)x[ipred];
+                                xData = x[ipred];
                                 tmp1 = Math.Max(0.0, xData - Cuts[iTerm + ipred * MaximumTerms]);
                                 tmp *= tmp1;
                                 break;
                             case 2:
-                                xData = (double)x[ipred];
+                                xData = x[ipred];
                                 tmp *= xData;
                                 break;
                             default:

@@ -206,7 +206,6 @@ namespace WelnoRio.Analysis.Analytes
 
             strConcentration = m_strName + ": ";
 
-            //CTAPACCT-160 
             if (format == "O")
 			{ 
 				strConcentration += scaledConcentration.ToString("0");
@@ -327,8 +326,7 @@ namespace WelnoRio.Analysis.Analytes
 
 			// Concentration reads m_seq and m_sfSet.Parameters, so it must run after m_seq is
 			// assigned from the filter output.
-			Double d = Concentration();
-			return new Double[1] { d };
+			return new Double[1] { Concentration() };
 		}
 
         public virtual async Task<Double[]> AnalyzeAsync(Sequence seq)
@@ -344,8 +342,7 @@ namespace WelnoRio.Analysis.Analytes
 
             m_bValid = CheckValidSpectralFilterSet(m_sfSet);
 
-            Double d = Concentration();
-            return new Double[1] { d };
+            return new Double[1] { Concentration() };
         }
 
         protected Boolean CheckValidSpectralFilterSet(SpectralFilterSet sfs)

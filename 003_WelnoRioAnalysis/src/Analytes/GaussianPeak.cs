@@ -200,12 +200,12 @@ namespace WelnoRio.Analysis.Analytes
 
             if (peakVCandidateRegion.Count() > 0)
             {
-                double m_nFinalCrudePeakHeight = peakVCandidateRegion.Max();
+                double nFinalCrudePeakHeight = peakVCandidateRegion.Max();
                 // The center index moves to the local maximum so later fits and ToString use it.
                 // Example: lower 100, center 110, max at position 3 of the region, new center 100
                 // + (10 - 2 + 3) = 111.
-                m_nCenterIndex = peakVCandidateRegion.IndexOf(m_nFinalCrudePeakHeight) + nStart + m_nLowerIndex;
-                m_nCrudePeakHeight = m_nFinalCrudePeakHeight;
+                m_nCenterIndex = peakVCandidateRegion.IndexOf(nFinalCrudePeakHeight) + nStart + m_nLowerIndex;
+                m_nCrudePeakHeight = nFinalCrudePeakHeight;
             }
             else
             {
@@ -252,7 +252,7 @@ namespace WelnoRio.Analysis.Analytes
 
             SetIntensitiesArray(nProcessedSpectrumData);
 
-            List<double> m_nBkgSubSpectrum = CrudeLinearBackgroundSubtraction();
+            List<double> nBkgSubSpectrum = CrudeLinearBackgroundSubtraction();
 
             double nCrudePeakArea = 0;
 
@@ -260,7 +260,7 @@ namespace WelnoRio.Analysis.Analytes
             // intensity-times-point units.
             for (int i = 0; i < m_dWavenumbers.Count; i++)
             {
-                nCrudePeakArea+=m_nBkgSubSpectrum[i];
+                nCrudePeakArea+=nBkgSubSpectrum[i];
             }
 
             m_dCrudePeakArea = nCrudePeakArea;
@@ -273,7 +273,7 @@ namespace WelnoRio.Analysis.Analytes
 
             SetIntensitiesArray(nProcessedSpectrumData);
 
-            List<double> m_nBkgSubSpectrum = CrudeLinearBackgroundSubtraction();
+            List<double> nBkgSubSpectrum = CrudeLinearBackgroundSubtraction();
 
             double nCrudePeakArea = 0;
 
@@ -281,7 +281,7 @@ namespace WelnoRio.Analysis.Analytes
             // index.
             for (int i = nStart - m_nLowerIndex; i <= nEnd - m_nLowerIndex ; i++)
             {
-                nCrudePeakArea += m_nBkgSubSpectrum[i];
+                nCrudePeakArea += nBkgSubSpectrum[i];
             }
 
             m_dCrudePeakArea = nCrudePeakArea;
@@ -314,8 +314,8 @@ namespace WelnoRio.Analysis.Analytes
                 nlf.Add(m_pfLine);
 
                 //Do the fit
-                double[] dWaveNumbers = (m_dWavenumbers.ConvertAll(new Converter<double, double>(Convert.ToDouble))).ToArray();
-                double[] nIntens = (m_nIntensities.ConvertAll(new Converter<double, double>(Convert.ToDouble))).ToArray();
+                double[] dWaveNumbers = m_dWavenumbers.ToArray();
+                double[] nIntens = m_nIntensities.ToArray();
 
                 //Set these values incase of no fit
                 m_dblArea = 0;
@@ -353,8 +353,8 @@ namespace WelnoRio.Analysis.Analytes
             nlf.Add(m_pfLine);
 
             //Do the fit
-            double[] dWaveNumbers = (m_dWavenumbers.ConvertAll(new Converter<double, double>(Convert.ToDouble))).ToArray();
-            double[] nIntens = (m_nIntensities.ConvertAll(new Converter<double, double>(Convert.ToDouble))).ToArray();
+            double[] dWaveNumbers = m_dWavenumbers.ToArray();
+            double[] nIntens = m_nIntensities.ToArray();
 
             //Set these values incase of no fit
             m_dblArea = 0;
@@ -376,12 +376,12 @@ namespace WelnoRio.Analysis.Analytes
         }
 
         //Derivative filter
-        private double GetSecondDerivative(List<double> m_nProcessedSpectrumData, double nPeakHeight)
+        private double GetSecondDerivative(List<double> nProcessedSpectrumData, double nPeakHeight)
         {
             //ACE peak fit used differentiator of 2 as an input
             FilterSet.DerivativeFilter dr = new FilterSet.DerivativeFilter(2);
 
-            dr.input.m_spectraData.Last().m_sData = m_nProcessedSpectrumData;
+            dr.input.m_spectraData.Last().m_sData = nProcessedSpectrumData;
 
             // The derivative runs over the whole spectrum and is then cut to the window, so edge
             // effects fall outside it.
@@ -414,7 +414,7 @@ namespace WelnoRio.Analysis.Analytes
 
             for (int i = 0; i < m_nIntensities.Count; i++)
             {
-                double nWavenumberLocation = (double)m_dWavenumbers[i];
+                double nWavenumberLocation = m_dWavenumbers[i];
                 nBkgSubtractedSpectrum.Add(m_nIntensities[i] - m_pfLine[nWavenumberLocation]);
             }
 

@@ -101,8 +101,7 @@ namespace WelnoRio.Analysis.Analytes
 
                 // Only the first value of each child's result is kept; an empty child result
                 // throws here.
-                var result = AnalyteList[i].Analyze(m_seq.DeepCopy());
-                results[i] = result[0];
+                results[i] = AnalyteList[i].Analyze(m_seq.DeepCopy())[0];
 
             }
             return results;
@@ -165,8 +164,8 @@ namespace WelnoRio.Analysis.Analytes
             // first child with that name.
             if(!string.IsNullOrEmpty(Name))
             {
-                var singleName = AnalyteList.Find(a => a.Name == Name);
-                string singleMsg = singleName?.GetErrorString(Name);
+                var singleAnalyte = AnalyteList.Find(a => a.Name == Name);
+                string singleMsg = singleAnalyte?.GetErrorString(Name);
                 if (!string.IsNullOrEmpty(singleMsg))
                 {
                     errString = errString.Append(singleMsg).ToArray();
@@ -189,9 +188,8 @@ namespace WelnoRio.Analysis.Analytes
             }
             else
             {
-                var singleName = AnalyteList.Find(a => a.Name == name);
-                int singleCnt = singleName?.GetErrorCount(outputFileName, silent, name) ?? 0;
-                ret += singleCnt;
+                var singleAnalyte = AnalyteList.Find(a => a.Name == name);
+                ret += singleAnalyte?.GetErrorCount(outputFileName, silent, name) ?? 0;
             }
 
             return ret;

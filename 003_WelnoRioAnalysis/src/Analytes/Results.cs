@@ -73,14 +73,12 @@ namespace WelnoRio.Analysis.Analytes
 
     protected int Count(string strAnalyteName)
     {
-      List<SingleAnalyteResult> list = Items.FindAll(sar => (sar.analyte.Name == strAnalyteName));
-      return list.Count();
+      return Items.FindAll(sar => (sar.analyte.Name == strAnalyteName)).Count();
     }
 
     public List<string> GetAnalyteList()
     {
-      var list = Items.Select(sar => sar.analyte.Name).Distinct();
-      return list.ToList();
+      return Items.Select(sar => sar.analyte.Name).Distinct().ToList();
     }
 
     public void Clear()
@@ -205,10 +203,10 @@ return filteredList.Count > 0 ? filteredList.Average() : double.NaN;
 
       var strBuilder = new StringBuilder();
       List<string> strList = GetAnalyteList();
-      double floater = 0;
+      double dCutValue = 0;
 
       // hack to pass the HQI number with anything but "HQI" only
-      if (format.Count() > 3 && format.Contains("HQI") && Double.TryParse(format.Remove(0, 3), out floater))
+      if (format.Count() > 3 && format.Contains("HQI") && Double.TryParse(format.Remove(0, 3), out dCutValue))
       {
         format = "HQI"; // parse the HQI cutoff value
       }
@@ -218,8 +216,8 @@ return filteredList.Count > 0 ? filteredList.Average() : double.NaN;
         foreach (var s in LastItemsAdded)
         {
           // LastItemsAdded values are single results, not averages.
-          double UnscaledConcentration = (s.concentration * s.analyte.Scale());
-          string strValue = nSigFigs <= 0 || nSigFigs >= 15 ? UnscaledConcentration.ToString() : Formatters.ToStringWithSignificantFigures(UnscaledConcentration, nSigFigs);
+          double scaledConcentration = (s.concentration * s.analyte.Scale());
+          string strValue = nSigFigs <= 0 || nSigFigs >= 15 ? scaledConcentration.ToString() : Formatters.ToStringWithSignificantFigures(scaledConcentration, nSigFigs);
           if (bWithName)
           {
             strBuilder.AppendLine(s.analyte.Name + ": " + strValue);
@@ -236,7 +234,7 @@ return filteredList.Count > 0 ? filteredList.Average() : double.NaN;
         // ensurring a non NAN minimum for analysis.
         foreach (var analyte in strList)
         {
-          var dAvg = HqiCutAverage(analyte, floater);
+          var dAvg = HqiCutAverage(analyte, dCutValue);
           string strValue;
 
           if (Double.IsNaN(dAvg))
@@ -264,8 +262,7 @@ return filteredList.Count > 0 ? filteredList.Average() : double.NaN;
       {
         foreach (var analyte in strList)
         {
-          var avg = Average(analyte);
-          double dAvg = avg * Scale(analyte);
+          double dAvg = Average(analyte) * Scale(analyte);
                     string strValue = nSigFigs <= 0 || nSigFigs >= 15 ? dAvg.ToString(format) : Formatters.ToStringWithSignificantFigures(dAvg, nSigFigs);
 
           if (bWithName)
@@ -327,11 +324,11 @@ return filteredList.Count > 0 ? filteredList.Average() : double.NaN;
       double scale = Items.Find(sar => sar.analyte.Name == strAnalyteName).scale;
       Concentration /= scale; // no user scaling factor
 
-      if (Concentration > (double)an.Max)
+      if (Concentration > an.Max)
       {
         return "WARNING! Value outside analysis range, dilute sample (" + an.Name + ")";
       }
-      else if (Concentration < (double)an.Min)
+      else if (Concentration < an.Min)
       {
         return "WARNING! Value below analysis range, use a lower range analysis method (" + an.Name + ")";
       }

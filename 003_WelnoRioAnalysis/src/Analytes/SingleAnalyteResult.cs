@@ -20,7 +20,7 @@ namespace WelnoRio.Analysis.Analytes
             }
             else
             {
-                analyte = an as Analyte;
+                analyte = an;
             }
 
             // Analyze mutates the analyte's own state, so the analyte passed in is changed by

@@ -212,9 +212,7 @@ namespace WelnoRio.Analysis.BLAS
         {
             // x is changed in place during the call and restored before it returns, so it must not
             // be read concurrently.
-            int qq = n - 1;
             int ju;
-            int cc = k;
             double tt;
             bool cqy, cqty, cb, cr, cxb;
 
@@ -233,7 +231,7 @@ namespace WelnoRio.Analysis.BLAS
 
             // ju = min(k, n - 1) reflections exist. ju is 0 when n = 1 or k = 0, and then
             // everything reduces to copies of y[0].
-            ju = Math.Min(cc, qq);
+            ju = Math.Min(k, n - 1);
             if (ju == 0)
             {
                 if (cqy)
@@ -294,8 +292,8 @@ namespace WelnoRio.Analysis.BLAS
                         // in this order.
                         tt = x[gg];
                         x[gg] = qraux[hh];
-                        int WhatsNew = n - hh;
-                        double r = -ddot(WhatsNew, x, gg, qy, hh, true) / x[gg];
+                        int nLen = n - hh;
+                        double r = -ddot(nLen, x, gg, qy, hh, true) / x[gg];
                         daxpy(n - hh, r, x, gg, ref qy, hh, true);
                         x[gg] = tt;
                     }
@@ -315,9 +313,9 @@ namespace WelnoRio.Analysis.BLAS
                         int gg = hh * (1 + ldx);
                         tt = x[gg];
                         x[gg] = qraux[hh];
-                        int WhatsNew = n - hh;
-                        double r = -ddot(WhatsNew, x, hh * (1 + ldx), qty, hh, true) / x[gg];
-                        daxpy(WhatsNew, r, x, gg, ref qty, hh, true);
+                        int nLen = n - hh;
+                        double r = -ddot(nLen, x, hh * (1 + ldx), qty, hh, true) / x[gg];
+                        daxpy(nLen, r, x, gg, ref qty, hh, true);
                         x[gg] = tt;
                     }
                 }
@@ -407,11 +405,11 @@ namespace WelnoRio.Analysis.BLAS
                     {
                         tt = x[gg];
                         x[gg] = qraux[hh];
-                        int a2 = n - hh;
+                        int nLen = n - hh;
                         if (cr)
                         {
-                            double t = -ddot(a2, x, gg, rsd, hh, true) / x[gg];
-                            daxpy(a2,
+                            double t = -ddot(nLen, x, gg, rsd, hh, true) / x[gg];
+                            daxpy(nLen,
                                     t,
                                     x, (gg),
                                     ref rsd, hh,
@@ -419,8 +417,8 @@ namespace WelnoRio.Analysis.BLAS
                         }
                         if (cxb)
                         {
-                            double t = -ddot(a2, x, gg, xb, hh, true) / x[gg];
-                            daxpy(a2,
+                            double t = -ddot(nLen, x, gg, xb, hh, true) / x[gg];
+                            daxpy(nLen,
                                     t,
                                     x, (gg),
                                     ref xb, hh,
@@ -616,8 +614,8 @@ namespace WelnoRio.Analysis.BLAS
         {
             // A b of zero, including -0.0, gives the positive magnitude: d_sign(-2, 5) = 2 and
             // d_sign(2, -5) = -2.
-            double dummy = a >= 0 ? a : -a;
-            return b >= 0 ? dummy : -dummy;
+            double absa = a >= 0 ? a : -a;
+            return b >= 0 ? absa : -absa;
         }
     }
 }

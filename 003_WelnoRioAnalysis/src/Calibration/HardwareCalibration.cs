@@ -237,30 +237,30 @@ namespace WelnoRio.Analysis.Calibration
     /// <param name="dblCalibrationPixelSpacing"></param>
     public double[] PredictCalibration(Sequence seq, double[] dblCalibrationPixelSpacing)
     {
-      var outMath = new double[m_calStandard.NumberOfPoints];
+      var dblPredictedPoints = new double[m_calStandard.NumberOfPoints];
       if (dblCalibrationPixelSpacing.Count() != m_calStandard.NumberOfPoints)
         throw new ArgumentOutOfRangeException("Pixel spacing data does not match calibration standard");
-      var fqed = seq.m_spectraData.First();
+      var spectrum = seq.m_spectraData.First();
 
       // Ignore the ends when looking for the maximum peak.
       int margin = 50;
-      double max = fqed.m_sData.GetRange(margin, fqed.m_sData.Count - margin * 2).Max();
-      int vMax = fqed.m_sData.FindIndex(margin, fqed.m_sData.Count - margin * 2, d => d == max);
+      double max = spectrum.m_sData.GetRange(margin, spectrum.m_sData.Count - margin * 2).Max();
+      int vMax = spectrum.m_sData.FindIndex(margin, spectrum.m_sData.Count - margin * 2, d => d == max);
       double estimatedValue = vMax; // the pixel index of the max peak.
 
-      var seqData = fqed.m_sData.ToArray();
+      var seqData = spectrum.m_sData.ToArray();
       for (int i = 0; i < m_calStandard.NumberOfPoints; i++)
       {
         int pixel_guess = (int)(estimatedValue + dblCalibrationPixelSpacing[i]);
         // Clamping to [5, count-5] keeps the ten-sample window from index guess-5 inside the data.
         pixel_guess = pixel_guess < 5 ? 5 : pixel_guess;
         pixel_guess = pixel_guess > (seq.m_nWavenumbers.Count - 5) ? (seq.m_nWavenumbers.Count - 5) : pixel_guess;
-        int pixel_observed_distorted = fqed.m_sData.FindIndex(pixel_guess - 5, 10, d => d == fqed.m_sData.GetRange(pixel_guess - 5, 10).Max());
+        int pixel_observed_distorted = spectrum.m_sData.FindIndex(pixel_guess - 5, 10, d => d == spectrum.m_sData.GetRange(pixel_guess - 5, 10).Max());
 
         // Half-width 5 fits 11 samples centred on the snapped position.
-        outMath[i] = m_peakFunction.Invoke(ref seqData, pixel_observed_distorted, 5, out _);
+        dblPredictedPoints[i] = m_peakFunction.Invoke(ref seqData, pixel_observed_distorted, 5, out _);
       }
-      return outMath;
+      return dblPredictedPoints;
     }
 
     /// <summary>

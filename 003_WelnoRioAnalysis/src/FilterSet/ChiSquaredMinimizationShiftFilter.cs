@@ -29,8 +29,7 @@ namespace WelnoRio.Analysis.FilterSet
         private Sequence m_normalizedReference;
         private Sequence m_normalizedData;
         /// <summary>
-        /// Start and end wavenumbers and InitialGuess are not set by any shown code, so they stay 0
-        /// unless set elsewhere.
+        /// Start and end wavenumbers and InitialGuess are never assigned, so they stay 0.
         /// </summary>
         private double m_nStartWavenumber;
         private double m_nEndWavenumber;

@@ -50,26 +50,26 @@ namespace WelnoRio.Analysis.FilterSet
             int peakLowIdx = input.WavenumberToIndex(LowerWavelength);
             // This is a count, not an index: it is the inclusive span between the two positions.
             // For example, indices 10 and 30 give 21 points.
-            int peakHighIdx = input.WavenumberToIndex(UpperWavelength) - peakLowIdx + 1;
+            int peakPointCount = input.WavenumberToIndex(UpperWavelength) - peakLowIdx + 1;
 
             //Calculate the mean and max of the range
-            List<double> wavelengthRange = input.m_spectraData[0].m_sData.GetRange(peakLowIdx, peakHighIdx);
-            List<double> wavenumberRange = input.m_nWavenumbers.GetRange(peakLowIdx, peakHighIdx);
+            List<double> intensityRange = input.m_spectraData[0].m_sData.GetRange(peakLowIdx, peakPointCount);
+            List<double> wavenumberRange = input.m_nWavenumbers.GetRange(peakLowIdx, peakPointCount);
 
             // The intensity-weighted mean position of the peak region.
-            double mean = DataAnalysis.Dot(wavelengthRange, wavenumberRange) / wavelengthRange.Sum();
+            double mean = DataAnalysis.Dot(intensityRange, wavenumberRange) / intensityRange.Sum();
             // Inverts the Gaussian size fit. If mean is not above SizeParameters[0], the log
             // yields NaN or negative infinity.
-            double fromVolume = Math.Log((mean - SizeParameters[0]) / SizeParameters[1]) / SizeParameters[2];
-            double max = wavelengthRange.Max();
+            double size = Math.Log((mean - SizeParameters[0]) / SizeParameters[1]) / SizeParameters[2];
+            double max = intensityRange.Max();
 
             //compute the std to find the spread of the exciton transition
-            List<double> wavelengthRange2 = new List<double>(wavenumberRange);
+            List<double> squaredDeviations = new List<double>(wavenumberRange);
             for (int i = 0; i < wavenumberRange.Count; i++)
-                wavelengthRange2[i] = MathExtensions.Square(wavenumberRange[i] - mean);
+                squaredDeviations[i] = MathExtensions.Square(wavenumberRange[i] - mean);
             // The intensity-weighted standard deviation around the mean. It is reported in the
             // "full width half max" slot without any conversion.
-            double std = Math.Sqrt(DataAnalysis.Dot(wavelengthRange, wavelengthRange2) / Math.Abs(wavelengthRange.Sum()));
+            double std = Math.Sqrt(DataAnalysis.Dot(intensityRange, squaredDeviations) / Math.Abs(intensityRange.Sum()));
 
             //Use the ratio to determine the concentration
             int ratioLowIdx = input.WavenumberToIndex(RatioWavelength);
@@ -77,11 +77,11 @@ namespace WelnoRio.Analysis.FilterSet
             // ratio index.
             double ratio = input.m_spectraData[0].m_sData.GetRange(ratioLowIdx - 3, 6).Average();
 
-            double powKD = -(MathExtensions.Square((fromVolume - DensityParameters[2]) / DensityParameters[3]));
+            double powKD = -(MathExtensions.Square((size - DensityParameters[2]) / DensityParameters[3]));
             double frac = DensityParameters[1] * Math.Exp(powKD);
-            double molarAbs = MathExtensions.Square(fromVolume) * (DensityParameters[0] + frac);
+            double molarAbs = MathExtensions.Square(size) * (DensityParameters[0] + frac);
             // A molarAbs of zero gives an infinite molarity.
-            double fromEmission = ratio * 1E14 / molarAbs;
+            double density = ratio * 1E14 / molarAbs;
 
             // Order of arrays used to populate values
             // 0 : Peak Size
@@ -89,9 +89,9 @@ namespace WelnoRio.Analysis.FilterSet
             // 2 : Peak Wavelength
             // 3 : Peak Max
             // 4 : Peak Full Width Half Max
-            NanoparticleProperties deviceReturn = NanoparticleProperties.FromArray(new double[] { fromVolume, fromEmission, mean, max, std });
+            NanoparticleProperties properties = NanoparticleProperties.FromArray(new double[] { size, density, mean, max, std });
 
-            Parameters.Add(new Parameter("properties", deviceReturn.ToXml()));
+            Parameters.Add(new Parameter("properties", properties.ToXml()));
 
             return true;
 		}

@@ -86,7 +86,7 @@ namespace WelnoRio.Analysis.FilterSet
             m_peakIndices.Clear();
 
             //Find the single max peaks
-            List<double> peakWheats = new List<double>();
+            List<double> peakHeights = new List<double>();
             for (int i = 0; i < groupedIndices.Count; i++)
             {
                 double maxPeakValue = 0.0;
@@ -102,7 +102,7 @@ namespace WelnoRio.Analysis.FilterSet
                     }
                 }
                 m_peakIndices.Add(maxPeakIndex); //record found peaks in the filter
-                peakWheats.Add(maxPeakValue);
+                peakHeights.Add(maxPeakValue);
             }
 
             return true;

@@ -53,7 +53,7 @@ namespace WelnoRio.Analysis.FilterSet
             for (int spectrum = 0; spectrum < input.Count; spectrum++)
             {
                 double[] wavenumbers = input.m_nWavenumbers.GetRange(startIdx, rangeSize).ToArray();
-                double[] siganlData = input.m_spectraData[spectrum].m_sData.GetRange(startIdx, rangeSize).ToArray();
+                double[] signalData = input.m_spectraData[spectrum].m_sData.GetRange(startIdx, rangeSize).ToArray();
 
                 foreach (Gaussian pk in Peaks.Items.OfType<Gaussian>())
                 {
@@ -64,7 +64,7 @@ namespace WelnoRio.Analysis.FilterSet
 
                 // A failed fit aborts the whole filter. Spectra already processed keep their
                 // replaced values in the output.
-                if (!Peaks.Execute(wavenumbers, siganlData))
+                if (!Peaks.Execute(wavenumbers, signalData))
                     return false;
                 foreach(PeakFitType pk in Peaks.Items)
                     Parameters.Add(pk.GetParameters());

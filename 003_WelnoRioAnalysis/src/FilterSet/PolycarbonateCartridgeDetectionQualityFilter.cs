@@ -55,11 +55,11 @@ namespace WelnoRio.Analysis.FilterSet
 
             // The polycarbonate reference goes through the same background and wavenumber steps as
             // the sample before it becomes the comparison spectrum.
-            SpectralFilterSet filterOil = new SpectralFilterSet(CartridgeReference.GetSequence());
-            filterOil.Add(new BackgroundSubtractionFilter());
-            filterOil.Add(new NormalizeWavenumbersSpectralFilter(nMin, nMax));
-            filterOil.Add(new PiecewiseLinearBackgroundSubtractionFilter(rfBreaks));
-            filterOil.Process();
+            SpectralFilterSet filterCartridge = new SpectralFilterSet(CartridgeReference.GetSequence());
+            filterCartridge.Add(new BackgroundSubtractionFilter());
+            filterCartridge.Add(new NormalizeWavenumbersSpectralFilter(nMin, nMax));
+            filterCartridge.Add(new PiecewiseLinearBackgroundSubtractionFilter(rfBreaks));
+            filterCartridge.Process();
 
             SpectralFilterSet filterTest = new SpectralFilterSet(input);    //! test sequence
             filterTest.Add(new BackgroundSubtractionFilter());
@@ -67,7 +67,7 @@ namespace WelnoRio.Analysis.FilterSet
             filterTest.Add(new PiecewiseLinearBackgroundSubtractionFilter(rfBreaks));
             // The HQI filter runs last so it sees the sample after the same preprocessing as the
             // reference.
-            filterTest.Add(new HitQualityIndexQualityFilter(new CompressedSpectrum(filterOil.output)));
+            filterTest.Add(new HitQualityIndexQualityFilter(new CompressedSpectrum(filterCartridge.output)));
             filterTest.Process();
 
             double nVal = 1.0;  //! HQI holder

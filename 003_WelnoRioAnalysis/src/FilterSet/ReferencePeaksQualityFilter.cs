@@ -84,8 +84,7 @@ namespace WelnoRio.Analysis.FilterSet
 			var peakval = s[wn, -1, false];
 			var below = s[wn - 10, -1, false];
 			var above = s[wn + 10, -1, false];
-			var pass = (peakval > below * 1.1) && (peakval > above * 1.1);
-			return pass;
+			return (peakval > below * 1.1) && (peakval > above * 1.1);
 		}
 
 		/// <summary>

@@ -55,7 +55,7 @@ namespace WelnoRio.Analysis.FilterSet
             }
 
             // A reference named in the run parameters replaces the one given at construction.
-            string test = Parameters[m_strRelativeReferenceSpectrumName] as string;
+            string test = Parameters[m_strRelativeReferenceSpectrumName];
             if (test != null)
                 m_csCurrentReference = CompressedSpectrum.FromXml(test);
 

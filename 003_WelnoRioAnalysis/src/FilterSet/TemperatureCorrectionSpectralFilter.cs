@@ -68,9 +68,9 @@ namespace WelnoRio.Analysis.FilterSet
             IEnumerable<double> nWavelengths = output.m_nWavenumbers.WavenumbersToWavelengths();    //! transform the wavenumbers into wavelengths
             
             List<double> nShifted = new List<double>(output.m_nWavenumbers.Count);  //! create a new list of wavenumbers to check against
-            foreach (double wn in nWavelengths)
+            foreach (double wavelength in nWavelengths)
             {
-                nShifted.Add(wn + fTempShift);
+                nShifted.Add(wavelength + fTempShift);
             }
 
             output.m_nWavenumbers = nShifted.WavelengthsToWavenumbers().ToList();   //! transform the new list back into wavenumbers

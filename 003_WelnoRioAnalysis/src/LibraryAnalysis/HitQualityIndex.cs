@@ -45,17 +45,16 @@ namespace WelnoRio.Analysis.LibraryAnalysis
             if (seq1.Count == 0 || seq2.Count == 0)
                 return double.NaN;
 
-            var a = (Spectrum)seq1.m_spectraData[0].DeepCopy();
+            var a = seq1.m_spectraData[0].DeepCopy();
             // Both copies come from seq1, so b only serves as a container with seq1's layout;
             // every value in it is overwritten below.
-            var b = (Spectrum)seq1.m_spectraData[0].DeepCopy();
+            var b = seq1.m_spectraData[0].DeepCopy();
 
             for (int i = 0; i < a.m_sData.Count; i++)
             {
                 double wavenumber = seq1.m_nWavenumbers[i];
                 // Seq2 is sampled at seq1's wavenumbers so both vectors line up point for point.
-                var value = seq2[wavenumber];
-                b.m_sData[i] = value;
+                b.m_sData[i] = seq2[wavenumber];
             }
 
             return HQI(a, b);

@@ -77,7 +77,7 @@ namespace WelnoRio.Analysis.LibraryAnalysis
             int n = percentages.Count;
             // Reference ceiling sqrt(n/(n-1))-1; for n=4 it is about 0.155. With n=1 the division
             // by zero gives infinity, and an empty list makes Min throw.
-            var maxPctValue = ((Math.Sqrt(n / (n - 1.0)) - 1.0) * 1.0);
+            var maxPctValue = Math.Sqrt(n / (n - 1.0)) - 1.0;
             var min = percentages.Min();
 
             // If the ceiling equals the minimum the division would be by zero, so the values are

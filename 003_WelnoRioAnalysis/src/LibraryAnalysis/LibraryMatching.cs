@@ -52,8 +52,7 @@ namespace WelnoRio.Analysis.LibraryAnalysis
             var hqi1 = Convert.ToDouble(cs1.Attributes["HQI"]);
             var hqi2 = Convert.ToDouble(cs2.Attributes["HQI"]);
             // Reversed sign sorts highest HQI first.
-            var ret = hqi2.CompareTo(hqi1);
-            return ret;
+            return hqi2.CompareTo(hqi1);
         }
         /// <summary>
         /// Matches the passed spectrum against the library of spectra

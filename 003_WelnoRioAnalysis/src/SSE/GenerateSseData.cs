@@ -174,10 +174,9 @@ namespace WelnoRio.Analysis.SSE
                     {
                         // point = x*k + b
                         int nu = k * k_shift;
-                        double newPosition = newPositions[k];
                         // Offset in points between spectrum k's tracked peak and spectrum 0's;
                         // e.g. indices 410 and 400 give nu = 10.
-                        nu = input.WavenumberToIndex(newPosition) - target;
+                        nu = input.WavenumberToIndex(newPositions[k]) - target;
 
                         // S_R is read shifted by nu, and indices below ends count as zero.
                         double S_Rn_nu = (n - nu < ends ? 0.0 : S_R[n - nu]);

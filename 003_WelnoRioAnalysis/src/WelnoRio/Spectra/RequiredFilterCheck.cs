@@ -41,20 +41,20 @@ namespace WelnoRio.Spectra
                     {
                         exceptions.Add(new CheckFormatException("No " + sf.ToString() + " in FilterSet"));
                     }
-                    SpectralFilter[] src = (from p in sfs.SpectralFilterSetList
-                                            where p.GetType() == typeof(NormalizeWavenumbersSpectralFilter)
-                                            select p).ToArray();
-                    SpectralFilter[] array = (from p in sfs.SpectralFilterSetList
-                                              where p.GetType() == typeof(SavitskyGolayFilter) || p.GetType() == typeof(DerivativeFilter)
-                                              select p).ToArray();
-                    if (array.Count<SpectralFilter>() > 0)
+                    SpectralFilter[] normalizeFilters = (from p in sfs.SpectralFilterSetList
+                                                         where p.GetType() == typeof(NormalizeWavenumbersSpectralFilter)
+                                                         select p).ToArray();
+                    SpectralFilter[] smoothingFilters = (from p in sfs.SpectralFilterSetList
+                                                         where p.GetType() == typeof(SavitskyGolayFilter) || p.GetType() == typeof(DerivativeFilter)
+                                                         select p).ToArray();
+                    if (smoothingFilters.Count<SpectralFilter>() > 0)
                     {
-                        if (src.Count<SpectralFilter>() > 0)
+                        if (normalizeFilters.Count<SpectralFilter>() > 0)
                         {
                             // Only the first normalization filter and the first smoothing or
                             // derivative filter are compared; later ones may sit anywhere.
-                            int num = sfs.SpectralFilterSetList.IndexOf(src[0]);
-                            if (sfs.SpectralFilterSetList.IndexOf(array[0]) < num)
+                            int num = sfs.SpectralFilterSetList.IndexOf(normalizeFilters[0]);
+                            if (sfs.SpectralFilterSetList.IndexOf(smoothingFilters[0]) < num)
                             {
                                 exceptions.Add(new CheckFormatException("Savitsky-Golay filter before wavenumber normalization / rescaling"));
                             }
