@@ -186,17 +186,17 @@ namespace WelnoRio.Base
                     return 0.0;
                 }
 
-                var spEuclid = nSpectrumNumber == -1 ? m_spectraData.Last() : m_spectraData[nSpectrumNumber];
+                var spectrum = nSpectrumNumber == -1 ? m_spectraData.Last() : m_spectraData[nSpectrumNumber];
 
                 if (bkg)
                 {
-                    if (spEuclid.m_sBkg.Count == 0)
+                    if (spectrum.m_sBkg.Count == 0)
                     {
                         return 0.0;
                     }
                 }
 
-                if (m_nWavenumbers.Count != spEuclid.m_sData.Count)
+                if (m_nWavenumbers.Count != spectrum.m_sData.Count)
                 {
                     throw new ArgumentOutOfRangeException("Wavenumber count does not equal the data count");
                 }
@@ -210,19 +210,19 @@ namespace WelnoRio.Base
                 }
                 else if (nPrior < 0)
                 {
-                    return bkg ? spEuclid.m_sBkg[nLocation] : spEuclid.m_sData[nLocation];
+                    return bkg ? spectrum.m_sBkg[nLocation] : spectrum.m_sData[nLocation];
                 }
 
                 double priorY = 0.0, currY = 0.0;
                 if (!bkg)
                 {
-                    priorY = spEuclid.m_sData[nPrior];
-                    currY = spEuclid.m_sData[nLocation];
+                    priorY = spectrum.m_sData[nPrior];
+                    currY = spectrum.m_sData[nLocation];
                 }
                 else
                 {
-                    priorY = spEuclid.m_sBkg[nPrior];
-                    currY = spEuclid.m_sBkg[nLocation];
+                    priorY = spectrum.m_sBkg[nPrior];
+                    currY = spectrum.m_sBkg[nLocation];
                 }
                 double priorX = m_nWavenumbers[nPrior];
                 double currX = m_nWavenumbers[nLocation];
@@ -350,9 +350,7 @@ namespace WelnoRio.Base
 
         public static string GetFilenameWithoutExtension(string strCartridgeNumber, DateTime date)
         {
-            string strTime = "HH.mm.ss";
-
-            return "(" + strCartridgeNumber + ") " + date.ToString(BaseResources.DateFormat) + " -- " + date.ToString(strTime);
+            return "(" + strCartridgeNumber + ") " + date.ToString(BaseResources.DateFormat) + " -- " + date.ToString(BaseResources.TimeFormat);
         }
 
         public string SerializeAll(string strDataPath, List<string> strNotes = null, string CartridgeNumber = "")

@@ -101,38 +101,37 @@ namespace WelnoRio.DataStructures
 
                             string[] strLocationSplit = strLocation.Split(' ');
 
-                            int nLoc;
+                            int nSign;
 
-                            double nIntensity, nWavenumber;
+                            double nWavenumber, nSubtractor;
 
                             // This token layout needs at least five space-separated words after
                             // the comma, or the indexing throws IndexOutOfRangeException.
                             if (strLocationSplit[2] == "intensity")
                             {
-                                // In this form the number before 'c' is stored as the subtractor,
+                                // In this form the first number is stored as the subtractor,
                                 // with a sign of -1, so MarsElement.Calculate returns max(0,
                                 // subtractor - intensity).
                                 Double.TryParse(strLocationSplit[4].Split('c')[0], NumberStyles.Float,
                                     CultureInfo.InvariantCulture,
-                                    out nIntensity); // location == intensity, country artifact
+                                    out nWavenumber);
                                 Double.TryParse(strLocationSplit[0], NumberStyles.Float,
-                                    CultureInfo.InvariantCulture, out nWavenumber);
-                                nLoc = -1;
+                                    CultureInfo.InvariantCulture, out nSubtractor);
+                                nSign = -1;
                             }
                             else
                             {
                                 Double.TryParse(strLocationSplit[2].Split('c')[0], NumberStyles.Float,
                                     CultureInfo.InvariantCulture,
-                                    out nIntensity); // take out the 'cm-1'
+                                    out nWavenumber); // take out the 'cm-1'
                                 Double.TryParse(strLocationSplit[4].Split(')')[0], NumberStyles.Float,
-                                    CultureInfo.InvariantCulture, out nWavenumber); // take out the parenthesis
-                                nLoc = 1;
+                                    CultureInfo.InvariantCulture, out nSubtractor); // take out the parenthesis
+                                nSign = 1;
                             }
 
-                            // MarsElement takes (sign, subtractor, wavenumber), so nWavenumber is
-                            // passed as the subtractor and nIntensity becomes the Wavenumber used
-                            // to index the Sequence.
-                            array.m_arrayElements.Add(new MarsElement(nLoc, nWavenumber, nIntensity));
+                            // nWavenumber becomes the element's Wavenumber, used to index the
+                            // Sequence.
+                            array.m_arrayElements.Add(new MarsElement(nSign, nSubtractor, nWavenumber));
                         }
                         else if (strArray.Count() == 1) // intensity * wn model
                         {
@@ -143,16 +142,15 @@ namespace WelnoRio.DataStructures
                             {
                                 Double.TryParse(strLocationSplit[2].Split('c')[0], NumberStyles.Float,
                                     CultureInfo.InvariantCulture,
-                                    out var nIntensity); // take out the 'cm-1'
+                                    out var nWavenumber); // take out the 'cm-1'
 
-                                // The value parsed into nIntensity becomes the element's
-                                // Wavenumber and the subtractor is 0, so the factor is the plain
-                                // intensity at that wavenumber, floored at 0.
-                                var nWavenumber = 0.0;
+                                // The subtractor is 0, so the factor is the plain intensity at
+                                // nWavenumber, floored at 0.
+                                var nSubtractor = 0.0;
 
-                                var nLoc = 1;
+                                var nSign = 1;
 
-                                array.m_arrayElements.Add(new MarsElement(nLoc, nWavenumber, nIntensity));
+                                array.m_arrayElements.Add(new MarsElement(nSign, nSubtractor, nWavenumber));
                             }
                             else
                             {

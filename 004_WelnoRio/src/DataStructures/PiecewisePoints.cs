@@ -56,12 +56,12 @@ namespace WelnoRio.DataStructures
                     // Near the start the window keeps its full length and reaches further right:
                     // index 3 with nLeft 5 and nRight 5 gives start 0, length 11, covering 0 to
                     // 10. Near the end it is cut at the last reading.
-                    int nCenter = nIndex - nLeft < 0 ? 0 : nIndex - nLeft;
-                    int length = Math.Min(nLeft + nRight + 1, Sequence.m_spectraData[nSpectrumNumber].m_sData.Count - nCenter);
-                    List<double> arr = Sequence.m_spectraData[nSpectrumNumber].m_sData.GetRange(nCenter, length).ToList();
+                    int nStart = nIndex - nLeft < 0 ? 0 : nIndex - nLeft;
+                    int length = Math.Min(nLeft + nRight + 1, Sequence.m_spectraData[nSpectrumNumber].m_sData.Count - nStart);
+                    List<double> arr = Sequence.m_spectraData[nSpectrumNumber].m_sData.GetRange(nStart, length).ToList();
                     // Ties resolve to the first occurrence of the minimum.
                     int index = arr.FindIndex(x => x == arr.Min());
-                    nMin.Add(index + nCenter);
+                    nMin.Add(index + nStart);
                 }
             }
 

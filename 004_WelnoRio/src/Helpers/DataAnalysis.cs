@@ -18,16 +18,16 @@ namespace WelnoRio.Helpers
 
             double mean = 0.0;
             double sum = 0.0;
-            double delta = 0.0;
+            double prevMean = 0.0;
 
             // Welford's running update. After the loop n is count + 1, so sum / (n - 1) is the
             // population variance: for {1, 3}, sum = 2 and 2 / 2 = 1, giving a result of 1.
             int n = 1;
             foreach (int i in valueList)
             {
-                delta = mean; //delta here is actually just the previous mean.
-                mean += (i - delta) / n;
-                sum += (i - delta) * (i - mean);
+                prevMean = mean;
+                mean += (i - prevMean) / n;
+                sum += (i - prevMean) * (i - mean);
                 ++n;
             }
 
@@ -43,14 +43,14 @@ namespace WelnoRio.Helpers
 
             double mean = 0.0;
             double sum = 0.0;
-            double delta = 0.0;
+            double prevMean = 0.0;
 
             int n = 1;
             foreach (double i in valueList)
             {
-                delta = mean; //delta here is actually just the previous mean.
-                mean += (i - delta) / n;
-                sum += (i - delta) * (i - mean);
+                prevMean = mean;
+                mean += (i - prevMean) / n;
+                sum += (i - prevMean) * (i - mean);
                 ++n;
             }
 
