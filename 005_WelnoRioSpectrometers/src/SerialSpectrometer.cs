@@ -373,9 +373,7 @@ namespace WelnoRio.Spectrometers
 
             string str = m_spPort.SendCommand("SERIAL#");
             // Line endings and '>' prompt characters are stripped from both ends of the reply.
-            var ouput = str.Trim('\r', '\n', '>');
-
-            return ouput;
+            return str.Trim('\r', '\n', '>');
         }
 
         // ParseStatusString

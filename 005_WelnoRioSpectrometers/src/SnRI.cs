@@ -73,9 +73,9 @@ namespace WelnoRio.Spectrometers
         public override void ReadCalibration()
         {
             string strCmd = @"PARAMS";
-            string strHit = m_spPort.SendCommand(strCmd);
+            string strReply = m_spPort.SendCommand(strCmd);
 
-            string[] eles = Regex.Split(strHit, @"\r\n|\s");
+            string[] eles = Regex.Split(strReply, @"\r\n|\s");
             var dblCalibrationList = new List<double>();
             foreach (var ele in eles)
             {
@@ -97,9 +97,9 @@ namespace WelnoRio.Spectrometers
             int i = 0;
             // Peak locations are always converted to pixels, even if the polynomial was not
             // loaded, and m_dblCalibrationPoints needs at least as many slots as there are peaks.
-            foreach (var pix in m_calibration.CalibrationPeakLocations)
+            foreach (var dblPeakWavenumber in m_calibration.CalibrationPeakLocations)
             {
-                m_calibration.m_dblCalibrationPoints[i++] = m_calibration.WavenumberToPixel(pix);
+                m_calibration.m_dblCalibrationPoints[i++] = m_calibration.WavenumberToPixel(dblPeakWavenumber);
             }
         }
         #endregion

@@ -360,9 +360,7 @@ namespace WelnoRio.Spectrometers
                 SetupDataCollection(nIntTime);
 
                 // Only the first pass takes a background. Later passes reuse it.
-                var task = RunSpectrometerTask(ReportProgress, m_cts, nRemainingIterations == nMaxAutoscaleIterations);
-
-                await task;
+                await RunSpectrometerTask(ReportProgress, m_cts, nRemainingIterations == nMaxAutoscaleIterations);
                         
                 nRemainingIterations--;
                 // Resetting before adding leaves only the latest spectrum in the sequence.
@@ -370,8 +368,8 @@ namespace WelnoRio.Spectrometers
                 AddDataToSequence(seqAutoscale);
                 // Wavenumbers 500 and 1500 bound the peak search. They become indices on the
                 // sequence's axis, and OptimalRange uses them as list indices into the spectra.
-                int[] nMinigPixelValues = { seqAutoscale.WavenumberToIndex(500), seqAutoscale.WavenumberToIndex(1500) };
-                dblNewIntTime = OptimalRange(nMinigPixelValues[0], nMinigPixelValues[1], 5000, 50000);
+                int[] nPeakSearchIndices = { seqAutoscale.WavenumberToIndex(500), seqAutoscale.WavenumberToIndex(1500) };
+                dblNewIntTime = OptimalRange(nPeakSearchIndices[0], nPeakSearchIndices[1], 5000, 50000);
                 // The cast truncates, so 333 ms × 1.5 = 499.5 becomes 499.
                 nIntTime = (int)(nIntTime * dblNewIntTime);
 
