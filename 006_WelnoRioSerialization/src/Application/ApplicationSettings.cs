@@ -65,7 +65,7 @@ namespace WelnoRio.Serialization.Application
         /// <summary>
         /// By default only the MaskMiniORC bit is set.
         /// </summary>
-        public byte Permissions = Convert.ToByte("00000001",2);
+        public byte Permissions = MaskMiniORC;
 
         /// <summary>
         /// Never returns null or empty; it falls back to DefaultUserDataPath.
@@ -223,9 +223,9 @@ namespace WelnoRio.Serialization.Application
 
             try
             {
-                TextReader writer = new StreamReader(ApplicationSettingsFile);
-                settings = (ApplicationSettings)serializer.Deserialize(writer);
-                writer.Close();
+                TextReader reader = new StreamReader(ApplicationSettingsFile);
+                settings = (ApplicationSettings)serializer.Deserialize(reader);
+                reader.Close();
             }
             catch (Exception)
             {

@@ -39,8 +39,7 @@ namespace WelnoRio.Serialization.FileFormats
                 byte[] notesResult;
                 // The notes start right after the log block, counted from flogoff.
                 GetBlock(data, (int)(spcHeader.flogoff + nLogOffsetStartPointer), typeof(byte), nLogSizeSpace, out notesResult);
-                string strNotes = new string(ByteArrayToCharArray(notesResult));
-                seq.m_strNotes = strNotes;
+                seq.m_strNotes = new string(ByteArrayToCharArray(notesResult));
             }
 
             long nPointBytes = (long)spcHeader.NumPoints * sizeof(float);
@@ -58,7 +57,7 @@ namespace WelnoRio.Serialization.FileFormats
 
             // Bit 128 of ftflgs means the file holds its own X array right after the header;
             // otherwise X is spaced evenly from FirstX to LastX.
-            if ((spcHeader.ftflgs & 128) == 128) //use values in file
+            if ((spcHeader.ftflgs & GramsSpcDefines.TXVALS) == GramsSpcDefines.TXVALS) //use values in file
             {
                 nOffset = nLength;
                 nLength = GetBlock(data, nOffset, typeof(float), spcHeader.NumPoints, out result);
@@ -177,7 +176,7 @@ namespace WelnoRio.Serialization.FileFormats
             float[] floats = new float[bytes.Length / 4];
             for (int i = 0; i < bytes.Length; i += 4)
             {
-                floats[i / 4] = (float)BitConverter.ToSingle(bytes, i);
+                floats[i / 4] = BitConverter.ToSingle(bytes, i);
             }
             return floats;
         }
@@ -265,11 +264,11 @@ namespace WelnoRio.Serialization.FileFormats
 
             GramsSpcDefines.SPCHeader spcHeader = new GramsSpcDefines.SPCHeader();
             spcHeader.DateTimeStamp = CreateDate(seq.m_spectraData[0].m_dtTimestamp);
-            spcHeader.fexper = 11;
+            spcHeader.fexper = GramsSpcDefines.SPCRMN;
             spcHeader.fxtype = (byte)GramsSpcDefines.SPCHeader.XUnitByteCode.Wavenumbers;
             // Always writes an explicit X array (flag 128) followed by int32 Y values with
             // exponent 18, the layout Load reads back.
-            spcHeader.ftflgs = 128;
+            spcHeader.ftflgs = GramsSpcDefines.TXVALS;
             spcHeader.FirstX = seq.m_nWavenumbers.First();
             spcHeader.LastX = seq.m_nWavenumbers.Last();
             spcHeader.NumSubFiles = (uint)seq.Count;

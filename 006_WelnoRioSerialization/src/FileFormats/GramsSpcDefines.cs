@@ -9,10 +9,10 @@ namespace WelnoRio.Serialization.FileFormats
     /// </summary>
     public static class GramsSpcDefines
     {
-        /* ssfmode defines */
+        /* subflgs defines */
         public const int SUBCHGD = 1;
         /// <summary>
-        /// The ssfmode values are also single bits; SUBCHGD | SUBMODF = 1 | 128 = 129.
+        /// The subflgs values are also single bits; SUBCHGD | SUBMODF = 1 | 128 = 129.
         /// </summary>
         public const int SUBNOPT = 8;
         public const int SUBMODF = 128;

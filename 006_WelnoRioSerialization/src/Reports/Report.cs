@@ -244,7 +244,7 @@ namespace WelnoRio.Serialization.Reports
                         NotesTextStartX,
                         XUnit.FromInch(NotesTextStartY - 0.25f).Point);
 
-                    XRect Theader = new XRect(
+                    XRect NotesRect = new XRect(
                     XUnit.FromInch(NotesTextStartX).Point,//left
                     XUnit.FromInch(NotesTextStartY).Point,//top
                     XUnit.FromInch(NotesTextWidth).Point,//widh
@@ -255,7 +255,7 @@ namespace WelnoRio.Serialization.Reports
                         Alignment = XParagraphAlignment.Left
                     };
                     textFormatter.DrawString(seq.m_strNotes ?? "",
-                        FontSmallText, XBrushes.Black, Theader);
+                        FontSmallText, XBrushes.Black, NotesRect);
                 }
             }
             return y_region_end;
@@ -273,14 +273,12 @@ namespace WelnoRio.Serialization.Reports
                 double YSpectrum = XUnit.FromInch(y_end_table_region + 0.5F).Point;
                 double SpectrumImageWidth = (page.Width.Point - (Margin.Point * 2));
                 double XSpectrum = Margin.Point + XUnit.FromInch(0.125).Point;
-                // Despite its name, this is the image top: 0.25 in below the "Spectra" heading
-                // baseline.
-                double TextX = YSpectrum + XUnit.FromInch(0.25).Point;
+                double YImage = YSpectrum + XUnit.FromInch(0.25).Point;
 
                 gfx.DrawString(Reports_Resources.Spectra, FontSectionHeader,
                     XBrushes.Black, Margin.Point, YSpectrum);
 
-                gfx.DrawImage(imgSpectrum, XSpectrum, TextX,
+                gfx.DrawImage(imgSpectrum, XSpectrum, YImage,
                 SpectrumImageWidth,//width
                 SpectrumImageHeight.Point);
             }
@@ -356,11 +354,11 @@ namespace WelnoRio.Serialization.Reports
                 StartYPoints += XUnit.FromInch(0.5);
 
                 XUnit EndOfTableRowsY = StartYPoints - TableRowTextOffset;
-                int NumTableRows1 = 10;
-                int NumTableRows = NumTableRows1;
+                int MaxTableRows = 10;
+                int NumTableRows = MaxTableRows;
                 // At most 10 rows are listed, one per spectrum, taken from the first items of
                 // re.Items.
-                if (spectra < NumTableRows1)
+                if (spectra < MaxTableRows)
                 {
                     NumTableRows = spectra;
                 }
@@ -469,9 +467,9 @@ namespace WelnoRio.Serialization.Reports
             using (XGraphics g = XGraphics.FromPdfPage(page))
             {
                 // Footer band fills the bottom margin, 0.5 in.
-                XRect headerRectangle = new XRect(XUnit.FromInch(0).Point, page.Height.Point - Margin.Point,
+                XRect footerRectangle = new XRect(XUnit.FromInch(0).Point, page.Height.Point - Margin.Point,
                    page.Width.Point, Margin.Point);
-                g.DrawRectangle(new XSolidBrush(FooterColor), headerRectangle);
+                g.DrawRectangle(new XSolidBrush(FooterColor), footerRectangle);
 
                 XTextFormatter tf = new XTextFormatter(g);
                 tf.Alignment = XParagraphAlignment.Center;
@@ -506,8 +504,7 @@ namespace WelnoRio.Serialization.Reports
         {
             string SeqXmlString = GetSequenceXml(filename);
             // Receives an empty string when the file holds no sequence.
-            Sequence seq = Sequence.FromXml(SeqXmlString);
-            return seq;
+            return Sequence.FromXml(SeqXmlString);
         }
     }
 }
