@@ -59,14 +59,14 @@ namespace WelnoRio.UI.Charts
             }
 
             var Sequence = CompSpectrum.GetSequence();
-            var RangeIndecies = CompSpectrum.GetRange();
+            var WavenumberRange = CompSpectrum.GetRange();
             // Only the first DisplaySpectrum - 1 user spectra take part in the comparison.
-            var HqiPercent = HitQualityIndexProcessing.HqiPercentages(seq.Take(DisplaySpectrum - 1), Sequence, (int)RangeIndecies[0], (int)RangeIndecies[1], CurrentAnalyte.FilterSet);
+            var HqiPercent = HitQualityIndexProcessing.HqiPercentages(seq.Take(DisplaySpectrum - 1), Sequence, (int)WavenumberRange[0], (int)WavenumberRange[1], CurrentAnalyte.FilterSet);
 
             // Percentages start at the lower range bound, so overlay points are offset by that
             // wavenumber's index. The overlay must hold at least startIndex + HqiPercent.Count
             // points.
-            var startIndex = Sequence.WavenumberToIndex(RangeIndecies[0]);
+            var startIndex = Sequence.WavenumberToIndex(WavenumberRange[0]);
             for (int i = 0; i < HqiPercent.Count; i++)
             {
                 // A percentage p gives a red value of 150p and a green value of 150 - 150p at

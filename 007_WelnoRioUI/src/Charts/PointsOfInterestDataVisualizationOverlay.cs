@@ -105,10 +105,9 @@ namespace WelnoRio.UI.Charts
                     sizeTextToDraw.Width,
                     sizeTextToDraw.Height);
 
-                var min_location = 0;
                 // Each label is checked only against the label drawn just before it, so a clash
                 // with an earlier label is not moved.
-                if (DrawnRectangles.Count > min_location)
+                if (DrawnRectangles.Count > 0)
                 {
                     // A label that overlaps is pushed down 10 pixels at a time, and its anchor
                     // moves with it so the leader line starts below the moved label.

@@ -442,8 +442,7 @@ namespace WelnoRio.UI.Charts
 
         private double AnalyteAnnotationWidth(string s)
         {
-            var textSize = CreateGraphics().MeasureString(s, m_analyteAnnotation.Font);
-            return textSize.Width;
+            return CreateGraphics().MeasureString(s, m_analyteAnnotation.Font).Width;
         }
 
         /// <summary>

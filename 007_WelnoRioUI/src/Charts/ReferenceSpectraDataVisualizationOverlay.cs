@@ -63,12 +63,12 @@ namespace WelnoRio.UI.Charts
             }
             // The user data is background-subtracted and normalized first, so the scale factor is
             // taken from processed intensities.
-            var refboi = new SpectralFilterSet(seq);
-            refboi.Add(new BackgroundSubtractionFilter());
+            var userFilterSet = new SpectralFilterSet(seq);
+            userFilterSet.Add(new BackgroundSubtractionFilter());
 
-            refboi.Add(new NormalizeWavenumbersSpectralFilter(seq));
+            userFilterSet.Add(new NormalizeWavenumbersSpectralFilter(seq));
 
-            refboi.Process();
+            userFilterSet.Process();
 
 
             var CompSpectrum = spectra.ClosestSpectrumByConcentration(Concentration);
@@ -83,35 +83,34 @@ namespace WelnoRio.UI.Charts
             var Sequence = CompSpectrum.GetSequence();
             // Scaling by sum1 / sum2 matches the reference's total intensity to the displayed user
             // spectrum. For example, 2000 / 500 multiplies the reference by 4.
-            var sum1 = refboi.output.m_spectraData[DisplaySpectrum-1].m_sData.Sum();
+            var sum1 = userFilterSet.output.m_spectraData[DisplaySpectrum-1].m_sData.Sum();
             var sum2 = Sequence.m_spectraData[0].m_sData.Sum();
-            var scalingboi = new SpectralFilterSet(Sequence);
-            scalingboi.Add(new ScalingFilter(sum1 / sum2));
-            scalingboi.Process();
+            var scalingFilterSet = new SpectralFilterSet(Sequence);
+            scalingFilterSet.Add(new ScalingFilter(sum1 / sum2));
+            scalingFilterSet.Process();
 
 
-            var RangeIndecies = CompSpectrum.GetRange();
+            var WavenumberRange = CompSpectrum.GetRange();
             var HqiLevels = CompSpectrum.GetQualityLevels();
             var UserSeq = seq.Take(DisplaySpectrum - 1);
 
             try
             {
-                var HQI = HitQualityIndex.HQI(UserSeq, Sequence, (int)RangeIndecies[0], (int)RangeIndecies[1], CurrentAnalyte.FilterSet, false);
+                var HQI = HitQualityIndex.HQI(UserSeq, Sequence, (int)WavenumberRange[0], (int)WavenumberRange[1], CurrentAnalyte.FilterSet, false);
 
                 // The chart is updated only after the HQI has been computed; a throw hides the
                 // reference spectrum and Execute returns false.
                 this.SpectrumChart.InitializeReferenceSpectrum();
 
-                this.SpectrumChart.SetReferenceSequence(scalingboi.output);
+                this.SpectrumChart.SetReferenceSequence(scalingFilterSet.output);
 
                 this.SpectrumChart.SetReferenceLevels(HqiLevels[0], HqiLevels[1]);
-                this.SpectrumChart.SetReferenceColor(HQI, RangeIndecies[0], RangeIndecies[1]);
+                this.SpectrumChart.SetReferenceColor(HQI, WavenumberRange[0], WavenumberRange[1]);
 
                 this.SpectrumChart.ShowReferenceSpectrum(true);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var stringtorefute = e.Message;
                 return Fail();
             }
 

@@ -67,15 +67,15 @@ namespace WelnoRio.UI.Charts
 
             if ((r >= b) && (r >= g))
             {
-                c = Color.FromArgb(a, (int)((r + (i * s)) % 256), (int)g, (int)b);
+                c = Color.FromArgb(a, (r + (i * s)) % 256, (int)g, (int)b);
             }
             else if ((g > b) && (g > r))
             {
-                c = Color.FromArgb(a, (int)r, (int)((g + (i * s)) % 256), (int)b);
+                c = Color.FromArgb(a, (int)r, (g + (i * s)) % 256, (int)b);
             }
             else if ((b > r) && (b > g))
             {
-                c = Color.FromArgb(a, (int)r, (int)g, (int)((b + (i * s)) % 256));
+                c = Color.FromArgb(a, (int)r, (int)g, (b + (i * s)) % 256);
             }
 
             return c;
@@ -97,7 +97,7 @@ namespace WelnoRio.UI.Charts
         {
             var ColorList = new List<Color>();
 
-            var bluish = Color.Green;
+            var greenish = Color.Green;
             var redish = Color.Red;
 
             double max, min;
@@ -116,21 +116,19 @@ namespace WelnoRio.UI.Charts
             double colorInterpB;
             double colorInterpG;
 
-            var bInterDelta = redish.B - bluish.B;
-            var gInterDelta = redish.G - bluish.G;
-            var rInterDelta = redish.R - bluish.R;
+            var bInterDelta = redish.B - greenish.B;
+            var gInterDelta = redish.G - greenish.G;
+            var rInterDelta = redish.R - greenish.R;
 
             foreach (var intensity in values)
             {
                 // For example, with min 0 and max 10, a value of 5 gives n = 0.5, so R is 128 and
                 // G is 64.
                 var n = (intensity - min) / (max - min);
-                colorInterpB = (int)Math.Round(bluish.B + bInterDelta * n, 0);
-                colorInterpG = (int)Math.Round(bluish.G + gInterDelta * n, 0);
+                colorInterpB = (int)Math.Round(greenish.B + bInterDelta * n, 0);
+                colorInterpG = (int)Math.Round(greenish.G + gInterDelta * n, 0);
 
-                Color newcolor = Color.FromArgb(Rescale((int)Math.Round(bluish.R + rInterDelta * n, 0)), Rescale((int)colorInterpG), Rescale((int)colorInterpB));
-
-                ColorList.Add(newcolor);
+                ColorList.Add(Color.FromArgb(Rescale((int)Math.Round(greenish.R + rInterDelta * n, 0)), Rescale((int)colorInterpG), Rescale((int)colorInterpB)));
             }
 
             return ColorList;

@@ -314,8 +314,7 @@ namespace WelnoRio.UI.Charts
         /// </summary>
         public void Add(string strSeriesName, TimeSeriesDataPoint dp, double y_error = 0)
         {
-            Series FindSeries = Series.FindByName(strSeriesName);
-            if (FindSeries == null)
+            if (Series.FindByName(strSeriesName) == null)
                 return;
 
             // Clean up old points

@@ -57,18 +57,18 @@ namespace WelnoRio.UI.Dialogs
 
         private void m_ctrlXMin_Validating(object sender, CancelEventArgs e)
         {
-            m_ValidateScale(sender);
+            ValidateScale(sender);
         }
 
         private void m_ctrlXMax_Validating(object sender, CancelEventArgs e)
         {
-            m_ValidateScale(sender);
+            ValidateScale(sender);
         }
 
         /// <summary>
         /// True only when the sender is a TextBox whose text int.TryParse accepts.
         /// </summary>
-        private bool m_ValidateScale(object sender)
+        private bool ValidateScale(object sender)
         {
             TextBox ctrl = sender as TextBox;
             if (ctrl == null)
@@ -76,8 +76,7 @@ namespace WelnoRio.UI.Dialogs
 
             int nPos = 0;
 
-            bool bIsNumeric = int.TryParse(ctrl.Text, out nPos);
-            return bIsNumeric;
+            return int.TryParse(ctrl.Text, out nPos);
         }
 
         protected override void Dispose(bool disposing)
