@@ -24,7 +24,7 @@ namespace WelnoRio.Communications.Database
         public static string FileNameHash(string cartridge, string dateFormat, string timeFormat)
         {
             DateTime dateTime = DateTime.Now;
-            string ss = "(" + cartridge + ") " + dateTime.ToString(dateFormat) + " -- " + dateTime.ToString(timeFormat); ;
+            string ss = "(" + cartridge + ") " + dateTime.ToString(dateFormat) + " -- " + dateTime.ToString(timeFormat);
             return Encryption.ComputeHash(ss, "MD5");
         }
 

@@ -282,12 +282,12 @@ namespace WelnoRio.Communications.Database
             .GroupBy(row => row.Field<int>("id"))
             .Select(g => g.CopyToDataTable()).ToList();
 
-            int seqId = 0;
+            int seqIndex = 0;
             foreach (int id in SeqID)
             {
-                if (sequences[seqId] == null)
+                if (sequences[seqIndex] == null)
                 {
-                    seqId++;
+                    seqIndex++;
                     continue;
                 }
                 bool bFirst = true;
@@ -309,29 +309,29 @@ namespace WelnoRio.Communications.Database
                     spec.m_sData = pts.SpectralData;
                     if (bFirst)
                     {
-                        sequences[seqId].m_nWavenumbers = pts.Wavenumbers;
+                        sequences[seqIndex].m_nWavenumbers = pts.Wavenumbers;
                         bFirst = false;
                     }
 
                     if (spec.m_bIsBackground)
                     {
-                        sequences[seqId].m_spectraBackground = spec.DeepCopy();
+                        sequences[seqIndex].m_spectraBackground = spec.DeepCopy();
                     }
                     else
                     {
-                        sequences[seqId].m_spectraData.Add(spec);
+                        sequences[seqIndex].m_spectraData.Add(spec);
                     }
                 }
 
-                for (int x = 0; x < sequences[seqId].m_spectraData.Count; x++)
+                for (int x = 0; x < sequences[seqIndex].m_spectraData.Count; x++)
                 {
-                    Spectrum s = sequences[seqId].m_spectraData[x];
-                    s.m_sBkg = sequences[seqId].m_spectraBackground == null
-                        ? sequences[seqId].m_spectraData[x].m_sBkg = Enumerable.Repeat(0.0, sequences[seqId].m_spectraData[x].m_sData.Count).ToList()
-                        : sequences[seqId].m_spectraData[x].m_sBkg = ObjectCopier.Clone(sequences[seqId].m_spectraBackground.m_sData);
+                    Spectrum s = sequences[seqIndex].m_spectraData[x];
+                    s.m_sBkg = sequences[seqIndex].m_spectraBackground == null
+                        ? sequences[seqIndex].m_spectraData[x].m_sBkg = Enumerable.Repeat(0.0, sequences[seqIndex].m_spectraData[x].m_sData.Count).ToList()
+                        : sequences[seqIndex].m_spectraData[x].m_sBkg = ObjectCopier.Clone(sequences[seqIndex].m_spectraBackground.m_sData);
                 }
 
-                seqId++;
+                seqIndex++;
             }
 
             return sequences; 
@@ -440,8 +440,7 @@ namespace WelnoRio.Communications.Database
             string querystring = nLimit == int.MaxValue || nLimit < 0 ? "SELECT " + strFields + " FROM `" + dbs.TableName + "` " + strAdditionalClause + " " + strOrdering + ";"
                 : string.Format("SELECT {0} FROM `{1}` {2} {3} LIMIT {4};", strFields, dbs.TableName, strAdditionalClause, strOrdering, nLimit);
 
-            DataTable datatable = RunReaderQuery(querystring);
-            return datatable;
+            return RunReaderQuery(querystring);
         }
 
         public int GetFieldValueId<T>(IDatabaseSerialization<T> dbs, string field, string value, string strOrderBy = "") where T : class, new()

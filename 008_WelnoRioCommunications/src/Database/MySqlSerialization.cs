@@ -183,7 +183,7 @@ namespace WelnoRio.Communications.Database
                     catch (MySqlException e)
                     {
                         Console.WriteLine("SQL error: " + e.Message);
-                        return -1;
+                        return ERROR_ID;
                     }
                     catch (Exception e)
                     {
