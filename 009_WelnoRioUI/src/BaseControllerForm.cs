@@ -347,19 +347,19 @@ namespace WelnoRio.UI
 		/// </summary>
 		protected virtual void loadToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			using (OpenFileDialog ofldFD = new OpenFileDialog())
+			using (OpenFileDialog dlg = new OpenFileDialog())
 			{
-				ofldFD.Filter = String.Format("{0}|{1}|{2}|*{3}", BaseResources.WelnoRioXMLFileFilter, BaseResources.SPCExtensionFilter, CommonResources.Reports, BaseResources.ReportFileExtension);
-				ofldFD.InitialDirectory = m_strCurrentDataPath ?? m_strUserDataPath;
+				dlg.Filter = String.Format("{0}|{1}|{2}|*{3}", BaseResources.WelnoRioXMLFileFilter, BaseResources.SPCExtensionFilter, CommonResources.Reports, BaseResources.ReportFileExtension);
+				dlg.InitialDirectory = m_strCurrentDataPath ?? m_strUserDataPath;
 
-				if (ofldFD.ShowDialog() == DialogResult.OK)
+				if (dlg.ShowDialog() == DialogResult.OK)
 				{
 					SpectrumChart.ShowReferenceSpectrum(false);
-					OpenFile(ofldFD.FileName, ofldFD.SafeFileName);
+					OpenFile(dlg.FileName, dlg.SafeFileName);
 					// A report path is derived next to the opened file. ResetSpectrometerUI later
 					// clears it.
-					m_strReportFileName = Path.Combine(Path.GetDirectoryName(ofldFD.FileName), "report.pdf");
-					m_strCurrentDataPath = Path.GetDirectoryName(ofldFD.FileName);
+					m_strReportFileName = Path.Combine(Path.GetDirectoryName(dlg.FileName), "report.pdf");
+					m_strCurrentDataPath = Path.GetDirectoryName(dlg.FileName);
 				}
 			}
 		}
@@ -695,11 +695,11 @@ namespace WelnoRio.UI
 
 		protected virtual void m_ctrlSpectraCount_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			int nMinTime = 1;
-			int nMaxTime = 1000;
+			int nMinCount = 1;
+			int nMaxCount = 1000;
 
-			String msg = String.Format(CommonResources.ValidationSpectralCount, nMinTime.ToString(), nMaxTime.ToString());
-			DataValidation.Integer(sender, e, nMinTime, nMaxTime, msg, ErrorProviderMember);
+			String msg = String.Format(CommonResources.ValidationSpectralCount, nMinCount.ToString(), nMaxCount.ToString());
+			DataValidation.Integer(sender, e, nMinCount, nMaxCount, msg, ErrorProviderMember);
 		}
 		#endregion
 		#region Common Data Collection
@@ -1017,19 +1017,19 @@ namespace WelnoRio.UI
             //gather notes for file use
             List<string> strNotes = new List<string>();
 
-            using (var ndDataBaseFlagDialog = new NotesEntryDialog(m_dbTestFlag))
+            using (var notesDialog = new NotesEntryDialog(m_dbTestFlag))
             {
-                ndDataBaseFlagDialog.ShowDialog();
+                notesDialog.ShowDialog();
                 
                 // Save the user's description
-                strNotes.Add("Summary: " + ndDataBaseFlagDialog.m_ctrlTextBox.Text);
+                strNotes.Add("Summary: " + notesDialog.m_ctrlTextBox.Text);
                 strNotes.Add(Environment.NewLine);
 
-                if (ndDataBaseFlagDialog.m_cbSaveToDatabase.Checked)
+                if (notesDialog.m_cbSaveToDatabase.Checked)
                 {
                     // Save the user's description and experiment notes
                     m_spectralDataSequence.m_strDbNotes = 
-                        ndDataBaseFlagDialog.m_ctrlTextBox.Text + 
+                        notesDialog.m_ctrlTextBox.Text + 
                         Environment.NewLine + 
                         CtrlNotes.Text;
 
@@ -1204,14 +1204,13 @@ namespace WelnoRio.UI
         {
             //N secs per acquisition guess at 100 times per second 1000ms/N
 
-            int nMilliSecondsPerTick = 100000 / m_nEstimatedMilliseconds; // This is an artificial incrementation so it should be less than ToolStripProgressBar.Maximum
+            int nPercentPerTick = 100000 / m_nEstimatedMilliseconds; // This is an artificial incrementation so it should be less than ToolStripProgressBar.Maximum
 
-            int nMax = ToolStripProgressBar.Maximum;
             // The step is only added while the sum stays under Maximum, so the timer alone never
             // fills the bar. The final 100 is set by ResetSpectrometerUI.
-            if ((ToolStripProgressBar.Value + nMilliSecondsPerTick) < nMax)
+            if ((ToolStripProgressBar.Value + nPercentPerTick) < ToolStripProgressBar.Maximum)
             {
-                ToolStripProgressBar.Value += nMilliSecondsPerTick;
+                ToolStripProgressBar.Value += nPercentPerTick;
             }
         }
 

@@ -53,8 +53,7 @@ namespace WelnoRio.UI
             string resV = GetResultValue(max);
             string resU = GetResultUnits(max);
 
-            string strNew = Environment.NewLine + resV + " " + resU;
-            this.Text = this.Text + strNew;
+            this.Text = this.Text + Environment.NewLine + resV + " " + resU;
         }
 
         private string[] GetResultStringArray(double nValue, int nDesiredExponent = 99)
@@ -129,14 +128,12 @@ namespace WelnoRio.UI
 
         private string GetResultUnits(double nValue)
         {
-            string[] strarr = GetResultStringArray(nValue);
-            return strarr[1];
+            return GetResultStringArray(nValue)[1];
         }
 
         private string GetResultValue(double nValue)
         {
-            string[] strarr = GetResultStringArray(nValue);
-            return strarr[0];
+            return GetResultStringArray(nValue)[0];
         }
 
         private string ExponentToUnit(int nExponent)
@@ -156,15 +153,15 @@ namespace WelnoRio.UI
         /// <summary>
         /// An empty or unknown unit gives 0, which then formats the deviation at exponent 0.
         /// </summary>
-        private int UnitToExponent(string strExponent)
+        private int UnitToExponent(string strUnit)
         {
-            if (strExponent == "ppth")
+            if (strUnit == "ppth")
                 return -3;
-            else if (strExponent == "ppm")
+            else if (strUnit == "ppm")
                 return -6;
-            else if (strExponent == "ppb")
+            else if (strUnit == "ppb")
                 return -9;
-            else if (strExponent == "ppt")
+            else if (strUnit == "ppt")
                 return -12;
             else
                 return 0;

@@ -221,7 +221,7 @@ namespace WelnoRio.UI
             // Stays null when there is no item or no list has been built yet; the caller must
             // handle a null analyte.
             Analyte analyte = null;
-            // Check for valid items tsmi, surprisingly it happens that it's null in DCC-859 and we should handle this gracefully and just do nothing.
+            // Check for valid items tsmi, surprisingly it has been seen to be null and we should handle this gracefully and just do nothing.
             if (tsmi != null)
             {
                 if (CurrentAnalyteList != null)
@@ -254,9 +254,8 @@ namespace WelnoRio.UI
                 return string.Empty;
             }
 
-            var tsmiItems = tsmi.DropDownItems;
             // Like the check and uncheck methods, the search goes into the group submenus.
-            foreach (var obj in tsmiItems)
+            foreach (var obj in tsmi.DropDownItems)
             {
                 var item = obj as ToolStripMenuItem;
                 if (item != null)

@@ -85,13 +85,13 @@ namespace WelnoRio.UI
             // This function parses the passed string for things in the dictionary
             if ((!string.IsNullOrEmpty(strCartridgeNumber)) && (dictReplace != null))
             {
-                foreach (var strReplace in dictReplace)
+                foreach (var kvp in dictReplace)
                 {
                     // Keys are matched wrapped in braces, so key "S1" replaces "{S1}".
                     // Replacements run in dictionary order, so a value that holds another key's
                     // placeholder may be replaced again.
-                    var strToReplace = string.Format("{{{0}}}", strReplace.Key);
-                    strCartridgeNumber = strCartridgeNumber.Replace(strToReplace, strReplace.Value);
+                    var strToReplace = string.Format("{{{0}}}", kvp.Key);
+                    strCartridgeNumber = strCartridgeNumber.Replace(strToReplace, kvp.Value);
                 }
             }
             return strCartridgeNumber;

@@ -113,13 +113,13 @@ namespace WelnoRio.UI
 
                 foreach (String fileName in spectra)
                 {
-                    Sequence m_seq = Sequence.Deserialize(fileName);
+                    Sequence seq = Sequence.Deserialize(fileName);
 
                     // Files that deserialize to null are skipped. The list holds file names
                     // without extension, not paths.
-                    if (m_seq != null)
+                    if (seq != null)
                     {
-                        int spec_size = m_seq.m_spectraData[0].m_sData.Count;
+                        int spec_size = seq.m_spectraData[0].m_sData.Count;
                         m_lbAvailableSpectra.Items.Add(Path.GetFileNameWithoutExtension(fileName));
                     }
                 }

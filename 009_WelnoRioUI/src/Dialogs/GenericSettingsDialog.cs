@@ -211,7 +211,7 @@ namespace WelnoRio.UI.Dialogs
 
             SelectSpectrometer();
             // PowerLevel is used as an index into the six-entry power list, so it must be 0 to 5.
-            m_cbSpectrometerPower.SelectedIndex = m_appSettings.Spectrometer != null ? (int)m_appSettings.Spectrometer.PowerLevel : 0;
+            m_cbSpectrometerPower.SelectedIndex = m_appSettings.Spectrometer != null ? m_appSettings.Spectrometer.PowerLevel : 0;
         }
 
         protected void SelectSpectrometer()

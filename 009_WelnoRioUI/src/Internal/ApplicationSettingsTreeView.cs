@@ -26,18 +26,17 @@ namespace WelnoRio.UI.Internal
 
         public ApplicationSettingsTreeView() { }
 
-        public void Set(ApplicationSettings an)
+        public void Set(ApplicationSettings settings)
         {
-            if (an == null) return;
+            if (settings == null) return;
         
-            AppSettings = an;
+            AppSettings = settings;
 
             XmlDocument objDoc = new XmlDocument();
             
             try
             {
-                string contents = XmlStringSerialization.Serialize(an, true);
-                objDoc.LoadXml(contents);
+                objDoc.LoadXml(XmlStringSerialization.Serialize(settings, true));
             }
             catch (Exception e)
             {
@@ -57,7 +56,7 @@ namespace WelnoRio.UI.Internal
             this.Nodes[0].Expand();
         }
 
-        private void AddNode(XmlNode inXmlNode, TreeNode inTreeNode, bool force = false, bool m_bAccess = false)
+        private void AddNode(XmlNode inXmlNode, TreeNode inTreeNode, bool force = false, bool bAccess = false)
         {
             XmlNode xNode;
             TreeNode tNode;
@@ -82,9 +81,9 @@ namespace WelnoRio.UI.Internal
                     // always at position i.
                     tNode = inTreeNode.Nodes[i];
 
-                    if (m_strPublicNodes.Contains(xNode.Name) | force | m_bAccess)
+                    if (m_strPublicNodes.Contains(xNode.Name) | force | bAccess)
                     {
-                        AddNode(xNode, tNode, force, m_bAccess);
+                        AddNode(xNode, tNode, force, bAccess);
                     }
                  }
             }
@@ -124,11 +123,11 @@ namespace WelnoRio.UI.Internal
                     xr.WriteStartElement(node);
                     if (attributes.Count() > 0)
                     {
-                        var foo = SplitAttribute(attributes.First());
+                        var kvpAttribute = SplitAttribute(attributes.First());
 
-                        if (!string.IsNullOrWhiteSpace(foo.Key))
+                        if (!string.IsNullOrWhiteSpace(kvpAttribute.Key))
                         {
-                            xr.WriteAttributeString(foo.Key, foo.Value);
+                            xr.WriteAttributeString(kvpAttribute.Key, kvpAttribute.Value);
                         }
                     }
                     SaveNode(tn.Nodes, ref xr);
@@ -146,11 +145,11 @@ namespace WelnoRio.UI.Internal
         {
             // "Name (a=1) (b=2)" splits into the name first and then the attribute pieces; the
             // empty pieces between brackets are dropped.
-            string[] foos = s.Trim().Split('(', ')');
-            if (foos.Count() > 1)
+            string[] strParts = s.Trim().Split('(', ')');
+            if (strParts.Count() > 1)
             {
                 var attributesList = new List<string>();
-                foreach (string attribute in foos.Reverse().Take(foos.Count() - 1).Reverse().ToArray())
+                foreach (string attribute in strParts.Reverse().Take(strParts.Count() - 1).Reverse().ToArray())
                 {
                     if (attribute.Length > 0)
                     {
@@ -164,18 +163,18 @@ namespace WelnoRio.UI.Internal
                 attributes = new string[] { };
             }
 
-            return foos[0].Trim();
+            return strParts[0].Trim();
 
         }
 
         private KeyValuePair<string, string> SplitAttribute(string s)
         {
-            string[] foos = s.Trim().Split('=');
+            string[] strParts = s.Trim().Split('=');
 
             // Text without '=' yields an empty key, which the caller treats as no attribute.
-            if (foos.Count() <= 1) return new KeyValuePair<string, string>("", "");
+            if (strParts.Count() <= 1) return new KeyValuePair<string, string>("", "");
 
-            return new KeyValuePair<string, string>(foos[0], foos[1]);
+            return new KeyValuePair<string, string>(strParts[0], strParts[1]);
         }
     }
 }

@@ -202,9 +202,9 @@ namespace WelnoRio.UI.Dialogs.Calibration
             // Zero baseline over pixels 0 to Maximum - 1. For example, 1024 hardware pixels give
             // an axis of 0..1023 and points 0..1022. FitData gets a point count before any
             // spectrum exists.
-            for (int wn = (int)chartSpectrum.ChartAreas[0].AxisX.Minimum; wn < chartSpectrum.ChartAreas[0].AxisX.Maximum; wn++)
+            for (int pixel = (int)chartSpectrum.ChartAreas[0].AxisX.Minimum; pixel < chartSpectrum.ChartAreas[0].AxisX.Maximum; pixel++)
             {
-                chartSpectrum.Series[0].Points.AddXY(wn, 0);
+                chartSpectrum.Series[0].Points.AddXY(pixel, 0);
             }
         }
         private void buttonTakeSpectrum_Click(object sender, EventArgs e)
@@ -303,11 +303,10 @@ namespace WelnoRio.UI.Dialogs.Calibration
                 SpectralFilterSet.Add(new SavitskyGolayFilter(0, 4, 15));
                 SpectralFilterSet.Add(new AveragingSpectralFilter());
                 SpectralFilterSet.Process(null);
-                Sequence seqRaw = SpectralFilterSet.output;
 
                 // m_seq is replaced by the filtered output, so FitData and PixelArrayToWavenumber
                 // see processed data, and a repeat call filters it again.
-                m_seq = seqRaw;
+                m_seq = SpectralFilterSet.output;
 
                 for (int j = 0; j < nSamples; j++)
                 {
@@ -450,20 +449,20 @@ namespace WelnoRio.UI.Dialogs.Calibration
                 intensities[i++] = p.YValues[0];
             }
 
-            double[] coors;
-            // coors holds the quadratic a0 + a1*x + a2*x*x, as drawn by DrawFitData.
-            double adjustment = m_spectrometer.m_calibration.m_peakFunction(ref intensities, pixel, m_spectrometer.m_calibration.PeakWidths[n], out coors);
+            double[] coefficients;
+            // coefficients holds the quadratic a0 + a1*x + a2*x*x, as drawn by DrawFitData.
+            double adjustment = m_spectrometer.m_calibration.m_peakFunction(ref intensities, pixel, m_spectrometer.m_calibration.PeakWidths[n], out coefficients);
 
             // A positive x*x coefficient opens upward, so the fit found a minimum rather than a
             // peak and is rejected.
-            if (coors[2] > 0)
+            if (coefficients[2] > 0)
             {
                 adjustment = double.NaN;
             }
 
             if (double.IsNaN(adjustment) == false)
             {
-                DrawFitData(coors, pixel, n);
+                DrawFitData(coefficients, pixel, n);
             }
 
             return adjustment;
@@ -485,9 +484,9 @@ namespace WelnoRio.UI.Dialogs.Calibration
             {
                 for (double j = 0; j < 1; j += 0.1)
                 {
-                    double epsilon = (double)i + pixel + j;
-                    double y = (a[2] * epsilon * epsilon) + (a[1] * epsilon) + a[0];
-                    chartSpectrum.Series[strSeries].Points.AddXY(epsilon, y);
+                    double x = (double)i + pixel + j;
+                    double y = (a[2] * x * x) + (a[1] * x) + a[0];
+                    chartSpectrum.Series[strSeries].Points.AddXY(x, y);
                 }
             }
         }
