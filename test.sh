@@ -10,5 +10,5 @@ gcc -shared -fPIC -o stubs/serial/ptyshim.so stubs/serial/ptyshim.c -ldl
 export WELNORIO_DATABASE_XML="${WELNORIO_DATABASE_XML:-$PWD/tests/bin/database.xml}"
 SUDO=""
 [ "$(id -u)" -ne 0 ] && SUDO="sudo"
-$SUDO env WELNORIO_DATABASE_XML="$WELNORIO_DATABASE_XML" bash 008_WelnoRioCommunications/sql/start-mariadb.sh
+$SUDO env WELNORIO_DATABASE_XML="$WELNORIO_DATABASE_XML" bash WelnoRio.Communications/sql/start-mariadb.sh
 xvfb-run -a env HOME="$(mktemp -d)" LD_PRELOAD="$PWD/stubs/serial/ptyshim.so" mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Debug/net48/WelnoRio.Tests.dll -noappdomain "$@"

@@ -19,7 +19,7 @@ namespace WelnoRio.Tests
 {
     /// <summary>
     /// Part 008: the database (against the MariaDB server that
-    /// 008_WelnoRioCommunications/sql/start-mariadb.sh starts), the offline upload service and its
+    /// WelnoRio.Communications/sql/start-mariadb.sh starts), the offline upload service and its
     /// cache, and the batch re-analysis.
     /// </summary>
     public class CommunicationsTests
@@ -36,7 +36,7 @@ namespace WelnoRio.Tests
                 strFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "WelnoRio", "database.xml");
             }
             return XmlFileSerialization.Deserialize<DatabaseServer>(strFile)
-                ?? throw new InvalidOperationException("No " + strFile + ": run 008_WelnoRioCommunications/sql/start-mariadb.sh");
+                ?? throw new InvalidOperationException("No " + strFile + ": run WelnoRio.Communications/sql/start-mariadb.sh");
         }
 
         /// <summary>
