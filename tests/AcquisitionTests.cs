@@ -18,8 +18,8 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 002 on 009's loop: Take Data, Focus, Abort and the Ctrl+D automated run from the main
-    /// window, with the simulated USB unit and the Water analyte.
+    /// WelnoRio.RamanController on WelnoRio.UI's loop: Take Data, Focus, Abort and the Ctrl+D automated
+    /// run from the main window, with the simulated USB unit and the Water analyte.
     /// </summary>
     public class AcquisitionTests
     {

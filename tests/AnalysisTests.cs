@@ -13,7 +13,7 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 003: analytes and their filter chains, results, library matching, calibration.
+    /// WelnoRio.Analysis: analytes and their filter chains, results, library matching, calibration.
     /// </summary>
     public class AnalysisTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 004: sequences, their files, the analyte file encryption and the serializable types.
+    /// WelnoRio: sequences, their files, the analyte file encryption and the serializable types.
     /// </summary>
     public class BaseTests
     {

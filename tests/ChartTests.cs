@@ -13,7 +13,7 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 007: the spectrum chart on the Charting stand-in, in a form under Xvfb.
+    /// WelnoRio.UI.Charts: the spectrum chart on the Charting stand-in, in a form under Xvfb.
     /// </summary>
     public class ChartTests
     {

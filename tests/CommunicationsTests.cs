@@ -18,7 +18,7 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 008: the database (against the MariaDB server that
+    /// WelnoRio.Communications: the database (against the MariaDB server that
     /// WelnoRio.Communications/sql/start-mariadb.sh starts), the offline upload service and its
     /// cache, and the batch re-analysis.
     /// </summary>

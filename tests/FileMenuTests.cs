@@ -15,9 +15,9 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 002: the File menu of the main window (load, overlay, raw data, report), opening a
-    /// measurement from the command line or by dropping it, and the Manuals menu, on measurements
-    /// the window itself takes and saves.
+    /// WelnoRio.RamanController: the File menu of the main window (load, overlay, raw data, report),
+    /// opening a measurement from the command line or by dropping it, and the Manuals menu, on
+    /// measurements the window itself takes and saves.
     /// </summary>
     public class FileMenuTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 002: the program's start and its main window, used as a user does.
+    /// WelnoRio.RamanController: the program's start and its main window, used as a user does.
     /// </summary>
     [Collection("Settings folder")]
     public class MainWindowTests

@@ -16,8 +16,8 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 006: settings, the PDF report, SPC files and analyte versioning. The settings folder
-    /// is under HOME, which test.sh points at a scratch folder.
+    /// WelnoRio.Serialization: settings, the PDF report, SPC files and analyte versioning. The settings
+    /// folder is under HOME, which test.sh points at a scratch folder.
     /// </summary>
     [Collection("Settings folder")]
     public class SerializationTests

@@ -21,8 +21,9 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Parts 002 and 009: Settings ▸ Options (ORCSettingsDialog) and its Hardware Calibration
-    /// (SpectrometerCalibrationDialog), opened from the main window as a user does.
+    /// WelnoRio.RamanController and WelnoRio.UI: Settings ▸ Options (ORCSettingsDialog) and its
+    /// Hardware Calibration (SpectrometerCalibrationDialog), opened from the main window as a user
+    /// does.
     /// </summary>
     public class SettingsDialogTests
     {

@@ -13,9 +13,9 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 005: the drivers against their stand-ins (the serial simulator on a pty, the simulated
-    /// C13560 under CPRMU2), the file spectrometer and spectrometers.xml. The serial tests need
-    /// stubs/serial/ptyshim.so preloaded into mono (test.sh does that).
+    /// WelnoRio.Spectrometers: the drivers against their stand-ins (the serial simulator on a pty, the
+    /// simulated C13560 under CPRMU2), the file spectrometer and spectrometers.xml. The serial tests
+    /// need stubs/serial/ptyshim.so preloaded into mono (test.sh does that).
     /// </summary>
     public class SpectrometerTests : IDisposable
     {

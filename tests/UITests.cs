@@ -22,7 +22,7 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 009: the base window's analyte menu and manuals, its results view and its dialogs,
+    /// WelnoRio.UI: the base window's analyte menu and manuals, its results view and its dialogs,
     /// used from the main window.
     /// </summary>
     public class UITests

@@ -1,5 +1,5 @@
 // Stand-in for the chart utility HistogramChartHelper (System.Windows.Forms.DataVisualization.Charting
-// .Utilities), used by 009's HistogramChart: it counts a data series' values in equal intervals and
+// .Utilities), used by WelnoRio.UI's HistogramChart: it counts a data series' values in equal intervals and
 // shows the counts as a column series.
 using System.Linq;
 

@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
-"""Stand-in for the serial Raman spectrometers driven by part 005 (Sierra, SierraV2, IM52, ReporteR,
-Misa, FirstGenMisa, Savannah): one simulated device on a pseudo-terminal.
+"""Stand-in for the serial Raman spectrometers driven by WelnoRio.Spectrometers (Sierra, SierraV2, IM52,
+ReporteR, Misa, FirstGenMisa, Savannah): one simulated device on a pseudo-terminal.
 
 It speaks the text command set (ID, SHUTTER, LASERPWR, POWER SELECT, INT_TIME, START, READ, PARAMS,
 LDTEMP, ... each reply ending in the '>' prompt, frames as big-endian words) or the Misa set (RESET,
