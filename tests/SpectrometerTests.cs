@@ -13,9 +13,9 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 005: the drivers against their stand-ins (the serial simulator on a pty, the simulated
-    /// C13560 under CPRMU2), the file spectrometer and spectrometers.xml. The serial tests need
-    /// stubs/serial/ptyshim.so preloaded into mono (test.sh does that).
+    /// WelnoRio.Spectrometers: the drivers against their stand-ins (the serial simulator on a pty, the
+    /// simulated C13560 under CPRMU2), the file spectrometer and spectrometers.xml. The serial tests
+    /// need stubs/serial/ptyshim.so preloaded into mono (test.sh does that).
     /// </summary>
     public class SpectrometerTests : IDisposable
     {
@@ -227,6 +227,10 @@ namespace WelnoRio.Tests
             Assert.Equal(saved.m_nWavenumbers, seq.m_nWavenumbers);
             Assert.Equal(new[] { 500, 900, 500 }, seq.m_spectraData.Select(s => s.m_sData.IndexOf(5000.0)));
             Assert.Equal(saved.m_spectraBackground.m_sData, seq.m_spectraBackground.m_sData);
+
+            // A file that does not load leaves nothing to replay.
+            Assert.False(spec.SetupDataCollection(Path.Combine(m_strFolder, "missing.xml")));
+            Assert.False(spec.TakeData());
         }
 
         [Fact]

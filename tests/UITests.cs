@@ -22,7 +22,7 @@ using Xunit;
 namespace WelnoRio.Tests
 {
     /// <summary>
-    /// Part 009: the base window's analyte menu and manuals, its results view and its dialogs,
+    /// WelnoRio.UI: the base window's analyte menu and manuals, its results view and its dialogs,
     /// used from the main window.
     /// </summary>
     public class UITests
@@ -199,6 +199,21 @@ namespace WelnoRio.Tests
                 Assert.Equal(new[] { "InformationEntryDialogBox: ", "NotesEntryDialog: " }, seen);
                 Assert.Equal(new[] { "1", "2", "3", CommonResources.Average }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value));
                 Assert.Equal(expected, rows.Select(double.Parse));
+            }
+        }
+
+        [Fact]
+        public void IntegerValidation_RefusesANumberTooLargeForAnInt()
+        {
+            using (var box = new TextBox { Text = "99999999999" })
+            using (var errorProvider = new ErrorProvider())
+            {
+                var e = new CancelEventArgs();
+
+                DataValidation.Integer(box, e, 1, 1000, "{0} to {1}", errorProvider);
+
+                Assert.True(e.Cancel);
+                Assert.Equal("1 to 1000", errorProvider.GetError(box));
             }
         }
 
