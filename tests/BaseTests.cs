@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using WelnoRio.Base;
 using WelnoRio.DataStructures;
@@ -83,9 +85,11 @@ namespace WelnoRio.Tests
             string strCsv = Path.Combine(NewScratchFolder(), "data.csv");
             var culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            string strArray;
             try
             {
                 MakeSequence().SerializeCsv(strCsv);
+                strArray = new[] { 1.5, 2.25 }.ToCsvArray("0.00");
             }
             finally
             {
@@ -93,6 +97,48 @@ namespace WelnoRio.Tests
             }
 
             Assert.All(File.ReadAllLines(strCsv).Skip(1), l => Assert.Equal(5, l.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Length));
+            Assert.Equal("1.50,2.25", strArray);
+        }
+
+        /// <summary>
+        /// A type that is no part of a sequence; it records being built from a file.
+        /// </summary>
+        [Serializable]
+        private sealed class ForeignObject
+        {
+            internal static bool s_bBuilt;
+
+            [OnDeserialized]
+            private void Built(StreamingContext context) => s_bBuilt = true;
+        }
+
+        [Fact]
+        public void BinaryDeserialize_ReadsASavedSequence_AndBuildsNoOtherType()
+        {
+            var seq = MakeSequence();
+            seq.Metadata.Add("operator", "tester");
+            string strFolder = NewScratchFolder();
+            string strSequence = Path.Combine(strFolder, "seq.ond"), strForeign = Path.Combine(strFolder, "foreign.ond");
+            using (var stream = File.Create(strSequence))
+                new BinaryFormatter().Serialize(stream, seq);
+            using (var stream = File.Create(strForeign))
+                new BinaryFormatter().Serialize(stream, new ForeignObject());
+
+            var read = new Sequence();
+            read.BinaryDeserialize(strSequence);
+            var untouched = new Sequence();
+            untouched.BinaryDeserialize(strForeign);
+
+            Assert.Equal(seq.m_spectraData[1].m_sData, read.m_spectraData[1].m_sData);
+            Assert.Equal("tester", read.Metadata.Items.Single().Value);
+            Assert.False(ForeignObject.s_bBuilt);
+            Assert.Empty(untouched.m_spectraData);
+        }
+
+        [Fact]
+        public void ChiSquared_DividesEachSquaredResidualBySigmaSquared()
+        {
+            Assert.Equal(1.0, DataAnalysis.ChiSquared(new List<double> { 0, 0 }, new List<double> { 2, 0 }, 2.0));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Xml.Serialization;
@@ -397,8 +398,9 @@ namespace WelnoRio.Base
                 // Open fileStream passed
                 FileStream fileStream = new FileStream(strFilename, FileMode.Open);
 
-                // Create binaryFormatter and deserialize the sequence
-                BinaryFormatter binaryFormatter = new BinaryFormatter();
+                // Create binaryFormatter and deserialize the sequence; only a sequence's own types
+                // are built from the file
+                BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new SequenceBinder() };
                 Sequence objBinary = (Sequence)binaryFormatter.Deserialize(fileStream);
 
                 // close fileStream
@@ -407,6 +409,38 @@ namespace WelnoRio.Base
             }
             catch
             {
+            }
+        }
+
+        /// <summary>
+        /// Binds only the types a saved sequence holds: the sequence, its spectra and metadata, and
+        /// lists and arrays of these or of numbers; any other type in the file stops the read.
+        /// </summary>
+        private sealed class SequenceBinder : SerializationBinder
+        {
+            private static readonly Type[] s_types = { typeof(Sequence), typeof(Spectrum), typeof(SequenceMetadata), typeof(SpectrumMetadata), typeof(Metadata), typeof(double), typeof(string) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException("Type not allowed in a sequence file: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    return IsAllowed(type.GetGenericArguments()[0]);
+                }
+                return s_types.Contains(type);
             }
         }
 

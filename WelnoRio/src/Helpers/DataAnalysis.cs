@@ -97,13 +97,12 @@ namespace WelnoRio.Helpers
                 throw new ArgumentException("The arrays must be of equal length");
             }
 
-            // Each squared difference is divided by sigma itself, not by sigma squared.
             double[] res = new double[data.Count]; 
             
             for (int i = 0;i< reference.Count; i++)
             {
                 double d = reference[i]-data[i];
-                res[i] = d*d/sigma;
+                res[i] = d*d/(sigma*sigma);
             }
 
             return res.Sum();

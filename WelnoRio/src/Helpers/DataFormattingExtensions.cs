@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace WelnoRio.Helpers
@@ -8,7 +9,7 @@ namespace WelnoRio.Helpers
     {
         /// <summary>
         /// An empty array throws IndexOutOfRangeException at the last element. Values are formatted
-        /// with the current culture.
+        /// with the invariant culture, so a decimal comma never splits a field.
         /// </summary>
         public static string ToCsvArray(this double[] array,string format="0")
         {
@@ -16,10 +17,10 @@ namespace WelnoRio.Helpers
 
             for (int i = 0; i < array.Length-1; i++)
             {
-                sb.Append(array[i].ToString(format)+ ",");
+                sb.Append(array[i].ToString(format, CultureInfo.InvariantCulture)+ ",");
             }
 
-            sb.Append(array[array.Length-1].ToString(format));
+            sb.Append(array[array.Length-1].ToString(format, CultureInfo.InvariantCulture));
 
             return sb.ToString();
         }

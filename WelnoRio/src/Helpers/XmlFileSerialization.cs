@@ -8,14 +8,14 @@ using log4net;
 namespace WelnoRio.Helpers
 {
     /// <summary>
-    /// Errors are written to the console and logged at Info level, so callers see only the return
-    /// value (or nothing) on failure.
+    /// Errors are written to the console and logged at Info level; Deserialize then returns the
+    /// default value, and Serialize returns false.
     /// </summary>
     public static class XmlFileSerialization
     {
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        public static void Serialize<T>(this T input, string filename)
+        public static bool Serialize<T>(this T input, string filename)
         {
             try
             {
@@ -25,11 +25,13 @@ namespace WelnoRio.Helpers
                 serializer.Serialize(textWriter, input);
 
                 textWriter.Close();
+                return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
                 log.Info(e.Message);
+                return false;
             }
         }
 
