@@ -8,6 +8,8 @@ using WelnoRio.Analysis.CalibrationCurves;
 using WelnoRio.Analysis.FilterSet;
 using WelnoRio.Analysis.LibraryAnalysis;
 using WelnoRio.Base;
+using WelnoRio.Helpers;
+using WelnoRio.Spectra;
 using Xunit;
 
 namespace WelnoRio.Tests
@@ -127,6 +129,8 @@ namespace WelnoRio.Tests
 
             analyte.Save(strPlain);
             analyte.Save(strEncrypted, true);
+            // A failed write reaches the caller.
+            Assert.Throws<UnauthorizedAccessException>(() => analyte.Save(strFolder));
 
             Assert.Equal(Encryption.FileType.FT_UNENCRYPTED, Encryption.GetFileType(strPlain));
             Assert.Equal(Encryption.FileType.FT_ENCRYPTED, Encryption.GetFileType(strEncrypted));
@@ -153,6 +157,64 @@ namespace WelnoRio.Tests
         }
 
         [Fact]
+        public void RequiredFilterCheck_NamesEachMissingFilter_AndAMisplacedSmoothingOnce()
+        {
+            var set = new SpectralFilterSet();
+            set.Add(new SavitskyGolayFilter());
+            set.Add(new NormalizeWavenumbersSpectralFilter());
+
+            var errors = Assert.Throws<AggregateException>(() => RequiredSpectralAnalysisFilterCheck.CheckFormat(set)).InnerExceptions.Select(e => e.Message).ToList();
+            var orderOnly = Assert.Throws<AggregateException>(() => RequiredFilterCheck.CheckFormat(set));
+
+            // No background subtraction, no shift, and the smoothing before the normalization.
+            Assert.Equal(3, errors.Count);
+            Assert.Single(errors, m => m.StartsWith("Savitsky-Golay filter before"));
+            Assert.StartsWith("Savitsky-Golay filter before", Assert.Single(orderOnly.InnerExceptions).Message);
+        }
+
+        [Fact]
+        public void DifferenceFilter_SubtractsTheReferencesAtEachWavenumber_AndPassesWithoutACurrentReference()
+        {
+            var absolute = PeakSequence();
+            absolute.m_spectraData[0].m_sData = absolute.m_nWavenumbers.Select(wn => wn / 10).ToList();
+            var filter = new SpectrometerDifferenceFunctionSpectralFilter { AbsoluteReferenceSpectrum = new CompressedSpectrum(absolute, 0) };
+
+            Assert.True(filter.Process(PeakSequence()));
+            Assert.Equal(50.0, filter.output.m_spectraData[0].m_sData[300]);
+
+            filter.CurrentReferenceSpectrum = new CompressedSpectrum(PeakSequence(), 0);
+            Assert.True(filter.Process(PeakSequence()));
+            // At 1000 cm-1: 50 - (100 - 50).
+            Assert.Equal(0.0, filter.output.m_spectraData[0].m_sData[300], 3);
+        }
+
+        [Fact]
+        public void GaussianPeak_WithNoUsableRange_GivesNaN()
+        {
+            var seq = PeakSequence((1000, 100));
+            var peak = new GaussianPeak(seq, 300, new[] { 300.0, 300.0 });
+
+            Assert.True(double.IsNaN(peak.PeakHeight(seq.m_spectraData[0].m_sData)));
+        }
+
+        [Fact]
+        public void CalibrationCurveAndCustomizations_ThroughXml_KeepWhatTheyHold()
+        {
+            string strVector = Path.Combine(BaseTests.NewScratchFolder(), "vector.txt");
+            File.WriteAllText(strVector, "Vector: [0.5 2]");
+            BaseCalibrationCurve curve = new PartialLeastSquaresCalibrationCurve(strVector);
+            var customizations = XmlStringSerialization.Deserialize<AnalyteCustomizationParameters>(
+                "<AnalyteCustomizationParameters xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><Parameters>" +
+                "<AnalyteCustomizationParameterBase xsi:type=\"DensityCustomization\" UPID=\"P-1\" Name=\"density\" Density=\"1.2\" /></Parameters></AnalyteCustomizationParameters>");
+
+            var readCurve = (PartialLeastSquaresCalibrationCurve)XmlStringSerialization.Deserialize<BaseCalibrationCurve>(curve.Serialize());
+            var readCustomizations = XmlStringSerialization.Deserialize<AnalyteCustomizationParameters>(customizations.Serialize());
+
+            Assert.Equal(4.5, readCurve.Calculate(new List<double> { 1, 2 }));
+            Assert.Equal(1.2, ((DensityCustomization)readCustomizations.Find("P-1", "density")).Density);
+        }
+
+        [Fact]
         public void LibraryMatching_RanksTheMatchingEntryFirst()
         {
             var library = new Library { Name = "test" };
@@ -161,11 +223,14 @@ namespace WelnoRio.Tests
             library.Add(PeakSequence((1300, 100)), "thirteen hundred");
             string strFile = Path.Combine(BaseTests.NewScratchFolder(), "test.xmllib");
             library.Save(strFile);
+            Assert.False(library.Save(Path.Combine(Path.GetDirectoryName(strFile), "missing", "test.xmllib")));
             var matching = new LibraryMatching(Library.Load(strFile));
 
             var measured = PeakSequence((1000, 100), (1200, 50));
             measured.m_spectraData[0].m_sData = measured.m_spectraData[0].m_sData.Select(d => 2.5 * d).ToList();
 
+            // A second match, as for a new measurement, ranks the entries afresh.
+            matching.Match(PeakSequence((700, 100)));
             matching.Match(measured);
 
             Assert.Equal(3, matching.Count);

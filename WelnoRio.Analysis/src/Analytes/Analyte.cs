@@ -274,8 +274,8 @@ namespace WelnoRio.Analysis.Analytes
 		public override
 		void Save(String strFilename, Boolean encrypt = false)
 		{
-            // A filename whose directory does not exist is ignored silently, and serialization
-            // errors are only written to the console, so callers get no signal that saving failed.
+            // A filename whose directory does not exist is ignored silently; serialization and
+            // write errors are written to the console and thrown on to the caller.
             string strDirectory = Path.GetDirectoryName(strFilename);
             if (!string.IsNullOrEmpty(strDirectory) && Directory.Exists(strDirectory) == false)
             {
@@ -305,6 +305,7 @@ namespace WelnoRio.Analysis.Analytes
 			catch (Exception e)
 			{
                 Console.WriteLine(Messages.Error(e.Message));
+                throw;
 			}
 		}
 

@@ -5,8 +5,12 @@ using WelnoRio.Base;
 namespace WelnoRio.Analysis.Analytes
 {
 	/// <summary>
-	/// UPID and Name together identify a setting; Find matches on both.
+	/// UPID and Name together identify a setting; Find matches on both. The settings below are
+	/// listed so that XmlSerializer writes and reads them in a list of this class.
 	/// </summary>
+	[XmlInclude(typeof(DensityCustomization))]
+	[XmlInclude(typeof(UnitCustomization))]
+	[XmlInclude(typeof(SpectralBackgroundCustomization))]
 	public class AnalyteCustomizationParameterBase : IAnalyteCustomizationParameter
 	{
 		[XmlAttribute]

@@ -9,7 +9,7 @@ namespace WelnoRio.Analysis.Analytes
 	[Serializable]
 	public class AnalyteCustomizationParameters
 	{
-		public List<IAnalyteCustomizationParameter> Parameters = new List<IAnalyteCustomizationParameter>();
+		public List<AnalyteCustomizationParameterBase> Parameters = new List<AnalyteCustomizationParameterBase>();
 
 		/// <summary>
 		/// Private constructor still allows XML deserialization but prevents direct construction
@@ -20,7 +20,7 @@ namespace WelnoRio.Analysis.Analytes
 
 		}
 
-		public void Add(IAnalyteCustomizationParameter customization)
+		public void Add(AnalyteCustomizationParameterBase customization)
 		{
 			Parameters.Add(customization);
 		}
@@ -29,7 +29,7 @@ namespace WelnoRio.Analysis.Analytes
 		{
 			// Returns the first entry matching both UPID and Name, or null; Add does not prevent
 			// duplicates.
-			return Parameters.Find(delegate (IAnalyteCustomizationParameter ac) { return (ac.UPID == UPID && ac.Name == Name); });
+			return Parameters.Find(delegate (AnalyteCustomizationParameterBase ac) { return (ac.UPID == UPID && ac.Name == Name); });
 		}
 	}
 

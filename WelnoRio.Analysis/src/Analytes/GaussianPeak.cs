@@ -90,7 +90,7 @@ namespace WelnoRio.Analysis.Analytes
         public double PeakHeight(List<double> nProcessedSpectrumData)
         {
             //Set the intensities
-            SetIntensitiesArray(nProcessedSpectrumData);
+            if (!SetIntensitiesArray(nProcessedSpectrumData)) return double.NaN;
 
             //Get the heights at the start and end wavenumbers
             m_nLowerHeight = nProcessedSpectrumData[m_nLowerIndex];
@@ -124,7 +124,7 @@ namespace WelnoRio.Analysis.Analytes
         public double PeakHeight(List<double> nProcessedSpectrumData, int nStart, int nEnd)
         {
             //Set the intensities
-            SetIntensitiesArray(nProcessedSpectrumData);
+            if (!SetIntensitiesArray(nProcessedSpectrumData)) return double.NaN;
 
             //Get the heights at the start and end wavenumbers
             m_nLowerHeight = nProcessedSpectrumData[m_nLowerIndex];
@@ -154,7 +154,7 @@ namespace WelnoRio.Analysis.Analytes
         public double PeakCenter(List<double> nProcessedSpectrumData)
         {
             //Set the intensities
-            SetIntensitiesArray(nProcessedSpectrumData);
+            if (!SetIntensitiesArray(nProcessedSpectrumData)) return double.NaN;
 
             //Get the heights at the start and end wavenumbers
             m_nLowerHeight = nProcessedSpectrumData[m_nLowerIndex];
@@ -233,7 +233,7 @@ namespace WelnoRio.Analysis.Analytes
 
         public double ParabolicFit(List<double> nProcessedSpectrumData)
         {
-            SetIntensitiesArray(nProcessedSpectrumData);
+            if (!SetIntensitiesArray(nProcessedSpectrumData)) return double.NaN;
 
             double[] parabolaPara;
 

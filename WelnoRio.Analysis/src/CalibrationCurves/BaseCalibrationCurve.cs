@@ -143,7 +143,7 @@ namespace WelnoRio.Analysis.CalibrationCurves
     [Serializable]
     public class PartialLeastSquaresCalibrationCurve : BaseCalibrationCurve
     {
-        private WelnoRio.DataStructures.PartialLeastSquaresVector m_pVector;
+        public WelnoRio.DataStructures.PartialLeastSquaresVector m_pVector;
         private PartialLeastSquaresCalibrationCurve() { }
 
         public PartialLeastSquaresCalibrationCurve(string strFilename)

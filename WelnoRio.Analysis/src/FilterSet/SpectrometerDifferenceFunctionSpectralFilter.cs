@@ -15,8 +15,8 @@ namespace WelnoRio.Analysis.FilterSet
         }
 
         /// <summary>
-        /// Subtracts the absolute minus current reference difference; indexing uses the integer j
-        /// as the wavenumber key, not the input wavenumber.
+        /// Subtracts the absolute minus current reference difference, both sampled at each input
+        /// wavenumber.
         /// </summary>
         protected override bool Execute()
         {
@@ -26,8 +26,12 @@ namespace WelnoRio.Analysis.FilterSet
             }
 
             Sequence absRef = m_csAbsoluteReference.GetSequence();
-            // Unlike the base class, no run-parameter lookup or null check is made for the current
-            // reference.
+            // Unlike the base class, no run-parameter lookup is made for the current reference; as
+            // there, no current reference means nothing to correct.
+            if (m_csCurrentReference == null)
+            {
+                return true;
+            }
             Sequence targRef = m_csCurrentReference.GetSequence();
 
             int nCount = input.m_nWavenumbers.Count;
@@ -36,7 +40,7 @@ namespace WelnoRio.Analysis.FilterSet
             {
                 for (int j = 0; j < nCount; j++)          // for each wavenumber
                 {
-                    output.m_spectraData[i].m_sData[j] -= absRef[j, -1] - targRef[j, -1];
+                    output.m_spectraData[i].m_sData[j] -= absRef[input.m_nWavenumbers[j], -1] - targRef[input.m_nWavenumbers[j], -1];
                 }
             }
             return true;

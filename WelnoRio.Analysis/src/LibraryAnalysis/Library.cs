@@ -56,11 +56,14 @@ namespace WelnoRio.Analysis.LibraryAnalysis
             Items.Clear();
         }
 
-        public void Save(string strFilename)
+        /// <summary>
+        /// False when the file could not be written.
+        /// </summary>
+        public bool Save(string strFilename)
         {
             if (string.IsNullOrEmpty(Name))
                 Name = Path.GetFileNameWithoutExtension(strFilename);
-            this.Serialize(strFilename);
+            return this.Serialize(strFilename);
         }
 
         /// <summary>

@@ -61,6 +61,7 @@ namespace WelnoRio.Analysis.LibraryAnalysis
         public void Match(Sequence seq)
         {
             double dblHqi = 0;
+            MatchingSpectra.Clear();
 
             // The first and last wavenumbers of the measurement set the range for both the
             // measurement and every library entry, so all vectors cover the same span.
@@ -92,8 +93,6 @@ namespace WelnoRio.Analysis.LibraryAnalysis
                 cs.Attributes.Add("HQI", dblHqi.ToString("0.0000"));
                 MatchingSpectra.Add(cs);
             }
-            // Results accumulate over calls; MatchingSpectra is never cleared, so repeated Match
-            // calls mix earlier results into the ranking.
             MatchingSpectra.Sort(CompareHqis);
         }
 

@@ -11,6 +11,8 @@ namespace WelnoRio.Spectra
     {
         protected static new string m_strAggregateExceptionMessage = "RequiredSpectralAnalysisFilterCheck.CheckFormat";
 
+        public static new void CheckFormat(SpectralFilterSet sfs) => CheckFormat(sfs, GetRequiredFiltersList(), m_strAggregateExceptionMessage);
+
         public static new List<SpectralFilter> GetRequiredFiltersList()
         {
             return new List<SpectralFilter>{

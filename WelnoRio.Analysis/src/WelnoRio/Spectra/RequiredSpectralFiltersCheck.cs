@@ -7,6 +7,8 @@ namespace WelnoRio.Spectra
     {
         protected static new string m_strAggregateExceptionMessage = "RequiredSpectralFiltersCheck.CheckFormat";
 
+        public static new void CheckFormat(SpectralFilterSet sfs) => CheckFormat(sfs, GetRequiredFiltersList(), m_strAggregateExceptionMessage);
+
         /// <summary>
         /// Union of the analysis and quality lists, analysis filters first. Each call builds new
         /// instances, so the caller may change the returned list freely.
