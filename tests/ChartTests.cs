@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using WelnoRio.Analysis.Analytes;
@@ -84,6 +85,35 @@ namespace WelnoRio.Tests
                 Assert.Equal(ChartElementType.DataPoint, peak.ChartElementType);
                 Assert.Equal(chart.DefaultSeriesName, peak.Series.Name);
                 Assert.StartsWith("Wavenumber", chart.ChartAreas[0].AxisX.Title);
+            }
+        }
+
+        [Fact]
+        public void EnableDoubleClick_ThenADoubleClickOnAnAxis_OpensItsScaleDialogOnce()
+        {
+            using (var form = new Form { Width = 900, Height = 600 })
+            {
+                var chart = MakeChart(form);
+                form.Show();
+                Application.DoEvents();
+                var dialog = (Form)typeof(RamanSpectrumChart).GetField("m_dialogAxisScale", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(chart);
+                int nShown = 0;
+                dialog.VisibleChanged += (s, e) =>
+                {
+                    if (dialog.Visible)
+                    {
+                        nShown++;
+                        dialog.BeginInvoke((Action)(() => dialog.DialogResult = DialogResult.Cancel));
+                    }
+                };
+                var label = Enumerable.Range(0, chart.Height).Select(y => new Point(chart.Width / 2, y)).First(p =>
+                    chart.HitTest(p.X, p.Y) is var hit && hit.ChartElementType == ChartElementType.AxisLabels && hit.Axis == chart.ChartAreas[0].AxisX);
+
+                chart.EnableDoubleClick = true;
+                typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(chart, new object[] { new MouseEventArgs(MouseButtons.Left, 2, label.X, label.Y, 0) });
+
+                Assert.Equal(1, nShown);
             }
         }
 

@@ -92,7 +92,7 @@ namespace WelnoRio.UI.Charts
 
         /// <summary>
         /// Setting this to false detaches the axis double-click handler and setting it to true
-        /// attaches it again.
+        /// attaches it again, once.
         /// </summary>
         public bool EnableDoubleClick
         {
@@ -100,9 +100,9 @@ namespace WelnoRio.UI.Charts
             set
             {
                 m_bEnableDoubleClickSave = value;
+                MouseDoubleClick -= MouseDoubleClickAxis;
                 if (!m_bEnableDoubleClickSave)
                 {
-                    MouseDoubleClick -= MouseDoubleClickAxis;
                     return;
                 }
                 MouseDoubleClick += MouseDoubleClickAxis;
@@ -320,6 +320,7 @@ namespace WelnoRio.UI.Charts
                 // The whole chart is copied through the chart serializer, and the print copy is
                 // then restyled.
                 Serializer.Save(ms);
+                print.Serializer.Format = Serializer.Format;
                 print.Serializer.Load(ms);
                 print.Dock = DockStyle.None;
                 print.Visible = false;
@@ -393,7 +394,11 @@ namespace WelnoRio.UI.Charts
                 {
                     print.SaveImage(imageStream, ChartImageFormat.Png);
                     imageStream.Position = 0;
-                    return Image.FromStream(imageStream) as Bitmap;
+                    // The copy keeps the image usable after the stream it was read from is closed.
+                    using (Image image = Image.FromStream(imageStream))
+                    {
+                        return new Bitmap(image);
+                    }
                 }
             }
         }
