@@ -345,7 +345,7 @@ namespace WelnoRio.Tests
             {
                 var spectrometer = window.Get<Spectrometer>("CurrentSpectrometer");
                 double dblBefore = spectrometer.m_calibration.PixelToWavenumber(240);
-                double[] arydblOld = null, arydblAfterDecline = null;
+                double[] arydblOld = null, arydblAfterDecline = null, arydblAfterValley = null;
                 File.Delete(spectrometer.SpectrometerCalibrationFile());
                 string strStandard = null, strPopupButton = null;
                 bool bPopupShown = false, bSavedAfterDecline = true;
@@ -357,6 +357,9 @@ namespace WelnoRio.Tests
                     declined = Click(dialog, "m_buttonCalibrate", form => PickPeaks(form, 283, null, calibration =>
                         (arydblOld, arydblAfterDecline, bSavedAfterDecline) = (calibration.SavedCalibrationPoints,
                             calibration.m_spectrometer.m_calibration.m_dblCalibrationPoints.ToArray(), File.Exists(spectrometer.SpectrometerCalibrationFile()))));
+                    // The third peak typed in the dip between the 1001.4 and 1031.8 bands: its fit is rejected.
+                    Click(dialog, "m_buttonCalibrate", form => PickPeaks(form, 244, null, calibration =>
+                        arydblAfterValley = calibration.m_spectrometer.m_calibration.m_dblCalibrationPoints.ToArray()));
                     Click(dialog, "m_buttonCalibrate", form => PickPeaks(form, Math.Round(s_arydblUsbPeakPixels[2]), calibration =>
                     {
                         strStandard = Field<ComboBox>(calibration, "m_cbCalibrationMaterials").Text;
@@ -372,6 +375,7 @@ namespace WelnoRio.Tests
                 Assert.Contains("does not match the expected value", Assert.Single(declined));
                 Assert.Equal(arydblOld, arydblAfterDecline);
                 Assert.False(bSavedAfterDecline);
+                Assert.DoesNotContain(arydblAfterValley, double.IsNaN);
                 Assert.All(arynFitPoints, n => Assert.True(n > 0));
                 Assert.True(bPopupShown);
                 Assert.Equal("<", strPopupButton);

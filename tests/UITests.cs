@@ -203,6 +203,18 @@ namespace WelnoRio.Tests
         }
 
         [Fact]
+        public void ConcentrationDisplay_ValueDeviationAndMaximum_ShowOnTwoLines()
+        {
+            using (var box = new ConcentrationDisplayBox())
+            {
+                box.SetValue(2.5e-6, 3e-7, 4e-6);
+
+                Assert.True(box.Multiline);
+                Assert.Equal(new[] { "3±0 ppm", "4 ppm" }, box.Lines);
+            }
+        }
+
+        [Fact]
         public void IntegerValidation_RefusesANumberTooLargeForAnInt()
         {
             using (var box = new TextBox { Text = "99999999999" })

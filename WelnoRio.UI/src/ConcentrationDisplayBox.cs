@@ -44,11 +44,10 @@ namespace WelnoRio.UI
 
         public void SetValue(double val, double dev, double max)
         {
-            // Set before the inner call, which turns Multiline off, so it ends up false and the
-            // second line may not display.
-            this.Multiline = true;
-
             SetValue(val, dev);
+
+            // Set after the inner call, which turns Multiline off, so the second line displays.
+            this.Multiline = true;
 
             string resV = GetResultValue(max);
             string resU = GetResultUnits(max);

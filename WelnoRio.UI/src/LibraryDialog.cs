@@ -89,7 +89,10 @@ namespace WelnoRio.UI
                     int n = m_lib.Items.FindIndex(s => s.Name == name);
                     lib.Add(n >= 0 ? m_lib.Take(n) : Sequence.Deserialize(Path.Combine(m_strUserDataPath, name + ".xml")), name);
                 }
-                lib.Save(fileDlg.FileName);
+                if (!lib.Save(fileDlg.FileName))
+                {
+                    MessageBox.Show("ERROR: library not saved to " + fileDlg.FileName);
+                }
             }
         }
 

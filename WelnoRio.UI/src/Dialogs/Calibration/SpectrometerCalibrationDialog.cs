@@ -356,12 +356,17 @@ namespace WelnoRio.UI.Dialogs.Calibration
                 for (int i = 0; i < points; i++)
                 {
                     double d;
-                    // Entries that fail GetValidNumber keep their previous calibration value.
+                    // Entries that fail GetValidNumber, or whose peak fit is rejected, keep their
+                    // previous calibration value.
                     if (GetValidNumber(i, out d) == true)
                     {
                         // The pixel is truncated to an integer before fitting, and the fitted
                         // result is what gets stored.
                         d = FitData((int)d, i);
+                        if (double.IsNaN(d))
+                        {
+                            continue;
+                        }
                         m_spectrometer.m_calibration.m_dblCalibrationPoints[i] = d;
                         m_dblCalPoints[i] = d;
                     }
